@@ -1,0 +1,6 @@
+namespace Allavex.VRWARE.Cloud.Core
+{
+    public class GP_AllavexAPI
+    {
+    }
+}

@@ -1,0 +1,41 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Cysharp.Threading.Tasks;
+using Allavex.Framework.Core;
+using Allavex.Framework.Core.AppVersion;
+using Newtonsoft.Json;
+using UnityEngine;
+using UnityEngine.Networking;
+
+namespace Allavex.VRWARE.Cloud.Launcher
+{
+    public class GP_AppDescriptionObserver : MonoBehaviour
+    {
+        private const string RemotePath = "https://kr1-api-object-storage.nhncloudservice.com/v1/AUTH_YOUR_ACCOUNT_ID/Demo/vrware-cloud/client";
+        
+        public string AppDescriptionUrl => Path.Combine(RemotePath, GP_BuildInfo.RemoteAppVersion, "metadata") + $"/app_description.json";
+        
+        public async UniTask<List<AppDescriptionData>> Func_GetAppDescriptionDatas()
+        {
+            using var www = UnityWebRequest.Get(AppDescriptionUrl);
+            
+            try
+            {
+                await www.SendWebRequest().ToUniTask();
+                
+                var appDescriptionDatas =
+                    JsonConvert.DeserializeObject<APIResponse<AppDescriptionData[]>>(
+                        www.downloadHandler.text).Data.ToList();
+                
+                return appDescriptionDatas;
+            }
+            catch
+            {
+                GP_LogManager.Exception($"Cannot find {AppDescriptionUrl}");
+                return null;
+            }
+        }
+    }
+}

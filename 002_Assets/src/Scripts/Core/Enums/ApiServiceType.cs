@@ -1,0 +1,9 @@
+namespace Allavex.Framework.Core.Network
+{
+    public enum ApiServiceType
+    {
+        Unknown,
+        Vrware,
+        World
+    }
+}

@@ -1,0 +1,10 @@
+namespace Allavex.Framework.Core.AppVersion
+{
+    public enum AppVersion
+    {
+        Unknown,
+        Production,
+        Closed,
+        Internal
+    }
+}

@@ -1,0 +1,9 @@
+namespace Allavex.Framework.Core.Network.Data
+{
+    public enum CreditType
+    {
+        Unknown,
+        User,
+        Admin
+    }
+}

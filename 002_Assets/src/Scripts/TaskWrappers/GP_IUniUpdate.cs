@@ -1,0 +1,9 @@
+namespace Allavex.Framework.TaskWrappers
+{
+    public interface GP_IUniUpdate
+    {
+        void OnUpdate();
+        void OnFixedUpdate();
+        void OnLateUpdate();
+    }
+}

@@ -1,0 +1,4 @@
+namespace Allavex.VRWARE.Cloud.Launcher
+{
+    public delegate void OnAppProgressEvent(string appId, AppProgress appProgress);
+}

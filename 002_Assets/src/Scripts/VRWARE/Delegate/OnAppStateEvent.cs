@@ -1,0 +1,4 @@
+namespace Allavex.VRWARE.Cloud.Launcher
+{
+    public delegate void OnAppStateEvent(string appId, AppState appState);
+}

@@ -1,0 +1,11 @@
+namespace Allavex.VRWARE.Cloud.Launcher
+{
+    public enum AppInstallResult
+    {
+        Unknown,
+        NotFound,
+        Success,
+        Failed,
+        AlreadyInstalling
+    }
+}

@@ -1,0 +1,11 @@
+namespace Allavex.VRWARE.Cloud.Launcher
+{
+    public enum AppLaunchResult
+    {
+        Unknown,
+        NotFound,
+        Start,
+        Exited,
+        AlreadyLaunching
+    }
+}

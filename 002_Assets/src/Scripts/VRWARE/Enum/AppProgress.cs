@@ -1,0 +1,10 @@
+namespace Allavex.VRWARE.Cloud.Launcher
+{
+    public enum AppProgress
+    {
+        None,
+        Play,
+        Pause,
+        Cancel
+    }
+}

@@ -1,0 +1,11 @@
+namespace Allavex.VRWARE.Cloud.Launcher
+{
+    public enum AppUninstallResult
+    {
+        Unknown,
+        NotFound,
+        Success,
+        Failed,
+        AlreadyUninstalling
+    }
+}
