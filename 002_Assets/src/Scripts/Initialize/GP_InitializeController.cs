@@ -213,7 +213,7 @@ namespace Allavex.VRWARE.Cloud.Launcher
 
                 await GP_AddressablesSceneManager.Instance.Func_LoadSceneAsync(
                     "login",
-                    additive: true
+                    loadSceneMode: LoadSceneMode.Additive
                 );
             }
             catch (Exception ex)

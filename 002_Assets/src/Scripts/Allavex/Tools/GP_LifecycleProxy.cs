@@ -5,6 +5,8 @@ namespace Allavex.Framework.Core
 {
     public class GP_LifecycleProxy : MonoBehaviour
     {
+        public const string ObjectName = "lifecycleProxy";
+
         private System.IDisposable _target;
 
         public void Func_SetName(string name, int id)

@@ -2,7 +2,6 @@ using Cysharp.Threading.Tasks;
 using Cysharp.Threading.Tasks.Linq;
 using Allavex.Framework.Core.AppVersion;
 using Allavex.Framework.Core.Network.Data;
-using Allavex.Framework.Core.Util;
 using Allavex.Framework.TaskWrappers;
 using Allavex.VRWARE.Cloud.Launcher;
 using Newtonsoft.Json;

@@ -51,4 +51,16 @@ namespace uPalette.Generated
     {
         Default = 0
     }
+
+    public enum CharacterStyleEntry
+    {
+    }
+
+    public enum GradientEntry
+    {
+    }
+
+    public enum CharacterStyleTMPEntry
+    {
+    }
 }

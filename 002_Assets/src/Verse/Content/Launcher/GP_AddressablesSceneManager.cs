@@ -20,9 +20,9 @@ namespace Allavex.VRWARE.Cloud.Launcher
 
         }
 
-        public async UniTask Func_LoadSceneAsync(object key, bool createEmptyScene = true, LoadSceneMode loadMode = LoadSceneMode.Single,
+        public async UniTask Func_LoadSceneAsync(object key, bool createTemporaryHandle = true, LoadSceneMode loadSceneMode = LoadSceneMode.Single,
                                                  bool activateOnLoad = true, int priority = 100,
-                                                 SceneReleaseMode releaseMode = SceneReleaseMode.ReleaseSceneWhenSceneUnloaded)
+                                                 SceneReleaseMode sceneReleaseMode = SceneReleaseMode.ReleaseSceneWhenSceneUnloaded)
         {
             // 더미로 사용할 씬 로드
             await SceneManager.LoadSceneAsync("#999_SwitchScene", LoadSceneMode.Additive);
@@ -51,7 +51,7 @@ namespace Allavex.VRWARE.Cloud.Launcher
             System.GC.Collect();
             await UniTask.Yield();
 
-            _currentSceneInstance = await Addressables.LoadSceneAsync(key, loadMode, activateOnLoad, priority, releaseMode);
+            _currentSceneInstance = await Addressables.LoadSceneAsync(key, loadSceneMode, activateOnLoad, priority, sceneReleaseMode);
 
             if (!activateOnLoad)
             {

@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.SceneManagement;
-using Unity;
 using UnityEngine.AddressableAssets;
 
 namespace Allavex.VRWARE.Cloud.Launcher

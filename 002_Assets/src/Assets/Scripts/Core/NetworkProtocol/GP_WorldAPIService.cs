@@ -56,6 +56,16 @@ namespace Allavex.Framework.Core.Network
             return false;
         }
 
+        public async UniTask<object> Func_GetSessionAsync(string token)
+        {
+            WorldApiResponse<WorldLoginDataDto> resp = await GP_NetworkClient.Func_RequestAsync<WorldApiResponse<WorldLoginDataDto>>($"{BaseUrl}{SessionPath}?auto_login_token={token}", "GET");
+            if (resp != null && resp.IsSuccess)
+            {
+                return resp.data;
+            }
+            return null;
+        }
+
         public async UniTask<LicenseEntity> Func_VerifyLicenseAsync(string memberIdx, string licenseType)
         {
             WorldApiResponse<WorldLicenseVerifyDataDto> resp = await GP_NetworkClient.Func_RequestAsync<WorldApiResponse<WorldLicenseVerifyDataDto>>($"{BaseUrl}{LicensePath}/verify?member_idx={memberIdx}&license_type={licenseType}", "GET");

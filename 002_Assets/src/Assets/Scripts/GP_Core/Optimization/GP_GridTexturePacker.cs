@@ -268,7 +268,7 @@ namespace Allavex.Framework.Core.Optimization
             _atlasTexture.wrapMode = TextureWrapMode.Clamp;
 
             Func_ClearAllPixels(_atlasTexture);
-            Graphics.CopyTexture(oldTexture, 0, 0, 0, 0, oldSize, oldSize, _atlasTexture, 0, 0, 0, 0);
+            UnityEngine.Graphics.CopyTexture(oldTexture, 0, 0, 0, 0, oldSize, oldSize, _atlasTexture, 0, 0, 0, 0);
 
             Func_UpdateAvailableSlots(AtlasInt, AtlasInt);
 
@@ -285,7 +285,7 @@ namespace Allavex.Framework.Core.Optimization
         private void Func_UpdateTextureAt(int index, Texture2D newTexture)
         {
             Vector2Int pos = _slotPositions[index];
-            Graphics.CopyTexture(newTexture, 0, 0, 0, 0, GridInt, GridInt, _atlasTexture, 0, 0, pos.x + _padding, pos.y + _padding);
+            UnityEngine.Graphics.CopyTexture(newTexture, 0, 0, 0, 0, GridInt, GridInt, _atlasTexture, 0, 0, pos.x + _padding, pos.y + _padding);
         }
 
         public Sprite Func_GetSprite(string key)

@@ -13,5 +13,10 @@ namespace Allavex.Framework.Core.Log
         
         private static ILogger logger = Debug.unityLogger;
         private static ILogHandler logHandler = Debug.unityLogger.logHandler;
+
+        public static void Exception(string message)
+        {
+            logger.Log(LogType.Error, message);
+        }
     }
 }

@@ -59,7 +59,7 @@ namespace Allavex.Framework.Core
 
         // async와 await를 이용하는 팝업 메서드
         public static async UniTask<bool> Func_QuestionPopupAsync(GP_BasePopupData popupData,
-            object[] descriptionArgs = null)
+            params object[] descriptionArgs)
         {
             // bool값을 미룬 채로 반환
             var tcs = new UniTaskCompletionSource<bool>();

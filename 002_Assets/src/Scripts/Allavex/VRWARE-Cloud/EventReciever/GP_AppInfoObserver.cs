@@ -4,7 +4,6 @@ using Cysharp.Threading.Tasks.Linq;
 using Allavex.Framework.TaskWrappers;
 using Allavex.Framework.Core;
 using Allavex.Framework.Core.AppVersion;
-using Allavex.Framework.Core.IO;
 using Allavex.Framework.Core.Network;
 using Allavex.Framework.Core.Network.Data;
 using Allavex.VRWARE.Cloud.Launcher;

@@ -3,7 +3,6 @@ using DG.Tweening;
 using DG.Tweening.Core;
 using Allavex.Framework.Core;
 using Allavex.Framework.Core.Optimization;
-using Allavex.Framework.Core.Resources;
 using System;
 using UnityEngine;
 using UnityEngine.EventSystems;

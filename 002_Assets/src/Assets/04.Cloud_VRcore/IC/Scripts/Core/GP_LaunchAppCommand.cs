@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
+using Debug = UnityEngine.Debug;
 
 namespace Allavex.VRWARE.Cloud.Core
 {

@@ -37,8 +37,8 @@ namespace Allavex.VRWARE.Cloud.Launcher
             [JsonProperty("promotion")]
             private AppPromotion _promotion = null;
 
-            public AppState LocalAppState = AppState.NotInstalled;
-            public AppProgress LocalAppProgress = AppProgress.Unknown;
+            public AppState LocalAppState = AppState.None;
+            public AppProgress LocalAppProgress = AppProgress.None;
             public CommandType LocalCommandType = CommandType.Unknown;
             public string LocalExecutionCommand = null;
             public string LocalUninstallFilePath = null;

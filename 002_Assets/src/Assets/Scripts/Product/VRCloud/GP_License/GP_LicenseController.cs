@@ -1,7 +1,5 @@
-using Allavex.Framework.Core.BackEnd;
 using Allavex.Framework.Core.Network.Data;
 using Allavex.Framework.Locale;
-using Allavex.Framework.UI;
 using UnityEngine;
 
 namespace Allavex.VRWARE.Cloud.Launcher

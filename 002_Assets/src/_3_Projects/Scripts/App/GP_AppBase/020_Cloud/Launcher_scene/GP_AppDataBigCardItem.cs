@@ -151,7 +151,7 @@ namespace Allavex.VRWARE.Cloud.Launcher
             _detailLinkText.color = _appData.ConvertedColorHex;
 
             await Func_UpdateAppIcon();
-            if (_itemType == AppItemType.Card)
+            if (_itemType == ItemType.Card)
             {
                 Func_LoadThumbnail();
             }

@@ -48,7 +48,7 @@ namespace Allavex.VRWARE.Cloud.Launcher
                 AppData launcherAppData = await Func_GetLauncherAppData();
                 if (launcherAppData != null)
                 {
-                    string downloadSizeString = GP_Utility.FormatFileSize(launcherAppData.CurrentPlatformDetailData.Installation.InstallerFileSize);
+                    string downloadSizeString = GP_Utility.FormatFileSize((ulong)launcherAppData.CurrentPlatformDetailData.Installation.InstallerFileSize);
                     _view.Func_ShowPopupAskFileDownload(downloadSizeString, () =>
                     {
                         _view.Func_ShowDownloadingUI();
@@ -104,7 +104,7 @@ namespace Allavex.VRWARE.Cloud.Launcher
                 }
                 else
                 {
-                    string filteredData =
+                    var filteredData =
                         _launcherFilterSettings.Func_ExecuteFilter(JsonConvert.SerializeObject(apps));
                     return JsonConvert.DeserializeObject<AppData[]>(JsonConvert.SerializeObject(filteredData))[0];
                 }

@@ -1,5 +1,4 @@
 using Allavex.Framework.Core;
-using Allavex.Framework.ExternalSystem.UnityAddressables;
 using Microsoft.Win32;
 using uPalette.Generated;
 using UnityEngine;

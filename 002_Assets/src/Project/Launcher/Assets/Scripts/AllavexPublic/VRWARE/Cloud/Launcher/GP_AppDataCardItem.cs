@@ -132,7 +132,7 @@ namespace Allavex.VRWARE.Cloud.Launcher
             await Func_UpdateAppIcon();
 
             // - 타입 별 처리
-            if (_itemType == AppType.CARD)
+            if (_itemType == ItemType.Card)
                 Func_LoadThumbnail();
         }
 

@@ -10,7 +10,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using UnityEngine;
-using UnityHelpers;
 
 namespace Allavex.VRWARE.Cloud.Launcher
 {
@@ -314,7 +313,7 @@ namespace Allavex.VRWARE.Cloud.Launcher
 						_appDownloader.Func_DownloadApp(
 								appData,
 								(_, val) => _view.Func_UpdateAppProgress(appData, val),
-								OnEndDownload: result =>
+								onAppDownloadResult: result =>
 								{
 										switch (result)
 										{
@@ -331,7 +330,7 @@ namespace Allavex.VRWARE.Cloud.Launcher
 
 										_view.Func_UpdateAppItemState(appData.Id);
 								},
-								OnDownloadCompleted: path =>
+								onDownloadedFilePath: path =>
 								{
 										_view.Func_UpdateAppProgress(appData, 1);
 										appData.CurrentPlatformDetailData.LocalAppState = revertState == AppState.Update ? AppState.Updating : AppState.Installing;

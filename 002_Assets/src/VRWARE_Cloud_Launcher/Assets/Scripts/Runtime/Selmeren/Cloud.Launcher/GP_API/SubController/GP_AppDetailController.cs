@@ -55,7 +55,7 @@ namespace Allavex.VRWARE.Cloud.Launcher
 						}
 						else
 						{
-								GP_PopupController.Func_Popup(_notSupportAppSpecsPopup, argsAfter: new object[] { appData.Name });
+								GP_PopupController.Func_Popup(_notSupportAppSpecsPopup, descriptionArgs: new object[] { appData.Name });
 						}
 				}
 
@@ -74,7 +74,7 @@ namespace Allavex.VRWARE.Cloud.Launcher
 						}
 						else
 						{
-								GP_PopupController.Func_Popup(_notSupportAppDescriptionPopup, argsAfter: new object[] { appData.Name });
+								GP_PopupController.Func_Popup(_notSupportAppDescriptionPopup, descriptionArgs: new object[] { appData.Name });
 						}
 				}
 		}
