@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using Cysharp.Threading.Tasks;
 using Allavex.Framework.Core;
+using Allavex.Framework.Core.Log;
 using Allavex.Framework.Core.AppVersion;
 using Newtonsoft.Json;
 using UnityEngine;
