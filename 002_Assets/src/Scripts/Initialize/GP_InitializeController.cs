@@ -178,15 +178,15 @@ namespace Allavex.VRWARE.Cloud.Launcher
         
         private async void Func_LoadLogin()
         {
-            await UniTask.WaitUntil(() => Caching.ready, PlayerLoopTiming.Update);
-            await Addressables.CleanBundleCache(null);
-            await Addressables.LoadContentCatalogAsync(ExternalCatalog);
-            await Addressables.InitializeAsync();
-
-            var size = await Addressables.GetDownloadSizeAsync("login");
-
             try
             {
+                await UniTask.WaitUntil(() => Caching.ready, PlayerLoopTiming.Update);
+                await Addressables.CleanBundleCache(null);
+                await Addressables.LoadContentCatalogAsync(ExternalCatalog);
+                await Addressables.InitializeAsync();
+
+                var size = await Addressables.GetDownloadSizeAsync("login");
+
                 if (size > 0)
                 {
                     _view.Func_SetLoadingBar(0f);

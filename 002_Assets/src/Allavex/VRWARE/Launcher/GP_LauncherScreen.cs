@@ -13,7 +13,7 @@ namespace Allavex.VRWARE.Cloud.Launcher
             if (!PlayerPrefs.HasKey(ScreenSettingKey))
             {
                 var number = GP_Utility.Func_CurrentDisplayNumber();
-                var display = Display.displays[number];
+                var display = Display.displays[number - 1];
                 var screenSetting = new ScreenSetting();
                 screenSetting.height = (int)(display.systemHeight * 0.75f);
                 screenSetting.width = (int)(screenSetting.height * 1.7777778f);
@@ -30,7 +30,7 @@ namespace Allavex.VRWARE.Cloud.Launcher
                 Screen.SetResolution(screenSetting.width, screenSetting.height, false);
 
                 var number = GP_Utility.Func_CurrentDisplayNumber();
-                var display = Display.displays[number];
+                var display = Display.displays[number - 1];
 
                 var perfectHeight = (int)(display.systemHeight * 0.75f);
 

@@ -1,0 +1,97 @@
+// The typed commands of the host example (one a line): show, click, type, toggle, select, slide,
+// key, hover, drag, wait <ms>, quit. An object is named by its name or the end of its path.
+using System;
+using System.Linq;
+using System.Text;
+using TMPro;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.InputSystem;
+using UnityEngine.UI;
+
+namespace VRWARE.Cloud.Example
+{
+    public static class Commands
+    {
+        // Runs one command; returns how long to wait before the next one (ms).
+        public static int Run(string line)
+        {
+            var parts = line.Trim().Split(new[] { ' ' }, 3, StringSplitOptions.RemoveEmptyEntries);
+            if (parts.Length == 0) return 0;
+            string arg = parts.Length > 1 ? parts[1] : null, rest = parts.Length > 2 ? parts[2] : "";
+            try
+            {
+                switch (parts[0])
+                {
+                    case "show": Show(); break;
+                    case "click": PointerInput.Click(Find(arg)); break;
+                    case "type": Find(arg).GetComponent<TMP_InputField>().text = rest; break;
+                    case "toggle":
+                        var toggle = Find(arg).GetComponent<Toggle>();
+                        if (rest == "") PointerInput.Click(toggle.gameObject); else toggle.isOn = rest == "on";
+                        break;
+                    case "select":
+                        var dropdown = Find(arg).GetComponent<TMP_Dropdown>();
+                        dropdown.value = int.TryParse(rest, out var index) ? index : dropdown.options.FindIndex(o => o.text == rest);
+                        break;
+                    case "slide": Find(arg).GetComponent<Slider>().value = float.Parse(rest, System.Globalization.CultureInfo.InvariantCulture); break;
+                    case "key": Keyboard.Press((Key)Enum.Parse(typeof(Key), arg, true)); break;
+                    case "hover": PointerInput.Hover(Find(arg)); break;
+                    case "drag": PointerInput.Drag(Find(arg), new Vector2(float.Parse(rest.Split(' ')[0]), rest.Contains(' ') ? float.Parse(rest.Split(' ')[1]) : 0)); break;
+                    case "wait": return int.Parse(arg);
+                    case "quit": Application.Quit(); break;
+                    default: Console.WriteLine($"unknown command: {parts[0]}"); break;
+                }
+            }
+            catch (Exception ex)
+            {
+                Console.WriteLine($"{parts[0]}: {ex.Message}");
+            }
+            return 0;
+        }
+
+        private static string PathOf(Transform t) => t.parent == null ? t.name : PathOf(t.parent) + "/" + t.name;
+
+        private static GameObject[] ActiveObjects() =>
+            Resources.FindObjectsOfTypeAll<GameObject>().Where(go => go.activeInHierarchy).ToArray();
+
+        private static GameObject Find(string name)
+        {
+            if (name == null) throw new ArgumentException("no object named");
+            return ActiveObjects().FirstOrDefault(go => go.name == name)
+                   ?? ActiveObjects().FirstOrDefault(go => ("/" + PathOf(go.transform)).EndsWith("/" + name))
+                   ?? throw new ArgumentException($"no active object '{name}'");
+        }
+
+        private static bool Clickable(GameObject go)
+        {
+            if (!go.GetComponents<Component>().Any(c => c is IPointerClickHandler || c is EventTrigger)) return false;
+            var selectable = go.GetComponent<Selectable>();
+            if (selectable != null && !selectable.IsInteractable()) return false;
+            return PointerInput.CanReach(go);
+        }
+
+        // Prints the active objects with their texts, values and whether they can be clicked.
+        private static void Show()
+        {
+            var output = new StringBuilder();
+            foreach (var go in ActiveObjects())
+            {
+                var line = new StringBuilder();
+                var text = go.GetComponent<TMP_Text>();
+                if (text != null && !string.IsNullOrEmpty(text.text)) line.Append($" \"{text.text.Replace("\n", "\\n")}\"");
+                var toggle = go.GetComponent<Toggle>();
+                if (toggle != null) line.Append(toggle.isOn ? " [on]" : " [off]");
+                var slider = go.GetComponent<Slider>();
+                if (slider != null) line.Append($" [slider {slider.value:0.##}]");
+                var input = go.GetComponent<TMP_InputField>();
+                if (input != null) line.Append($" [input \"{input.text}\"]");
+                var dropdown = go.GetComponent<TMP_Dropdown>();
+                if (dropdown != null) line.Append($" [select {dropdown.value}: {string.Join(", ", dropdown.options.Select(o => o.text))}]");
+                if (Clickable(go)) line.Append(" [click]");
+                if (line.Length > 0) output.AppendLine(PathOf(go.transform) + line);
+            }
+            Console.Write(output.Length > 0 ? output.ToString() : "(nothing to show)\n");
+        }
+    }
+}
