@@ -58,9 +58,12 @@ namespace VRWARE.Cloud.Example
         private static GameObject Find(string name)
         {
             if (name == null) throw new ArgumentException("no object named");
-            return ActiveObjects().FirstOrDefault(go => go.name == name)
-                   ?? ActiveObjects().FirstOrDefault(go => ("/" + PathOf(go.transform)).EndsWith("/" + name))
-                   ?? throw new ArgumentException($"no active object '{name}'");
+            // name#n picks the n-th of several objects with the same name (pooled list items)
+            int hash = name.LastIndexOf('#'), nth = 1;
+            if (hash > 0 && int.TryParse(name.Substring(hash + 1), out nth)) name = name.Substring(0, hash); else nth = 1;
+            var named = ActiveObjects().Where(go => go.name == name).ToArray();
+            if (named.Length == 0) named = ActiveObjects().Where(go => ("/" + PathOf(go.transform)).EndsWith("/" + name)).ToArray();
+            return named.Length >= nth ? named[nth - 1] : throw new ArgumentException($"no active object '{name}'");
         }
 
         private static bool Clickable(GameObject go)

@@ -1,5 +1,5 @@
 // A content app's scenes (--content-app <appId>): its first scene runs the SDK's start with a
-// GP_AppInfo asset; the scene it then loads is empty.
+// GP_AppInfo asset; the scene it then loads holds only its title.
 using Allavex.VRWARE.Cloud.Core;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -16,7 +16,7 @@ namespace VRWARE.Cloud.Example
                 Go("InitializeController").AddComponent<Allavex.VRWARE.Cloud.SDK.GP_InitializeController>()
                     .Set("_appInfo", appInfo)
                     .Set("_initializedLoadScene", SceneRef("ContentMain")));
-            SceneBuilders.Register("ContentMain", 1, () => Go("ContentMain"));
+            SceneBuilders.Register("ContentMain", 1, () => Text(Go("ContentMain"), "Title", "ContentMain"));
         }
     }
 }

@@ -5,8 +5,8 @@
 //                           (InstallLocation, DisplayIcon, UninstallString, DisplayName, DisplayVersion).
 //   <AppKey>_Uninstall.exe  uninstaller: removes the app, itself and the key.
 //   <AppKey>.exe            the app: prints its arguments and exits 0.
-// Install root: the environment variable VRWARE_INSTALL_DIR, else the per-user programs folder
-// (LocalApplicationData/Programs, as %LOCALAPPDATA%\Programs on Windows).
+// Install root: the environment variable VRWARE_INSTALL_DIR, else Programs under the data folder
+// (VRWARE_DATA_DIR, else .data in the current folder), as the launcher's data folder is chosen.
 using System;
 using System.Diagnostics;
 using System.IO;
@@ -43,7 +43,7 @@ static class Program
     {
         string root = Environment.GetEnvironmentVariable("VRWARE_INSTALL_DIR");
         if (string.IsNullOrEmpty(root))
-            root = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Programs");
+            root = Path.Combine(Environment.GetEnvironmentVariable("VRWARE_DATA_DIR") ?? ".data", "Programs");
         string dir = Path.Combine(Path.GetFullPath(root), key);
         string app = Path.Combine(dir, key + ".exe"), uninstaller = Path.Combine(dir, key + "_Uninstall.exe");
         Directory.CreateDirectory(dir);
