@@ -41,8 +41,9 @@ namespace Allavex.VRWARE.Cloud.Launcher
         {
             _popupConfirmButton.onClick.AddListener(() =>
             {
-                _popupConfirmButtonEvent?.Invoke();
+                var confirmEvent = _popupConfirmButtonEvent;
                 Func_ClearPopup();
+                confirmEvent?.Invoke();
             });
             
             _popupCancelButton.onClick.AddListener(() =>
