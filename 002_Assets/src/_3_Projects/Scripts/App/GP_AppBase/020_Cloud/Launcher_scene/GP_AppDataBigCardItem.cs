@@ -419,6 +419,7 @@ namespace Allavex.VRWARE.Cloud.Launcher
         {
             // 초기화
             var isBuildWindows = _appData.CurrentPlatformDetailData != null;
+            _onDetailPlatformDropdownEvent = null;
             RuntimePlatform[] anotherPlatforms = new RuntimePlatform[] {
                 RuntimePlatform.WebGLPlayer,
                 RuntimePlatform.Android,

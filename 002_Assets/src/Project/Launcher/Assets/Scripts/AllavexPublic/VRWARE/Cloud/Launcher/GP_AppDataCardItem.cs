@@ -367,6 +367,7 @@ namespace Allavex.VRWARE.Cloud.Launcher
         void Func_UpdateOtherPlatformAppState()
         {
             var isPlatform = _appData.CurrentPlatformDetailData != null;
+            _onDetailPlatformDropdownEvent = null;
 
             // - Detail - Button State by Other Platform
             var platforms = new[]

@@ -442,7 +442,7 @@ namespace Allavex.VRWARE.Cloud.Launcher
 						var visibleIds = new HashSet<string>();
 						if (filteredElements != null)
 						{
-								if (filteredElements is JArray jArray)
+								if (filteredElements is List<JToken> jArray)
 								{
 										foreach (var element in jArray)
 										{

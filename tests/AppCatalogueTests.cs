@@ -1,0 +1,210 @@
+using System;
+using System.IO;
+using System.Linq;
+using Allavex.Framework.Core;
+using Allavex.Framework.Core.Network.Data;
+using Allavex.VRWARE.Cloud.Launcher;
+using Microsoft.Win32;
+using Newtonsoft.Json.Linq;
+using TMPro;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.Localization.Settings;
+using UnityEngine.UI;
+using VRWARE.Cloud.Example;
+using Xunit;
+using ZXing;
+using ZXing.Common;
+using ZXing.QrCode;
+
+namespace VRWARE.Cloud.Launcher.Tests
+{
+    public class AppCatalogueTests
+    {
+        private const string Uninstall = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall\";
+        private static readonly string Suffix = "_t" + Guid.NewGuid().ToString("N").Substring(0, 8);
+
+        // A server whose Apps.json names registry keys of this test run only (other runs may install the real ones).
+        private static StandInServer Server(Action<JObject> edit = null)
+        {
+            string dir = StandInServer.CopyData(), file = Path.Combine(dir, "storage/client/production/metadata/Apps.json");
+            var apps = JObject.Parse(File.ReadAllText(file));
+            foreach (JValue key in apps.SelectTokens("data[*].platform_details[*].registry.key")) key.Value = (string)key + Suffix;
+            edit?.Invoke(apps);
+            File.WriteAllText(file, apps.ToString());
+            return new StandInServer(dir);
+        }
+
+        // The launcher scene, then the licence result as the licence controller raises it (the stand-in's refusal, type cloud).
+        private static void Launcher(StandInServer server = null, string usage = null)
+        {
+            File.Delete(Path.Combine(GP_Utility.DataPath, "AppUsageTrackingInfo.json"));
+            if (usage != null) File.WriteAllText(Path.Combine(GP_Utility.DataPath, "AppUsageTrackingInfo.json"), usage);
+            Harness.Start("launcher", server: server ?? Harness.Server);
+            if (GP_PoolManager.Instance == null) new GameObject("PoolManager").AddComponent<GP_PoolManager>();   // as the Initialize scene holds it
+            SharedAssets.LicenseVerify.Func_Raise(new LicenseEntity { IsValid = false, LicenseType = "cloud" });
+            Assert.True(Harness.RunUntil(() => Item<GP_AppDataCardItem>("DemoMobile") != null));
+        }
+
+        private static T Item<T>(string id) where T : GP_AppDataBaseItem =>
+            Resources.FindObjectsOfTypeAll<T>().FirstOrDefault(i => i.gameObject.activeInHierarchy && i.Get("_appData") != null && i.Id == id);
+
+        private static GameObject Part(GP_AppDataBaseItem item, string field) => ((Component)item.Get(field)).gameObject;
+        private static bool Shown<T>(string id, string field) where T : GP_AppDataBaseItem => Item<T>(id) is T item && Part(item, field).activeInHierarchy;
+        private static void Click(GP_AppDataBaseItem item, string field) => PointerInput.Click(Part(item, field));
+
+        private static string Output(Action action)
+        {
+            var previous = Console.Out;
+            var output = new StringWriter();
+            Console.SetOut(output);
+            try { action(); Harness.Frames(5); } finally { Console.SetOut(previous); }
+            return output.ToString();
+        }
+
+        private static string Usage() => File.ReadAllText(Path.Combine(GP_Utility.DataPath, "AppUsageTrackingInfo.json"));
+
+        [Fact]
+        public void CatalogueShowsEachWindowsAppStateFromRegistryAndExeAndFetchesAgainOnRefreshAndLocale()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "vrware-apps" + Suffix);
+            Directory.CreateDirectory(dir);
+            File.Copy(Path.Combine(Harness.Root, "stubs/App/bin/Debug/net48/App.exe"), Path.Combine(dir, "DemoStudio.exe"), true);   // as served: Latest
+            File.WriteAllText(Path.Combine(dir, "DemoViewer.exe"), "");   // External: any exe
+            foreach (var app in new[] { "DemoStudio", "DemoViewer" })
+                using (var key = Registry.CurrentUser.CreateSubKey(Uninstall + app + Suffix)) key.SetValue("InstallLocation", dir);
+            try
+            {
+                using var server = Server();
+                Launcher(server);
+                Assert.True(Harness.RunUntil(() => Shown<GP_AppDataBigCardItem>("DemoStudio", "_launchButton")));
+                Assert.True(Shown<GP_AppDataBigCardItem>("DemoViewer", "_launchButton"));
+                Assert.True(Shown<GP_AppDataBigCardItem>("DemoLink", "_installButton"));
+                Assert.True(Shown<GP_AppDataShortcutItem>("DemoStudio", "_launchButton"));
+                Assert.Null(Item<GP_AppDataBigCardItem>("VRWARECloudLauncher"));
+
+                File.AppendAllText(Path.Combine(dir, "DemoStudio.exe"), "changed");
+                Harness.Command("key F5");
+                Assert.True(Harness.RunUntil(() => Shown<GP_AppDataBigCardItem>("DemoStudio", "_updateButton")));
+
+                LocalizationSettings.SelectedLocale = LocalizationSettings.AvailableLocales.GetLocale("ko-KR");
+                Assert.True(Harness.Shows("\"데모 스튜디오\""));
+            }
+            finally
+            {
+                LocalizationSettings.SelectedLocale = LocalizationSettings.AvailableLocales.GetLocale("en-US");
+                foreach (var app in new[] { "DemoStudio", "DemoViewer" }) Registry.CurrentUser.DeleteSubKeyTree(Uninstall + app + Suffix, false);
+                Directory.Delete(dir, true);
+            }
+        }
+
+        [Fact]
+        public void CategoryToggleShowsOnlyItsAppsAndSectionToggleHidesItsSection()
+        {
+            Launcher();
+            bool Reach(string id) => PointerInput.CanReach(Item<GP_AppDataBigCardItem>(id).gameObject);
+            Harness.Command("toggle EducationCategory");
+            Assert.True(Reach("DemoStudio") && Reach("DemoWeb") && Reach("DemoMobile"));
+            Assert.False(Reach("DemoLink"));
+            Harness.Command("key F5");   // a redraw keeps the chosen category
+            Harness.Frames(60);
+            Assert.True(Harness.RunUntil(() => Item<GP_AppDataBigCardItem>("DemoLink") != null && !Reach("DemoLink") && Reach("DemoStudio")));
+            Harness.Command("toggle ToolCategory");
+            Assert.True(Reach("DemoLink"));
+            Assert.False(Reach("DemoStudio"));
+            Harness.Command("toggle AllCategory");
+            Assert.True(Reach("DemoStudio") && Reach("DemoLink"));
+
+            Harness.Command("toggle CloudSectionToggle");
+            Assert.False(Reach("DemoStudio"));
+            Assert.True(PointerInput.CanReach(Item<GP_AppDataCardItem>("DemoStudio").gameObject));
+        }
+
+        [Fact]
+        public void WebAppOpensAndIsRecordedAndMobileAppOpensItsQRCodeOrStorePage()
+        {
+            Launcher();
+            Assert.True(Harness.RunUntil(() => Shown<GP_AppDataBigCardItem>("DemoWeb", "_openWebButton")));
+            Assert.Contains("[OpenURL] https://web.vrware.example/demo-web", Output(() => Click(Item<GP_AppDataBigCardItem>("DemoWeb"), "_openWebButton")));
+            Assert.Contains("\"DemoWeb\"", Usage());
+
+            const string play = "https://play.google.example/store/apps/details?id=example.demomobile";
+            Click(Item<GP_AppDataCardItem>("DemoMobile"), "_downloadMobileAppButton");
+            Assert.True(Harness.Shows("QRPopup/Platform \"Android app\""));
+            var texture = (Texture2D)((RawImage)Harness.Find<GP_AppQRView>().Get("_qrImage")).texture;
+            var pixels = texture.GetPixels32();
+            var luminance = new RGBLuminanceSource(pixels.SelectMany(p => new[] { p.r, p.g, p.b }).ToArray(), texture.width, texture.height);
+            Assert.Equal(play, new QRCodeReader().decode(new BinaryBitmap(new HybridBinarizer(luminance))).Text);
+            Harness.Command("click QRPopup/CloseButton");
+            Assert.DoesNotContain("QRPopup", Harness.Show());
+
+            Assert.Contains("[OpenURL] " + play, Output(() => Click(Item<GP_AppDataBigCardItem>("DemoMobile"), "_downloadMobileAppButton")));
+            var dropdown = (TMP_Dropdown)Item<GP_AppDataBigCardItem>("DemoMobile").Get("_detailPlatformDropdown");
+            Assert.Contains("[OpenURL] https://apps.apple.example/app/demo-mobile/id000000001", Output(() => dropdown.value = dropdown.options.FindIndex(o => o.text == "iOS")));
+        }
+
+        [Fact]
+        public void SpecsAndDescriptionPopupsShowTheirTabsAndThumbnailsOrTheNotSupportedPopup()
+        {
+            Launcher();
+            Click(Item<GP_AppDataBigCardItem>("DemoStudio"), "_detailButton");
+            Assert.True(Harness.Shows("SpecsPopup/Title \"Demo Studio system requirements\""));
+            Assert.Contains("\"Windows 11 64-bit\"", Harness.Show());
+            var androidTab = Resources.FindObjectsOfTypeAll<TMP_Text>().First(t => t.gameObject.activeInHierarchy && t.text == "Android" && t.transform.parent.parent.name == "SpecsTabs");
+            PointerInput.Click(androidTab.transform.parent.gameObject);
+            Assert.Contains("\"Android 13\"", Harness.Show());
+            Assert.DoesNotContain("\"Windows 11 64-bit\"", Harness.Show());
+            Harness.Command("click SpecsPopup/CloseButton");
+            Assert.DoesNotContain("SpecsPopup", Harness.Show());
+
+            Click(Item<GP_AppDataBigCardItem>("DemoMobile"), "_detailButton");
+            Assert.True(Harness.Shows("\"Demo Mobile has no system requirements to show.\""));
+            Harness.Command("click PositiveButton");
+            Assert.True(Harness.RunUntil(() => !Harness.Show().Contains("no system requirements")));
+
+            Click(Item<GP_AppDataCardItem>("DemoStudio"), "_descriptionButton");
+            Assert.True(Harness.Shows("DescriptionPopup/Description \"Build VR lessons from ready-made scenes and share them with your class.\""));
+            var view = Harness.Find<GP_AppDescriptionView>();
+            Assert.Equal(2, ((System.Collections.IList)view.Get("_createdThumbnailToggles")).Count);
+            Assert.True(Harness.RunUntil(() => ((RawImage)view.Get("_thumbnailRawImage")).texture != null));
+            Harness.Command("click DescriptionPopup/CloseButton");
+            Assert.DoesNotContain("DescriptionPopup", Harness.Show());
+        }
+
+        [Fact]
+        public void RecentStripListsTheLatestUsedFirstFromTheUsageFile()
+        {
+            using var server = Server();
+            Launcher(server, @"{
+                ""DemoWeb"": { ""last_install_date"": ""0001-01-01T00:00:00"", ""last_launch_date"": ""2024-01-01T00:00:00"" },
+                ""DemoStudio"": { ""last_install_date"": ""2024-05-01T00:00:00"", ""last_launch_date"": ""0001-01-01T00:00:00"" },
+                ""DemoMobile"": { ""last_install_date"": ""2024-03-01T00:00:00"", ""last_launch_date"": ""2024-02-01T00:00:00"" } }");
+            string Strip() => string.Join(",", Resources.FindObjectsOfTypeAll<GP_AppDataSmallShortcutItem>()
+                .Where(i => i.gameObject.activeInHierarchy && i.Get("_appData") != null).OrderBy(i => i.transform.GetSiblingIndex()).Select(i => i.Id));
+            Assert.True(Harness.RunUntil(() => Strip() == "DemoMobile,DemoWeb"), Strip());   // DemoStudio is not installed: left out
+            Click(Item<GP_AppDataSmallShortcutItem>("DemoWeb"), "_openWebButton");
+            Harness.Frames(40);
+            Harness.Command("key F5");
+            Assert.True(Harness.RunUntil(() => Strip() == "DemoWeb,DemoMobile"), Strip());
+        }
+
+        [Fact]
+        public void OneDropdownChoiceOpensOnceAfterSeveralStateUpdates()
+        {
+            Launcher();
+            for (int i = 0; i < 3; i++) Harness.Find<GP_AppView>().Func_UpdateAppItemState("DemoMobile");
+            var dropdown = (TMP_Dropdown)Item<GP_AppDataBigCardItem>("DemoMobile").Get("_detailPlatformDropdown");
+            string output = Output(() => dropdown.value = dropdown.options.FindIndex(o => o.text == "iOS"));
+            Assert.Single(output.Split('\n').Where(line => line.Contains("apps.apple.example")));
+        }
+
+        [Fact]
+        public void AppWithAnUnreachableIconStillShows()
+        {
+            using var server = Server(apps => apps["data"][3]["icon_url"] = "https://storage.example/v1/AUTH_PLACEHOLDER/Demo/vrware-cloud/client/production/images/missing.png");
+            Launcher(server);
+            Assert.True(Harness.RunUntil(() => Shown<GP_AppDataBigCardItem>("DemoWeb", "_openWebButton")));
+            Assert.Equal("Demo Web", ((TMP_Text)Item<GP_AppDataBigCardItem>("DemoWeb").Get("_appNameText")).text);
+        }
+    }
+}
