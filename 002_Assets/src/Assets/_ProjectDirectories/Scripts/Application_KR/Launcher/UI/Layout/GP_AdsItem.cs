@@ -340,7 +340,7 @@ namespace Allavex.VRWARE.Cloud.Launcher
             await Func_LoadThumbnail();
             _thumbnailImage.CrossFadeAlpha(1f, 0.25f, true);
             _adPageToggleCanvasGroup.blocksRaycasts = true;
-            _currentAutoPageDelay = 0;
+            _lastPageChangedRealTime = Time.realtimeSinceStartup;
             _isLoadAds = true;
             
             if (_adsDatas.Length > 1)
