@@ -11,7 +11,7 @@ namespace VRWARE.Cloud.Example
     internal sealed class LauncherParts
     {
         public GameObject Canvas;
-        public GP_View TopView, SideView, AppView;   // shown by the licence validators' events
+        public GP_View TopView, SideView, AppView, MetatreeView;   // shown by the licence validators' events
         public GP_AppInfoObserver AppInfoObserver;
     }
 

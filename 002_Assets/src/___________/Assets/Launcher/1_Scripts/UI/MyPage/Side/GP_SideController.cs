@@ -49,6 +49,8 @@ namespace Allavex.VRWARE.Cloud.Launcher
             {
                 _view.Func_HideView(0f);
             }
+
+            Func_Initialize();
         }
         
         public void Func_LoadVrwareCloud()
@@ -115,10 +117,16 @@ namespace Allavex.VRWARE.Cloud.Launcher
         }
         public void Func_SetDarkTheme()
         {
+            uPalette.Runtime.Core.PaletteStore.Instance.ColorPalette.SetActiveTheme(_darkModeTheme.ToThemeId());
+            Func_SaveCurrentTheme();
+            _view.Func_UpdateColorThemeToggle(true);
         }
 
         public void Func_SetLightTheme()
         {
+            uPalette.Runtime.Core.PaletteStore.Instance.ColorPalette.SetActiveTheme(_lightModeTheme.ToThemeId());
+            Func_SaveCurrentTheme();
+            _view.Func_UpdateColorThemeToggle(false);
         }
 
         public void Func_SaveCurrentTheme()
