@@ -14,8 +14,9 @@ namespace VRWARE.Cloud.Example
         public static void Register()
         {
             SceneBuilders.Register("Initialize", 0, BuildInitialize);
+            SceneBuilders.Register("Update", 1, BuildUpdate);
             SceneBuilders.Register("#999_SwitchScene", 2, () => { });
-            SceneBuilders.Register("login", -1, () => { });
+            SceneBuilders.Register("login", -1, BuildLogin);
             SceneBuilders.Register("launcher", -1, BuildLauncher);
         }
 

@@ -177,7 +177,7 @@ namespace Allavex.VRWARE.Cloud.Launcher
                         var loginFailMsg = _localeLoginFailNotMatchEntry.GetLocalizedString();
                         _loginView.Func_ShowLoginFailedInfoText(loginFailMsg).Forget();
                     }
-                    else if (webRequestException.Result == UnityWebRequest.Result.InProgress)
+                    else if (webRequestException.Result == UnityWebRequest.Result.ConnectionError)
                     {
                         var loginFailMsg = _localeLoginErrorNetworkEntry.GetLocalizedString();
                         _loginView.Func_ShowLoginFailedInfoText(loginFailMsg).Forget();
