@@ -31,6 +31,9 @@ namespace VRWARE.Cloud.Example
                 var matched = new UnityEvent();
                 foreach (var view in new[] { parts.TopView, parts.SideView, parts.AppView })
                     if (view) matched.AddListener(() => view.Func_ShowView(0f));
+                // Without a licence scope the Metatree home panel (its links lead to a licence) shows too.
+                var unknownScope = new UnityEvent();
+                if (parts.MetatreeView) unknownScope.AddListener(() => parts.MetatreeView.Func_ShowView(0f));
                 Go(type + "LicenseValidator").AddComponent<GP_LicenseValidator>()
                     .Set("_licenseVerifyBroadcaster", SharedAssets.LicenseVerify)
                     .Set("_licenseType", type)
@@ -38,7 +41,7 @@ namespace VRWARE.Cloud.Example
                     .Set("_onLicenseMismatched", new UnityEvent())
                     .Set("_onLicenseAllScope", new UnityEvent())
                     .Set("_onLicenseSingleScope", new UnityEvent())
-                    .Set("_onLicenseUnknownScope", new UnityEvent());
+                    .Set("_onLicenseUnknownScope", unknownScope);
             }
         }
     }
