@@ -15,18 +15,11 @@ namespace VRWARE.Cloud.Example
     internal static partial class LauncherScenes
     {
         // The response events and the icon atlas: ScriptableObject assets of the project.
-        private static readonly GP_AdsResponseEvent AdsResponse = Asset<GP_AdsResponseEvent>("GP_AdsResponseEvent");
-        private static readonly GP_RelatedProductResponseEvent RelatedProductResponse = Asset<GP_RelatedProductResponseEvent>("GP_RelatedProductResponseEvent");
-        private static readonly GP_UseCasesResponseEvent UseCasesResponse = Asset<GP_UseCasesResponseEvent>("GP_UseCasesResponseEvent");
-        private static readonly GP_ManualsResponseEvent ManualsResponse = Asset<GP_ManualsResponseEvent>("GP_ManualsResponseEvent");
-        private static readonly GP_GridTexturePacker ManualIconPacker = Asset<GP_GridTexturePacker>("GP_ManualIconPacker");
-
-        private static T Asset<T>(string name) where T : ScriptableObject
-        {
-            var asset = ScriptableObject.CreateInstance<T>();
-            asset.name = name;
-            return asset;
-        }
+        private static readonly GP_AdsResponseEvent AdsResponse = SharedAssets.Asset<GP_AdsResponseEvent>("GP_AdsResponseEvent");
+        private static readonly GP_RelatedProductResponseEvent RelatedProductResponse = SharedAssets.Asset<GP_RelatedProductResponseEvent>("GP_RelatedProductResponseEvent");
+        private static readonly GP_UseCasesResponseEvent UseCasesResponse = SharedAssets.Asset<GP_UseCasesResponseEvent>("GP_UseCasesResponseEvent");
+        private static readonly GP_ManualsResponseEvent ManualsResponse = SharedAssets.Asset<GP_ManualsResponseEvent>("GP_ManualsResponseEvent");
+        private static readonly GP_GridTexturePacker ManualIconPacker = SharedAssets.Asset<GP_GridTexturePacker>("GP_ManualIconPacker");
 
         static partial void BuildDiscovery(LauncherParts parts)
         {

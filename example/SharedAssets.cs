@@ -10,7 +10,7 @@ namespace VRWARE.Cloud.Example
         public static readonly GP_UserInformationBroadcaster UserInformation = Asset<GP_UserInformationBroadcaster>("GP_UserInformationBroadcaster");
         public static readonly GP_LicenseVerifyBroadcaster LicenseVerify = Asset<GP_LicenseVerifyBroadcaster>("GP_LicenseVerifyBroadcaster");
 
-        private static T Asset<T>(string name) where T : ScriptableObject
+        public static T Asset<T>(string name) where T : ScriptableObject
         {
             var asset = ScriptableObject.CreateInstance<T>();
             asset.name = name;

@@ -53,14 +53,7 @@ namespace VRWARE.Cloud.Launcher.Tests
         private static bool Shown<T>(string id, string field) where T : GP_AppDataBaseItem => Item<T>(id) is T item && Part(item, field).activeInHierarchy;
         private static void Click(GP_AppDataBaseItem item, string field) => PointerInput.Click(Part(item, field));
 
-        private static string Output(Action action)
-        {
-            var previous = Console.Out;
-            var output = new StringWriter();
-            Console.SetOut(output);
-            try { action(); Harness.Frames(5); } finally { Console.SetOut(previous); }
-            return output.ToString();
-        }
+        private static string Output(Action action) => Harness.Output(() => { action(); Harness.Frames(5); });
 
         private static string Usage() => File.ReadAllText(Path.Combine(GP_Utility.DataPath, "AppUsageTrackingInfo.json"));
 

@@ -37,15 +37,6 @@ namespace VRWARE.Cloud.Launcher.Tests
 
         private static GP_AdsItem Ad(string name) => GameObject.Find(name).GetComponent<GP_AdsItem>();
 
-        // What the console gets while the action runs ([OpenURL] lines, Debug.Log).
-        private static string Output(Action action)
-        {
-            var previous = Console.Out;
-            var output = new StringWriter();
-            Console.SetOut(output);
-            try { action(); } finally { Console.SetOut(previous); }
-            return output.ToString();
-        }
 
         private static void Click(Component c, string child) => Assert.True(PointerInput.Click(c.transform.Find(child).gameObject));
 
@@ -103,7 +94,7 @@ namespace VRWARE.Cloud.Launcher.Tests
             Assert.True(Harness.Shows("교실 패키지"));
             var discovery = Harness.Find<GP_DiscoveryView>();
             Assert.True(Harness.RunUntil(() => (bool)Ad("MainAd").Get("_isLoadAds")));
-            var output = Output(() =>
+            var output = Harness.Output(() =>
             {
                 Click(Items<GP_RelatedProductItem>(discovery, "_createdRelatedProductItems")[2], "ViewButton");
                 Click(Items<GP_UseCasesItem>(discovery, "_createdUseCasesItems")[1], "CaseButton");
@@ -123,7 +114,7 @@ namespace VRWARE.Cloud.Launcher.Tests
             Locale("ko-KR");
             Assert.True(Harness.Shows("저작 도구"));
             Assert.Contains("\"Classroom package\"", Harness.Show());
-            var output = Output(() => Click(Items<GP_RelatedProductItem>(Harness.Find<GP_DiscoveryView>(), "_createdRelatedProductItems")[0], "ViewButton"));
+            var output = Harness.Output(() => Click(Items<GP_RelatedProductItem>(Harness.Find<GP_DiscoveryView>(), "_createdRelatedProductItems")[0], "ViewButton"));
             Assert.Contains("[OpenURL] https://www.vrware.example/en/products/package", output);
         }
 
@@ -132,7 +123,7 @@ namespace VRWARE.Cloud.Launcher.Tests
         {
             using var server = Server(("manuals.json", j => j["data"][0]["url"] = new JObject { ["en-US"] = "file:///C:/Manuals/launcher.pdf" }));
             Launcher(server);
-            var output = Output(() => Click(Items<GP_ManualsItem>(Harness.Find<GP_ManualView>(), "_createdManualsItems")[0], "ButtonUI/OpenButton"));
+            var output = Harness.Output(() => Click(Items<GP_ManualsItem>(Harness.Find<GP_ManualView>(), "_createdManualsItems")[0], "ButtonUI/OpenButton"));
             Assert.DoesNotContain("[OpenURL]", output);
             Assert.Contains("URL이 아님", output);
         }
@@ -207,7 +198,7 @@ namespace VRWARE.Cloud.Launcher.Tests
         public void TheSpecialItemLinksAndTiltsWithThePointerThenEasesBack()
         {
             Launcher();
-            Assert.Contains("[OpenURL] https://www.vrware.example/en/cloud", Output(() => Harness.Command("click LinkButton")));
+            Assert.Contains("[OpenURL] https://www.vrware.example/en/cloud", Harness.Output(() => Harness.Command("click LinkButton")));
             var card = GameObject.Find("SpecialItem").transform.Find("Card");
             PointerInput.Hover(card.gameObject, new Vector2(20, 10));
             var tilt = card.localRotation.eulerAngles;

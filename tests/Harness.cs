@@ -107,12 +107,15 @@ namespace VRWARE.Cloud.Launcher.Tests
         public static T Find<T>() where T : UnityEngine.Object => UnityEngine.Object.FindFirstObjectByType<T>();
 
         // What the example's `show` prints.
-        public static string Show()
+        public static string Show() => Output(() => Commands.Run("show"));
+
+        // What the console gets while the action runs ([OpenURL] lines, Debug.Log).
+        public static string Output(Action action)
         {
             var previous = Console.Out;
             var output = new StringWriter();
             Console.SetOut(output);
-            try { Commands.Run("show"); } finally { Console.SetOut(previous); }
+            try { action(); } finally { Console.SetOut(previous); }
             return output.ToString();
         }
 

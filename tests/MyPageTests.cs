@@ -69,14 +69,6 @@ namespace VRWARE.Cloud.Launcher.Tests
 
         private static Color Colour(ColorEntry entry) => PaletteStore.Instance.ColorPalette.GetActiveValue(entry.ToEntryId()).Value;
 
-        private static string Output(Action action)
-        {
-            var previous = Console.Out;
-            var output = new StringWriter();
-            Console.SetOut(output);
-            try { action(); } finally { Console.SetOut(previous); }
-            return output.ToString();
-        }
 
         [DllImport("libc")] private static extern int dup(int fd);
         [DllImport("libc")] private static extern int dup2(int fd, int fd2);
@@ -113,7 +105,7 @@ namespace VRWARE.Cloud.Launcher.Tests
             Assert.Contains("CreditRow04/Type \"Admin\"", shown);
             Assert.Contains("CreditRow04/Description \"Credit charge by administrator\"", shown);
             Assert.Contains("CreditRow04/Amount \"500\"", shown);
-            Assert.Contains("[OpenURL] https://www.vrware.example/mypage/credit", Output(() => Harness.Command("click ChargeButton")));
+            Assert.Contains("[OpenURL] https://www.vrware.example/mypage/credit", Harness.Output(() => Harness.Command("click ChargeButton")));
         }
 
         [Fact]
@@ -318,7 +310,7 @@ namespace VRWARE.Cloud.Launcher.Tests
             Assert.Contains("Welcome \"Welcome, Test User!\"", shown);
             Assert.Contains("Start \"Test User, where do you start today?\"", shown);
             Assert.Equal(0, Get<CanvasGroup>("MetatreePreview").alpha);
-            Assert.Contains("[OpenURL] https://www.metatree.example", Output(() => Harness.Command("click MetatreeButton")));
+            Assert.Contains("[OpenURL] https://www.metatree.example", Harness.Output(() => Harness.Command("click MetatreeButton")));
             Harness.Command("click Metatree365Button");
             Assert.Equal("vrware365", GP_LicenseController.NextVerifyLicenseType);
             Assert.True(Harness.RunUntil(() => SharedAssets.LicenseVerify.LastLicenseEntity?.LicenseType == "vrware365"));

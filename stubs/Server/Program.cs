@@ -1,6 +1,7 @@
 // Stand-in for the VRWARE web services: one HttpListener program on 127.0.0.1.
 //   /auth/...    = https://auth.service.example/...      (auth API and licence server, see Auth.cs)
-//   /storage/... = <object storage>/Demo/vrware-cloud/... (the files of data/storage/, Range requests answered)
+//   /storage/... = <object storage>/Demo/vrware-cloud/... (the files of data/storage/, Range requests answered;
+//                  installers sent slowly)
 // Options: --port N (0 or absent: a free port), --data DIR (default: the data folder beside Server.csproj),
 //          --app PATH (the built App.exe, served as every installer Apps.json names; default: the App build output).
 // Prints "listening http://127.0.0.1:<port>/" when ready; runs until stdin closes (when it is not /dev/null) or it is killed.
@@ -180,12 +181,14 @@ static class Program
         using (Stream source = apps ? new MemoryStream(_apps) : (Stream)File.OpenRead(file))
         {
             source.Position = start;
-            var buffer = new byte[81920];
+            // installers go out at about 10 KB/s, as a real one takes its time, so a download can be paused
+            var buffer = new byte[installer != null ? 512 : 81920];
             for (long left = end - start + 1; left > 0;)
             {
                 int n = source.Read(buffer, 0, (int)Math.Min(buffer.Length, left));
                 res.OutputStream.Write(buffer, 0, n);
                 left -= n;
+                if (installer != null && left > 0) Thread.Sleep(50);
             }
         }
     }

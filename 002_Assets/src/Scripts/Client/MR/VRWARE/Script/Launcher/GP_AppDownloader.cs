@@ -282,7 +282,6 @@ namespace Allavex.VRWARE.Cloud.Launcher
                         {
                             var progress = new Progress<float>();
                             
-                            progress.ProgressChanged += _onDownloadProgress;
                             progress.ProgressChanged += (object sender, float value) =>
                             {
                                 float totalProgress = alreadyDownloadedProgress + value * (1 - alreadyDownloadedProgress); 

@@ -87,8 +87,8 @@ namespace Allavex.VRWARE.Cloud.Launcher
 				private async void Func_OnAppsResponse(APIResponse<AppData[]> appsResponse)
 				{
 						var newDatas = appsResponse.Data.ToList();
-						Func_PreserveActiveAppStates(newDatas);
 						newDatas = Func_FilterIgnoredApps(newDatas);
+						Func_PreserveActiveAppStates(newDatas);
 
 						_currentAppDatas = newDatas.ToArray();
 						var recentAppDatas = Func_GetFilteredRecentApps(_currentAppDatas);
