@@ -36,8 +36,8 @@ namespace VRWARE.Cloud.Example
                         break;
                     case "slide": Find(arg).GetComponent<Slider>().value = float.Parse(rest, System.Globalization.CultureInfo.InvariantCulture); break;
                     case "key": Keyboard.Press((Key)Enum.Parse(typeof(Key), arg, true)); break;
-                    case "hover": PointerInput.Hover(Find(arg)); break;
-                    case "drag": PointerInput.Drag(Find(arg), new Vector2(float.Parse(rest.Split(' ')[0]), rest.Contains(' ') ? float.Parse(rest.Split(' ')[1]) : 0)); break;
+                    case "hover": PointerInput.Hover(Find(arg), Delta(rest)); break;
+                    case "drag": PointerInput.Drag(Find(arg), Delta(rest)); break;
                     case "wait": return int.Parse(arg);
                     case "quit": Application.Quit(); break;
                     default: Console.WriteLine($"unknown command: {parts[0]}"); break;
@@ -48,6 +48,13 @@ namespace VRWARE.Cloud.Example
                 Console.WriteLine($"{parts[0]}: {ex.Message}");
             }
             return 0;
+        }
+
+        // "dx [dy]" in pixels
+        private static Vector2 Delta(string text)
+        {
+            var d = text.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries).Select(v => float.Parse(v, System.Globalization.CultureInfo.InvariantCulture)).ToArray();
+            return new Vector2(d.Length > 0 ? d[0] : 0, d.Length > 1 ? d[1] : 0);
         }
 
         private static string PathOf(Transform t) => t.parent == null ? t.name : PathOf(t.parent) + "/" + t.name;

@@ -57,7 +57,6 @@ namespace VRWARE.Cloud.Example
         static partial void BuildMyPageAndSide(LauncherParts parts)
         {
             FillPalette();
-            PlayerBuildFiles();
             Resources.Register("Build/GlobalBuildSettings", BuildSettings);
             var canvas = parts.Canvas;
             if (canvas.GetComponent<Canvas>() == null) canvas.AddComponent<Canvas>();

@@ -13,6 +13,7 @@ namespace VRWARE.Cloud.Example
     {
         public static void Register()
         {
+            PlayerBuildFiles(); // what a player build ships beside the exe (Addressables settings)
             SceneBuilders.Register("Initialize", 0, BuildInitialize);
             SceneBuilders.Register("Update", 1, BuildUpdate);
             SceneBuilders.Register("#999_SwitchScene", 2, () => { });
