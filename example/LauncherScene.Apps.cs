@@ -45,7 +45,7 @@ namespace VRWARE.Cloud.Example
             var group = categories.AddComponent<ToggleGroup>();
             AppCategory(categories, group, controller, "AllCategory", "All", null, true);
             foreach (var name in new[] { "Education", "Creation", "Tool" })
-                AppCategory(categories, group, controller, name + "Category", name, AppFilter(name, SearchMode.DirectPath, "category", false, name.ToLowerInvariant()), false);
+                AppCategory(categories, group, controller, name + "Category", name, Filter(name, SearchMode.DirectPath, "category", false, name.ToLowerInvariant()), false);
             var installedList = AppSection(root, "Installed", "Installed apps");
             var cloudList = AppSection(root, "Cloud", "VRWARE Cloud apps");
             var anyDeviceList = AppSection(root, "AnyDevice", "On the web and mobile");
@@ -56,11 +56,11 @@ namespace VRWARE.Cloud.Example
                 infos.Add(Activator.CreateInstance(infoType).Set("parent", (RectTransform)parent.transform).Set("prefab", prefab)
                     .Set("filterSettings", filter).Set("specialItems", new RectTransform[0]));
             List(cloudList, AppCardPrefab<GP_AppDataBigCardItem>("AppDataBigCardItem", packer),
-                AppFilter("CloudApps", SearchMode.DirectPath, "permissions.allowed_groups", false, "cloud"));
+                Filter("CloudApps", SearchMode.DirectPath, "permissions.allowed_groups", false, "cloud"));
             List(installedList, AppShortcutPrefab<GP_AppDataShortcutItem>("AppDataShortcutItem", packer),
-                AppFilter("InstalledApps", SearchMode.Recursive, "LocalAppState", false, ((int)AppState.Latest).ToString(), ((int)AppState.Update).ToString()));
+                Filter("InstalledApps", SearchMode.Recursive, "LocalAppState", false, ((int)AppState.Latest).ToString(), ((int)AppState.Update).ToString()));
             List(anyDeviceList, AppCardPrefab<GP_AppDataCardItem>("AppDataCardItem", packer),
-                AppFilter("AnyDeviceApps", SearchMode.Recursive, "platform", false, "Web", "Android", "iOS"));
+                Filter("AnyDeviceApps", SearchMode.Recursive, "platform", false, "Web", "Android", "iOS"));
             view.Set("_appListInfos", infos)
                 .Set("_installedOrRecentlyUsedAppsParent", (RectTransform)recent.transform)
                 .Set("_installedOrRecentlyUsedAppItemPrefab", AppShortcutPrefab<GP_AppDataSmallShortcutItem>("AppDataSmallShortcutItem", packer))
@@ -68,14 +68,14 @@ namespace VRWARE.Cloud.Example
                 .Set("_vrwareCloudAppListParent", (RectTransform)cloudList.transform);
 
             // The controller and its app modules.
-            controller.Set("_ignoreAppsFilters", new List<GP_JsonFilterSettings> { AppFilter("IgnoreLauncher", SearchMode.DirectPath, "app_id", true, "VRWARECloudLauncher") })
+            controller.Set("_ignoreAppsFilters", new List<GP_JsonFilterSettings> { Filter("IgnoreLauncher", SearchMode.DirectPath, "app_id", true, "VRWARECloudLauncher") })
                 .Set("_view", view).Set("_appsResponseEvent", appsResponse)
                 .Set("_appDownloader", Go("AppDownloader").AddComponent<GP_AppDownloader>().Set("_downloadTaskLimit", 2))
                 .Set("_appInstaller", Go("AppInstaller").AddComponent<GP_AppInstaller>())
                 .Set("_appLauncher", Go("AppLauncher").AddComponent<GP_AppLauncher>())
                 .Set("_appUsageTracker", Go("AppUsageTracker").AddComponent<GP_AppUsageTracker>())
                 .Set("_appInfoObserver", observer)
-                .Set("_installedOrRecentlyUsedAppFilterSetting", AppFilter("InstalledOrRecentlyUsed", SearchMode.Recursive, "LocalAppState", true, ((int)AppState.Install).ToString()))
+                .Set("_installedOrRecentlyUsedAppFilterSetting", Filter("InstalledOrRecentlyUsed", SearchMode.Recursive, "LocalAppState", true, ((int)AppState.Install).ToString()))
                 .Set("_installPopup", AppPopup("app_install_title", "app_install_desc", "app_install_ok", "app_popup_cancel"))
                 .Set("_updatePopup", AppPopup("app_update_title", "app_update_desc", "app_update_ok", "app_popup_cancel"))
                 .Set("_uninstallPopup", AppPopup("app_uninstall_title", "app_uninstall_desc", "app_uninstall_ok", "app_popup_cancel"))
@@ -123,15 +123,6 @@ namespace VRWARE.Cloud.Example
 
             parts.AppView = view;
             parts.AppInfoObserver = observer;
-        }
-
-        private static GP_JsonFilterSettings AppFilter(string name, SearchMode mode, string key, bool exclude, params string[] values)
-        {
-            var item = new JsonFilterItem().Set("_filterName", name).Set("_mode", mode).Set("_key", key).Set("_exclude", exclude)
-                .Set("_allowedValues", new List<string>(values));
-            var filter = ScriptableObject.CreateInstance<GP_JsonFilterSettings>().Set("_filters", new List<JsonFilterItem> { item });
-            filter.name = "GP_" + name + "FilterSettings";
-            return filter;
         }
 
         private static GP_LocalizedStringPopupData AppPopup(string title, string description, string positive, string negative = null) =>

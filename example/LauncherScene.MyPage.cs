@@ -103,8 +103,8 @@ namespace VRWARE.Cloud.Example
             View<GP_DetailAppVersionView>(sideRoot, "VersionView").view.Set("_versionText", Text(versionButton.gameObject, "VersionText"))
                 .Set("_copyDetailVersionTextButton", versionButton).Set("_useCopyDetailVersionText", true).Set("_useAddressablesHash", false)
                 .Set("_catalogLocationsKey", "m_CatalogLocations").Set("_internalIdKey", "m_InternalId")
-                .Set("_localCatalogHashFilter", CatalogFilter("AddressablesMainContentCatalogCacheHash"))
-                .Set("_remoteCatalogHashFilter", CatalogFilter("AddressablesMainContentCatalogRemoteHash"));
+                .Set("_localCatalogHashFilter", Filter("AddressablesMainContentCatalogCacheHash", SearchMode.DirectPath, "m_Keys", false, "AddressablesMainContentCatalogCacheHash"))
+                .Set("_remoteCatalogHashFilter", Filter("AddressablesMainContentCatalogRemoteHash", SearchMode.DirectPath, "m_Keys", false, "AddressablesMainContentCatalogRemoteHash"));
 
             // The build-flavour notice (kept across scenes) and its flavour events.
             var notify = Go("NotifyAppVersionView").AddComponent<GP_NotifyAppVersionView>();
@@ -225,12 +225,6 @@ namespace VRWARE.Cloud.Example
                     Location("AddressablesMainContentCatalogRemoteHash", "https://kr1-api-object-storage.nhncloudservice.com/v1/AUTH_YOUR_ACCOUNT_ID/Demo/vrware-cloud/client/production/static-assets/addressables/StandaloneWindows64/common/catalog_common.hash"),
                     Location("AddressablesMainContentCatalogCacheHash", "{UnityEngine.AddressableAssets.Addressables.RuntimePath}/catalog_common.hash")),
             }.ToString());
-        }
-
-        private static GP_JsonFilterSettings CatalogFilter(string key)
-        {
-            var item = new JsonFilterItem().Set("_filterName", key).Set("_mode", SearchMode.DirectPath).Set("_key", "m_Keys").Set("_allowedValues", new List<string> { key });
-            return Named(ScriptableObject.CreateInstance<GP_JsonFilterSettings>(), "GP_" + key + "Filter").Set("_filters", new List<JsonFilterItem> { item });
         }
 
         private static UnityEvent Event(UnityAction action)

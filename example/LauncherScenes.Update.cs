@@ -1,5 +1,4 @@
 // The build scene Update (buildIndex 1): the launcher's self-update with its download and install popups.
-using System.Collections.Generic;
 using Allavex.Framework.Core.DataFiltering;
 using Allavex.VRWARE.Cloud.Launcher;
 using UnityEngine;
@@ -11,16 +10,7 @@ namespace VRWARE.Cloud.Example
     internal static partial class LauncherScenes
     {
         // The GP_JsonFilterSettings asset that picks the launcher's own Apps.json entry.
-        private static readonly GP_JsonFilterSettings LauncherFilter = LauncherFilterAsset();
-
-        private static GP_JsonFilterSettings LauncherFilterAsset()
-        {
-            var filter = ScriptableObject.CreateInstance<GP_JsonFilterSettings>();
-            filter.name = "GP_LauncherFilterSettings";
-            var item = new JsonFilterItem().Set("_filterName", "Launcher").Set("_mode", SearchMode.DirectPath).Set("_key", "app_id")
-                .Set("_allowedValues", new List<string> { "VRWARECloudLauncher" });
-            return filter.Set("_filters", new List<JsonFilterItem> { item });
-        }
+        private static readonly GP_JsonFilterSettings LauncherFilter = Filter("Launcher", SearchMode.DirectPath, "app_id", false, "VRWARECloudLauncher");
 
         private static void BuildUpdate()
         {

@@ -1,6 +1,8 @@
 // What a scene file holds, written as code: objects, their components and serialized values.
 using System;
+using System.Collections.Generic;
 using System.Reflection;
+using Allavex.Framework.Core.DataFiltering;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Localization;
@@ -45,6 +47,16 @@ namespace VRWARE.Cloud.Example
             var button = Add<Button>(parent, name);
             if (label != null) Text(button.gameObject, "Label", label);
             return button;
+        }
+
+        // A GP_JsonFilterSettings asset with one rule.
+        public static GP_JsonFilterSettings Filter(string name, SearchMode mode, string key, bool exclude, params string[] values)
+        {
+            var item = new JsonFilterItem().Set("_filterName", name).Set("_mode", mode).Set("_key", key).Set("_exclude", exclude)
+                .Set("_allowedValues", new List<string>(values));
+            var filter = ScriptableObject.CreateInstance<GP_JsonFilterSettings>().Set("_filters", new List<JsonFilterItem> { item });
+            filter.name = "GP_" + name + "FilterSettings";
+            return filter;
         }
 
         public static LocalizedString Loc(string entry) => new LocalizedString("Launcher", entry);
