@@ -134,9 +134,10 @@ namespace VRWARE.Cloud.Launcher.Tests
                 Assert.Equal(1f, ((Slider)Harness.Find<GP_UpdateView>().Get("_updateFileDownloadProgressBar")).value);
                 Harness.Command("click ConfirmButton");
                 Assert.True(PlayerLoopHost.QuitRequested);
-                Assert.True(Harness.RunUntil(() => Registry.CurrentUser.OpenSubKey(UninstallKey) != null));
-                using var key = Registry.CurrentUser.OpenSubKey(UninstallKey);
-                Assert.Equal(Path.Combine(dir, "VRWARECloudLauncher"), key.GetValue("InstallLocation"));
+                // The installer runs on: read the key again (closing it drops Mono's cached copy) until its values are written.
+                object location = null;
+                Harness.RunUntil(() => { using var key = Registry.CurrentUser.OpenSubKey(UninstallKey); return (location = key?.GetValue("InstallLocation")) != null; });
+                Assert.Equal(Path.Combine(dir, "VRWARECloudLauncher"), location);
             }
             finally
             {

@@ -82,6 +82,7 @@ namespace UnityEngine.Networking
         readonly Dictionary<string, string> _headers = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
         UnityWebRequestAsyncOperation _op;
         HttpWebRequest _http;
+        readonly object _writeLock = new object();
         volatile bool _finished, _aborted, _timedOut, _isDone;
         long _received, _expected = -1, _responseCode;
         Result _result = Result.InProgress;
@@ -133,7 +134,7 @@ namespace UnityEngine.Networking
         public void Abort()
         {
             if (_op == null || _finished) return;
-            _aborted = true;
+            lock (_writeLock) _aborted = true; // no byte reaches the handler after Abort returns
             try { _http?.Abort(); } catch { }
         }
 
@@ -243,8 +244,11 @@ namespace UnityEngine.Networking
             int n;
             while ((n = stream.Read(buffer, 0, buffer.Length)) > 0)
             {
-                if (_aborted || _timedOut) throw new WebException("aborted", WebExceptionStatus.RequestCanceled);
-                handler?.OnReceive(buffer, n);
+                lock (_writeLock)
+                {
+                    if (_aborted || _timedOut) throw new WebException("aborted", WebExceptionStatus.RequestCanceled);
+                    handler?.OnReceive(buffer, n);
+                }
                 Interlocked.Add(ref _received, n);
             }
         }
