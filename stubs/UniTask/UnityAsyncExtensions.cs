@@ -90,17 +90,17 @@ namespace Cysharp.Threading.Tasks
                 if (request.result == UnityWebRequest.Result.Success) source.TrySetResult(request);
                 else source.TrySetException(new UnityWebRequestException(request));
             };
-            if (!source.Task.IsCompleted && (progress != null || cancellationToken.CanBeCanceled))
+            if (cancellationToken.CanBeCanceled)
+            {
+                // as UniTask does: the request is aborted at once, on the thread that cancels
+                var registration = cancellationToken.Register(() => { request.Abort(); source.TrySetCanceled(cancellationToken); });
+                source.Task.ContinueWith(_ => registration.Dispose(), TaskContinuationOptions.ExecuteSynchronously);
+            }
+            if (!source.Task.IsCompleted && progress != null)
                 PlayerLoopRunner.Add(() =>
                 {
                     if (source.Task.IsCompleted) return true;
-                    if (cancellationToken.IsCancellationRequested)
-                    {
-                        request.Abort();
-                        source.TrySetCanceled(cancellationToken);
-                        return true;
-                    }
-                    progress?.Report(asyncOperation.progress);
+                    progress.Report(asyncOperation.progress);
                     return false;
                 });
             return new UniTask<UnityWebRequest>(source.Task);
