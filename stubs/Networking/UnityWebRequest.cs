@@ -211,6 +211,7 @@ namespace UnityEngine.Networking
             http.Timeout = http.ReadWriteTimeout = Timeout.Infinite; // the overall timeout is ours
             http.ServicePoint.Expect100Continue = useHttpContinue;
             http.AllowAutoRedirect = true;
+            http.KeepAlive = false; // a fresh connection each request: Mono's pooled keep-alive connections can stall a later request
             foreach (var h in _headers) SetHeader(http, h.Key, h.Value);
             _http = http;
             if (_aborted) throw new WebException("aborted", WebExceptionStatus.RequestCanceled);
