@@ -1,7 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Runtime.InteropServices;
+using System.Diagnostics;
 using Allavex.Framework.Core;
 using Allavex.Framework.Core.Network;
 using Allavex.Framework.Core.Network.Data;
@@ -16,6 +16,7 @@ using UnityEngine;
 using UnityEngine.AddressableAssets;
 using UnityEngine.EventSystems;
 using UnityEngine.Localization.Settings;
+using UnityEngine.Networking;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using uPalette.Generated;
@@ -69,22 +70,6 @@ namespace VRWARE.Cloud.Launcher.Tests
 
         private static Color Colour(ColorEntry entry) => PaletteStore.Instance.ColorPalette.GetActiveValue(entry.ToEntryId()).Value;
 
-
-        [DllImport("libc")] private static extern int dup(int fd);
-        [DllImport("libc")] private static extern int dup2(int fd, int fd2);
-
-        // What the native stdout gets (the user32 stand-in prints there) while the action runs.
-        private static string NativeOutput(Action action)
-        {
-            string file = Path.GetTempFileName();
-            using (var stream = new FileStream(file, FileMode.Create))
-            {
-                int saved = dup(1);
-                dup2((int)stream.SafeFileHandle.DangerousGetHandle(), 1);
-                try { action(); } finally { dup2(saved, 1); }
-            }
-            return File.ReadAllText(file);
-        }
 
         private static StandInServer Server(Action<JObject> change)
         {
@@ -179,13 +164,18 @@ namespace VRWARE.Cloud.Launcher.Tests
         [Fact]
         public void WindowTitleAndIconAreSetAtStartAndTheTitleAgainWithTheLocale()
         {
-            var output = NativeOutput(() =>
-            {
-                Launcher();
-                Harness.Command("toggle KoreanToggle");
-                Harness.Frames(3);
-            });
-            LocalizationSettings.SelectedLocale = LocalizationSettings.AvailableLocales.GetLocale("en-US");
+            // The user32 stand-in prints to the native output: read it from the example started as the program is.
+            Harness.Server.Use();
+            var start = new ProcessStartInfo(Path.Combine(Harness.Root, "example/bin/Debug/net48/VRWARE.Cloud.Example.exe"))
+                { UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true };
+            start.EnvironmentVariables["VRWARE_URL_MAP"] = UnityWebRequest.UrlMap;
+            start.EnvironmentVariables["VRWARE_DATA_DIR"] = Path.Combine(Path.GetTempPath(), "vrware-title-" + Guid.NewGuid().ToString("N"));
+            using var example = Process.Start(start);
+            example.StandardInput.Write("wait 5000\nclick AllGroupLoginButton\nwait 8000\ntoggle KoreanToggle\nwait 1000\n");
+            example.StandardInput.Close();
+            string output = example.StandardOutput.ReadToEnd();
+            example.WaitForExit();
+            Assert.Contains("[user32] minimum size 1106x732", output);
             Assert.Contains("[user32] SetIcon 256x256", output);
             // The production flavour has no " (Closed)" or " (Internal)" suffix, in either language.
             Assert.Equal(2, output.Split('\n').Count(l => l == "[user32] SetWindowText \"VRWARE Cloud\""));
