@@ -182,20 +182,26 @@ namespace VRWARE.Cloud.Launcher.Tests
         }
 
         [Fact]
-        public void OneDropdownChoiceOpensOnceAfterSeveralStateUpdates()
+        public void OneDropdownChoiceOrDetailsClickOpensOnceAfterSeveralStateUpdates()
         {
             Launcher();
-            for (int i = 0; i < 3; i++) Harness.Find<GP_AppView>().Func_UpdateAppItemState("DemoMobile");
+            for (int i = 0; i < 3; i++) foreach (var id in new[] { "DemoMobile", "DemoStudio" }) Harness.Find<GP_AppView>().Func_UpdateAppItemState(id);
             var dropdown = (TMP_Dropdown)Item<GP_AppDataBigCardItem>("DemoMobile").Get("_detailPlatformDropdown");
             string output = Output(() => dropdown.value = dropdown.options.FindIndex(o => o.text == "iOS"));
             Assert.Single(output.Split('\n').Where(line => line.Contains("apps.apple.example")));
+            output = Output(() => Click(Item<GP_AppDataBigCardItem>("DemoStudio"), "_detailLinkButton"));
+            Assert.Single(output.Split('\n').Where(line => line.Contains("vrware.example/apps/demo-studio")));
         }
 
         [Fact]
         public void AppWithAnUnreachableIconStillShows()
         {
             using var server = Server(apps => apps["data"][3]["icon_url"] = "https://storage.example/v1/AUTH_PLACEHOLDER/Demo/vrware-cloud/client/production/images/missing.png");
-            Launcher(server);
+            // The card shows its icon image again once the icon request has ended (no thumbnail): the request's callback has run by then.
+            bool iconRequestEnded = false;
+            string output = Output(() => { Launcher(server); iconRequestEnded = Harness.RunUntil(() => Shown<GP_AppDataBigCardItem>("DemoWeb", "_appIconImage")); });
+            Assert.True(iconRequestEnded);
+            Assert.DoesNotMatch(@"\[Exception\].*(\n  at .*)*\n  at [^\n]*GP_AppData", output);
             Assert.True(Harness.RunUntil(() => Shown<GP_AppDataBigCardItem>("DemoWeb", "_openWebButton")));
             Assert.Equal("Demo Web", ((TMP_Text)Item<GP_AppDataBigCardItem>("DemoWeb").Get("_appNameText")).text);
         }

@@ -102,7 +102,7 @@ namespace Allavex.VRWARE.Cloud.Launcher
         {
             await GpmCacheStorage.RequestTexture(_manualsData.IconUrl, autoCachingOn: false, onTextureLoad: async (cachedTexture) =>
             {
-                if (cachedTexture.requested)
+                if (cachedTexture == null || cachedTexture.requested)
                 {
                     await UniTask.CompletedTask;
 

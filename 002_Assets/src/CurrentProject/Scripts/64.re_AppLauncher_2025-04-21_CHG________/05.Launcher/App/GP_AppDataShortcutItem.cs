@@ -101,7 +101,7 @@ namespace Allavex.VRWARE.Cloud.Launcher
             await GpmCacheStorage.RequestTexture(_appData.IconUrl, false,
                     (async cachedTexture =>
                     {
-                        if (cachedTexture.requested)
+                        if (cachedTexture == null || cachedTexture.requested)
                         {
                             await UniTask.CompletedTask;
 

@@ -236,7 +236,7 @@ namespace Allavex.VRWARE.Cloud.Launcher
 
             await GpmCacheStorage.RequestTexture(_appData.IconUrl, false, async (cachedTexture) =>
             {
-                if (cachedTexture.requested)
+                if (cachedTexture == null || cachedTexture.requested)
                 {
                     await UniTask.CompletedTask;
                     if (cachedTexture == null)
@@ -345,7 +345,7 @@ namespace Allavex.VRWARE.Cloud.Launcher
                 if (string.IsNullOrEmpty(_appData.AppDetailPage) == false)
                 {
                     _detailLinkButton.gameObject.SetActive(true);
-                    _onAppDetailsEvent += () => { Application.OpenURL(_appData.AppDetailPage); };
+                    _onAppDetailsEvent = () => { Application.OpenURL(_appData.AppDetailPage); };
                 }
                 else
                 {
