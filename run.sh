@@ -11,7 +11,7 @@ export VRWARE_INSTALL_DIR="${VRWARE_INSTALL_DIR:-$VRWARE_DATA_DIR/Programs}"
 
 build() {
   gcc -shared -fPIC -o stubs/user32/libuser32.so stubs/user32/user32.c
-  for project in stubs/App/App.csproj stubs/Server/Server.csproj example/Example.csproj "$@"; do
+  for project in stubs/App/App.csproj stubs/PowerShell/PowerShell.csproj stubs/Server/Server.csproj example/Example.csproj "$@"; do
     dotnet build -nologo -clp:ErrorsOnly "$project"
   done
 }
