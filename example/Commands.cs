@@ -1,5 +1,5 @@
 // The typed commands of the host example (one a line): show, click, type, toggle, select, slide,
-// key, hover, drag, wait <ms>, quit. An object is named by its name or the end of its path.
+// key, dpi, hover, drag, wait <ms>, quit. An object is named by its name or the end of its path.
 using System;
 using System.Linq;
 using System.Text;
@@ -36,6 +36,7 @@ namespace VRWARE.Cloud.Example
                         break;
                     case "slide": Find(arg).GetComponent<Slider>().value = float.Parse(rest, System.Globalization.CultureInfo.InvariantCulture); break;
                     case "key": Keyboard.Press((Key)Enum.Parse(typeof(Key), arg, true)); break;
+                    case "dpi": Screen.dpi = float.Parse(arg, System.Globalization.CultureInfo.InvariantCulture); break;   // as a move to another monitor
                     case "hover": PointerInput.Hover(Find(arg), Delta(rest)); break;
                     case "drag": PointerInput.Drag(Find(arg), Delta(rest)); break;
                     case "wait": return int.Parse(arg);
@@ -81,7 +82,9 @@ namespace VRWARE.Cloud.Example
             return PointerInput.CanReach(go);
         }
 
-        // Prints the active objects with their texts, values and whether they can be clicked.
+        private static string Hex(Color32 c) => $"#{c.r:X2}{c.g:X2}{c.b:X2}";
+
+        // Prints the active objects with their texts, values, scale, palette colours and rotation, and whether they can be clicked.
         private static void Show()
         {
             var output = new StringBuilder();
@@ -98,6 +101,13 @@ namespace VRWARE.Cloud.Example
                 if (input != null) line.Append($" [input \"{input.text}\"]");
                 var dropdown = go.GetComponent<TMP_Dropdown>();
                 if (dropdown != null) line.Append($" [select {dropdown.value}: {string.Join(", ", dropdown.options.Select(o => o.text))}]");
+                var canvas = go.GetComponent<Canvas>();
+                if (canvas != null) line.Append($" [scale {canvas.scaleFactor:0.###}]");
+                if (go.GetComponents<Component>().Any(c => c.GetType().Namespace?.Contains("uPalette") == true))   // a palette component sets its colour
+                    line.Append(text != null ? $" [underlay {Hex(text.fontSharedMaterial.GetColor("_UnderlayColor"))}]" : $" [colour {Hex(go.GetComponent<Graphic>().color)}]");
+                var e = go.transform.localEulerAngles;
+                var angles = new[] { e.x, e.y, e.z }.Select(a => Math.Round(a > 180 ? a - 360 : a, 1)).ToArray();
+                if (angles.Any(a => a != 0)) line.Append($" [rotation {string.Join(" ", angles)}]");
                 if (Clickable(go)) line.Append(" [click]");
                 if (line.Length > 0) output.AppendLine(PathOf(go.transform) + line);
             }

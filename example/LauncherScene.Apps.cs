@@ -190,6 +190,7 @@ namespace VRWARE.Cloud.Example
             {
                 item = AppItemBase<T>(root, packer, "Card");
                 var dropdown = Add<TMP_Dropdown>(root, "PlatformDropdown");
+                dropdown.Set("m_Placeholder", Add<Image>(dropdown.gameObject, "Placeholder"));
                 foreach (var platform in new[] { "Windows", "Web", "Android", "iOS", "macOS" }) dropdown.options.Add(new TMP_Dropdown.OptionData(platform));
                 var progress = Go("Progress", root);
                 item.Set("_detailPlatformDropdown", dropdown)

@@ -25,7 +25,8 @@ namespace VRWARE.Cloud.Example
                 .Set("_licenseVerifyBroadcaster", SharedAssets.LicenseVerify)
                 .Set("_failedLicenseVerifyPopup", popup);
 
-            // Each service's validator shows the launcher's views when the verified licence is of its type.
+            // Each service's validator shows the launcher's views when the verified licence is of its type, and
+            // removes its own my page (views and controllers) when it is of another type.
             foreach (var type in new[] { "cloud", "vrware365" })
             {
                 var matched = new UnityEvent();
@@ -38,7 +39,7 @@ namespace VRWARE.Cloud.Example
                     .Set("_licenseVerifyBroadcaster", SharedAssets.LicenseVerify)
                     .Set("_licenseType", type)
                     .Set("_onLicenseMatched", matched)
-                    .Set("_onLicenseMismatched", new UnityEvent())
+                    .Set("_onLicenseMismatched", Event(() => Object.Destroy(parts.MyPages[type])))
                     .Set("_onLicenseAllScope", new UnityEvent())
                     .Set("_onLicenseSingleScope", new UnityEvent())
                     .Set("_onLicenseUnknownScope", unknownScope);

@@ -117,45 +117,14 @@ namespace VRWARE.Cloud.Example
             notify.gameObject.AddComponent<GP_AppVersionUnityEvent>().Set("_internalEvent", Event(() => internalUI.SetActive(true)))
                 .Set("_closedEvent", Event(() => closedUI.SetActive(true)));
 
-            // My page: credit and licence, one controller pair per licence type of the launcher.
+            // My page: credit and licence, a page for each licence type of the launcher.
             var myPage = Go("MyPage", canvas);
             var heading = Text(myPage, "MyPageTitle", "My page");
             var underlay = heading.gameObject.AddComponent<ColorSynchronizeEvent>();
             underlay.EntryId.Value = ColorEntry.Primary_Reversal.ToEntryId();
             heading.gameObject.AddComponent<GP_TMPUnderlayColorSync>().Set("tmpText", heading).Set("colorSynchronizeEvent", underlay);
-            var (credit, creditRoot) = View<GP_MyPageCreditView>(myPage, "MyPageCreditView");
-            var creditRows = Rows(creditRoot, "CreditRow", 20);
-            credit.Set("_nicknameCurrentCreditText", Text(creditRoot, "NicknameCredit")).Set("_useablePointText", Text(creditRoot, "UseablePoint"))
-                .Set("_creditChargeButton", Button(creditRoot, "ChargeButton", "Charge credits")).Set("_nicknameCurrentCreditLocale", Loc("mypage_credit_nickname"))
-                .Set("_creditChargeUrl", "https://www.vrware.example/mypage/credit")
-                .Set("_regDateSectionTexts", Column(creditRows, "Date")).Set("_typeSectionTexts", Column(creditRows, "Type"))
-                .Set("_descSectionTexts", Column(creditRows, "Description")).Set("_amountSectionTexts", Column(creditRows, "Amount"))
-                .Set("_balanceSectionTexts", Column(creditRows, "Balance"))
-                .Set("_errorCreditObjects", new[] { ErrorNotice(creditRoot, "CreditError", "Could not load the credit history.") });
-            var (license, licenseRoot) = View<GP_MyPageLicenseView>(myPage, "MyPageLicenseView");
-            var licenseRows = Rows(licenseRoot, "LicenseRow", 5);
-            var converts = new[] { ("cloud", "VRWARE Cloud"), ("vrware365", "VRWARE 365") }
-                .Select(c => new GP_MyPageLicenseView.LicenseTypeConvert { Target = c.Item1, Converted = c.Item2 }).ToArray();
-            license.Set("_licenseTypeText", Text(licenseRoot, "LicenseType")).Set("_licenseGradeText", Text(licenseRoot, "LicenseGrade"))
-                .Set("_licensePeriodText", Text(licenseRoot, "LicensePeriod")).Set("_licenseStartDate", Text(licenseRoot, "StartDate"))
-                .Set("_licenseEndDate", Text(licenseRoot, "EndDate")).Set("_licenseRemainingDayText", Text(licenseRoot, "RemainingDays"))
-                .Set("_licenseExpiringSoonText", Text(licenseRoot, "ExpiringSoon")).Set("_licenseExpandButton", Button(licenseRoot, "ExtendButton", "Extend licence"))
-                .Set("_licenseTypeConverts", converts).Set("_licenseGradeLocale", Loc("mypage_license_grade"))
-                .Set("_licenseStartDateLocale", Loc("mypage_license_start")).Set("_licenseEndDateLocale", Loc("mypage_license_end"))
-                .Set("_licenseExpiringSoonLocale", Loc("mypage_license_expiring_soon")).Set("_licensePeriodLocale", Loc("mypage_license_period"))
-                .Set("_licensePeriodYearLocale", Loc("mypage_license_period_year")).Set("_licensePeriodMonthLocale", Loc("mypage_license_period_month"))
-                .Set("_licensePeriodDayLocale", Loc("mypage_license_period_day"))
-                .Set("_codeSectionTexts", Column(licenseRows, "Code")).Set("_gradeSectionTexts", Column(licenseRows, "Grade"))
-                .Set("_startDateSectionTexts", Column(licenseRows, "Start")).Set("_endDateSectionTexts", Column(licenseRows, "End"))
-                .Set("_usageSectionTexts", Column(licenseRows, "Usage")).Set("_startDateFormat", "yyyy.MM.dd").Set("_endDateFormat", "yyyy.MM.dd")
-                .Set("_errorLicenseObject", new[] { ErrorNotice(licenseRoot, "LicenseError", "Could not load the licence information.") });
             foreach (var type in new[] { "cloud", "vrware365" })
-            {
-                Go("MyPageCreditController").AddComponent<GP_MyPageCreditController>().Set("_view", credit).Set("_licenseType", type)
-                    .Set("_userInformationBroadcaster", SharedAssets.UserInformation).Set("_licenseVerifyBroadcaster", SharedAssets.LicenseVerify).Set("_observeRefreshKey", Key.F5);
-                Go("MyPageLicenseController").AddComponent<GP_MyPageLicenseController>().Set("_view", license).Set("_licenseType", type)
-                    .Set("_userInformationBroadcaster", SharedAssets.UserInformation).Set("_licenseVerifyBroadcaster", SharedAssets.LicenseVerify).Set("_observeRefreshKey", Key.F5);
-            }
+                parts.MyPages[type] = MyPage(myPage, type);
 
             // The Metatree home panel.
             var (metatree, metatreeRoot) = View<GP_TempMetatreeView>(canvas, "MetatreeView");
@@ -174,6 +143,43 @@ namespace VRWARE.Cloud.Example
             parts.TopView = top;
             parts.SideView = side;
             parts.MetatreeView = metatree;
+        }
+
+        // One licence type's page: the credit and licence views, each with its controller.
+        private static GameObject MyPage(GameObject myPage, string type)
+        {
+            var page = Go(type + "MyPage", myPage);
+            var (credit, creditRoot) = View<GP_MyPageCreditView>(page, "MyPageCreditView");
+            var creditRows = Rows(creditRoot, "CreditRow", 20);
+            credit.Set("_nicknameCurrentCreditText", Text(creditRoot, "NicknameCredit")).Set("_useablePointText", Text(creditRoot, "UseablePoint"))
+                .Set("_creditChargeButton", Button(creditRoot, "ChargeButton", "Charge credits")).Set("_nicknameCurrentCreditLocale", Loc("mypage_credit_nickname"))
+                .Set("_creditChargeUrl", "https://www.vrware.example/mypage/credit")
+                .Set("_regDateSectionTexts", Column(creditRows, "Date")).Set("_typeSectionTexts", Column(creditRows, "Type"))
+                .Set("_descSectionTexts", Column(creditRows, "Description")).Set("_amountSectionTexts", Column(creditRows, "Amount"))
+                .Set("_balanceSectionTexts", Column(creditRows, "Balance"))
+                .Set("_errorCreditObjects", new[] { ErrorNotice(creditRoot, "CreditError", "Could not load the credit history.") });
+            var (license, licenseRoot) = View<GP_MyPageLicenseView>(page, "MyPageLicenseView");
+            var licenseRows = Rows(licenseRoot, "LicenseRow", 5);
+            var converts = new[] { ("cloud", "VRWARE Cloud"), ("vrware365", "VRWARE 365") }
+                .Select(c => new GP_MyPageLicenseView.LicenseTypeConvert { Target = c.Item1, Converted = c.Item2 }).ToArray();
+            license.Set("_licenseTypeText", Text(licenseRoot, "LicenseType")).Set("_licenseGradeText", Text(licenseRoot, "LicenseGrade"))
+                .Set("_licensePeriodText", Text(licenseRoot, "LicensePeriod")).Set("_licenseStartDate", Text(licenseRoot, "StartDate"))
+                .Set("_licenseEndDate", Text(licenseRoot, "EndDate")).Set("_licenseRemainingDayText", Text(licenseRoot, "RemainingDays"))
+                .Set("_licenseExpiringSoonText", Text(licenseRoot, "ExpiringSoon")).Set("_licenseExpandButton", Button(licenseRoot, "ExtendButton", "Extend licence"))
+                .Set("_licenseTypeConverts", converts).Set("_licenseGradeLocale", Loc("mypage_license_grade"))
+                .Set("_licenseStartDateLocale", Loc("mypage_license_start")).Set("_licenseEndDateLocale", Loc("mypage_license_end"))
+                .Set("_licenseExpiringSoonLocale", Loc("mypage_license_expiring_soon")).Set("_licensePeriodLocale", Loc("mypage_license_period"))
+                .Set("_licensePeriodYearLocale", Loc("mypage_license_period_year")).Set("_licensePeriodMonthLocale", Loc("mypage_license_period_month"))
+                .Set("_licensePeriodDayLocale", Loc("mypage_license_period_day"))
+                .Set("_codeSectionTexts", Column(licenseRows, "Code")).Set("_gradeSectionTexts", Column(licenseRows, "Grade"))
+                .Set("_startDateSectionTexts", Column(licenseRows, "Start")).Set("_endDateSectionTexts", Column(licenseRows, "End"))
+                .Set("_usageSectionTexts", Column(licenseRows, "Usage")).Set("_startDateFormat", "yyyy.MM.dd").Set("_endDateFormat", "yyyy.MM.dd")
+                .Set("_errorLicenseObject", new[] { ErrorNotice(licenseRoot, "LicenseError", "Could not load the licence information.") });
+            Go("MyPageCreditController", page).AddComponent<GP_MyPageCreditController>().Set("_view", credit).Set("_licenseType", type)
+                .Set("_userInformationBroadcaster", SharedAssets.UserInformation).Set("_licenseVerifyBroadcaster", SharedAssets.LicenseVerify).Set("_observeRefreshKey", Key.F5);
+            Go("MyPageLicenseController", page).AddComponent<GP_MyPageLicenseController>().Set("_view", license).Set("_licenseType", type)
+                .Set("_userInformationBroadcaster", SharedAssets.UserInformation).Set("_licenseVerifyBroadcaster", SharedAssets.LicenseVerify).Set("_observeRefreshKey", Key.F5);
+            return page;
         }
 
         private static T Named<T>(T asset, string name) where T : UnityEngine.Object

@@ -1,5 +1,6 @@
 // The Addressables scene "launcher": each part of it is built by its own file (LauncherScene.*.cs);
 // the assets shared across scenes (broadcasters) live in SharedAssets.
+using System.Collections.Generic;
 using Allavex.Framework.Core.UI;
 using Allavex.VRWARE.Cloud.Launcher;
 using UnityEngine;
@@ -13,6 +14,7 @@ namespace VRWARE.Cloud.Example
         public GameObject Canvas;
         public GP_View TopView, SideView, AppView, MetatreeView;   // shown by the licence validators' events
         public GP_AppInfoObserver AppInfoObserver;
+        public readonly Dictionary<string, GameObject> MyPages = new Dictionary<string, GameObject>();   // each licence type's, removed by its validator on another type
     }
 
     internal static partial class LauncherScenes

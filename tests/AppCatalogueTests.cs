@@ -187,8 +187,8 @@ namespace VRWARE.Cloud.Launcher.Tests
             Launcher();
             for (int i = 0; i < 3; i++) foreach (var id in new[] { "DemoMobile", "DemoStudio" }) Harness.Find<GP_AppView>().Func_UpdateAppItemState(id);
             var dropdown = (TMP_Dropdown)Item<GP_AppDataBigCardItem>("DemoMobile").Get("_detailPlatformDropdown");
-            string output = Output(() => dropdown.value = dropdown.options.FindIndex(o => o.text == "iOS"));
-            Assert.Single(output.Split('\n').Where(line => line.Contains("apps.apple.example")));
+            string output = Output(() => dropdown.value = dropdown.options.FindIndex(o => o.text == "Android"));   // the first entry
+            Assert.Single(output.Split('\n').Where(line => line.Contains("play.google.example")));
             output = Output(() => Click(Item<GP_AppDataBigCardItem>("DemoStudio"), "_detailLinkButton"));
             Assert.Single(output.Split('\n').Where(line => line.Contains("vrware.example/apps/demo-studio")));
         }

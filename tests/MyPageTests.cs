@@ -90,7 +90,7 @@ namespace VRWARE.Cloud.Launcher.Tests
             Assert.Contains("CreditRow04/Type \"Admin\"", shown);
             Assert.Contains("CreditRow04/Description \"Credit charge by administrator\"", shown);
             Assert.Contains("CreditRow04/Amount \"500\"", shown);
-            Assert.Contains("[OpenURL] https://www.vrware.example/mypage/credit", Harness.Output(() => Harness.Command("click ChargeButton")));
+            Assert.Single(Harness.Output(() => Harness.Command("click ChargeButton")).Split('\n'), "[OpenURL] https://www.vrware.example/mypage/credit");
         }
 
         [Fact]

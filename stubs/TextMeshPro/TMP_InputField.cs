@@ -96,13 +96,14 @@ namespace TMPro
 
         [SerializeField] private List<OptionData> m_Options = new List<OptionData>();
         [SerializeField] private int m_Value;
+        [SerializeField] private Graphic m_Placeholder;   // with one, -1 means "nothing chosen"
         [SerializeField] private DropdownEvent m_OnValueChanged = new DropdownEvent();
 
         public List<OptionData> options { get => m_Options; set => m_Options = value; }
         public DropdownEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
         public bool IsExpanded { get; private set; }
 
-        // -1 means "nothing chosen" (the launcher's dropdowns show a placeholder then); choosing closes the list.
+        // -1 means "nothing chosen" (a dropdown with a placeholder shows it then); choosing closes the list.
         public int value
         {
             get => m_Value;
@@ -110,12 +111,12 @@ namespace TMPro
             {
                 IsExpanded = false;
                 if (value == m_Value || m_Options.Count == 0) return;
-                m_Value = Mathf.Clamp(value, -1, m_Options.Count - 1);
+                m_Value = Mathf.Clamp(value, m_Placeholder ? -1 : 0, m_Options.Count - 1);
                 m_OnValueChanged.Invoke(m_Value);
             }
         }
 
-        public void ClearOptions() { m_Options.Clear(); m_Value = 0; }
+        public void ClearOptions() { m_Options.Clear(); m_Value = m_Placeholder ? -1 : 0; }
         public void AddOptions(List<OptionData> options) => m_Options.AddRange(options);
 
         // Opens the option list (the host then picks one by setting value).

@@ -133,7 +133,13 @@ namespace UnityEngine
 
     public static class GUIUtility
     {
-        public static string systemCopyBuffer { get; set; } = "";
+        private static string s_copyBuffer = "";
+        // The clipboard; what is copied is printed, as OpenURL prints its URL.
+        public static string systemCopyBuffer
+        {
+            get => s_copyBuffer;
+            set { s_copyBuffer = value; Console.WriteLine("[clipboard] " + value); }
+        }
     }
 
     public static class Caching
