@@ -100,7 +100,6 @@ namespace UnityEngine.AddressableAssets
             if (!IsSceneKey(key)) return new AsyncOperationHandle<SceneInstance>(Unknown(key, typeof(SceneInstance)));
             var op = new ResourceOperation();
             var load = SceneManager.LoadSceneAsync((string)key, loadMode);
-            load.priority = priority;
             load.allowSceneActivation = activateOnLoad;
             if (activateOnLoad) load.completed += _ => op.Succeed(new SceneInstance(load));
             else PlayerLoopHost.Post(() => op.Succeed(new SceneInstance(load)));

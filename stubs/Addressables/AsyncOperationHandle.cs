@@ -24,7 +24,6 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
         readonly TaskCompletionSource<object> _done = new TaskCompletionSource<object>();
         public AsyncOperationStatus Status;
         public object Result;
-        public Exception Error;
         public bool Released;
         public DownloadStatus Download;
 
@@ -41,7 +40,6 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
 
         public void Fail(Exception error)
         {
-            Error = error;
             Status = AsyncOperationStatus.Failed;
             Download.IsDone = true;
             Debug.LogException(error);
@@ -66,8 +64,6 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
 
         public AsyncOperationStatus Status => Operation.Valid().Status;
         public bool IsDone => Operation.Valid().IsDone;
-        public object Result => Operation.Valid().Result;
-        public Exception OperationException => Operation.Valid().Error;
         public DownloadStatus GetDownloadStatus() => Operation.Valid().Download;
         // Like Addressables' Task: ends with the result, or with null when the operation failed.
         public Task<object> Task
@@ -81,14 +77,7 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
         internal readonly ResourceOperation Operation;
         internal AsyncOperationHandle(ResourceOperation operation) { Operation = operation; }
 
-        public AsyncOperationStatus Status => Operation.Valid().Status;
-        public bool IsDone => Operation.Valid().IsDone;
         public TObject Result => Operation.Valid().Result is TObject r ? r : default;
-        public Exception OperationException => Operation.Valid().Error;
-        public Task<TObject> Task
-        {
-            get { var op = Operation.Valid(); return op.Completion.ContinueWith(_ => op.Result is TObject r ? r : default, TaskContinuationOptions.ExecuteSynchronously); }
-        }
     }
 }
 

@@ -67,18 +67,6 @@ namespace UnityEngine.EventSystems
             return any;
         }
 
-        // Pointer leaves go: exit for go and whatever hovered object lies below it.
-        public static bool Exit(GameObject go)
-        {
-            var data = NewData();
-            int i = s_hovered.IndexOf(go);
-            if (i < 0) return Execute<IPointerExitHandler>(go, h => h.OnPointerExit(data));
-            bool any = false;
-            foreach (var g in s_hovered.Take(i + 1).ToList()) any |= Execute<IPointerExitHandler>(g, h => h.OnPointerExit(data));
-            s_hovered.RemoveRange(0, i + 1);
-            return any;
-        }
-
         // Press and release on go: down to the first handler up the parents, up to it, click when it is the click handler.
         public static bool Click(GameObject go)
         {
@@ -108,8 +96,5 @@ namespace UnityEngine.EventSystems
             Execute<IPointerUpHandler>(pressed, h => h.OnPointerUp(data));
             return dragged != null;
         }
-
-        // The cancel action (Escape) sent to go, as the event system does to the selected object.
-        public static bool Cancel(GameObject go) => go != null && go.activeInHierarchy && Execute<ICancelHandler>(go, h => h.OnCancel(NewData()));
     }
 }

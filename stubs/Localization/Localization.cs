@@ -81,7 +81,6 @@ namespace UnityEngine.Localization.Tables
             foreach (char c in key ?? "") id = unchecked((id ^ c) * 1099511628211L);
             return new TableEntryReference { Key = key, KeyId = id & long.MaxValue };
         }
-        public static implicit operator TableEntryReference(long keyId) => new TableEntryReference { KeyId = keyId };
     }
 }
 

@@ -1,6 +1,6 @@
 // Stand-in for Unity's download/upload handlers (UnityEngine.Networking): DownloadHandlerBuffer keeps the body in memory,
 // DownloadHandlerFile writes it to disk while it arrives, DownloadHandlerTexture keeps it and makes a Texture2D whose size
-// comes from the PNG/JPEG header (pixels are not decoded). UploadHandlerRaw holds the request body.
+// comes from the PNG header (pixels are not decoded). UploadHandlerRaw holds the request body.
 using System;
 using System.IO;
 using System.Text;
@@ -110,32 +110,14 @@ namespace UnityEngine.Networking
             return ((DownloadHandlerTexture)www.downloadHandler).texture;
         }
 
-        // PNG: width/height in the IHDR chunk; JPEG: in the first SOFn segment.
+        // PNG: width/height in the IHDR chunk.
         static bool TryReadSize(byte[] d, out int w, out int h)
         {
             w = h = 0;
-            if (d.Length >= 24 && d[0] == 0x89 && d[1] == 'P' && d[2] == 'N' && d[3] == 'G')
-            {
-                w = (d[16] << 24) | (d[17] << 16) | (d[18] << 8) | d[19];
-                h = (d[20] << 24) | (d[21] << 16) | (d[22] << 8) | d[23];
-                return w > 0 && h > 0;
-            }
-            if (d.Length < 4 || d[0] != 0xFF || d[1] != 0xD8) return false;
-            int i = 2;
-            while (i + 9 < d.Length)
-            {
-                if (d[i] != 0xFF) { i++; continue; }
-                byte marker = d[i + 1];
-                int length = (d[i + 2] << 8) | d[i + 3];
-                if (marker >= 0xC0 && marker <= 0xCF && marker != 0xC4 && marker != 0xC8 && marker != 0xCC)
-                {
-                    h = (d[i + 5] << 8) | d[i + 6];
-                    w = (d[i + 7] << 8) | d[i + 8];
-                    return w > 0 && h > 0;
-                }
-                i += 2 + length;
-            }
-            return false;
+            if (d.Length < 24 || d[0] != 0x89 || d[1] != 'P' || d[2] != 'N' || d[3] != 'G') return false;
+            w = (d[16] << 24) | (d[17] << 16) | (d[18] << 8) | d[19];
+            h = (d[20] << 24) | (d[21] << 16) | (d[22] << 8) | d[23];
+            return w > 0 && h > 0;
         }
     }
 

@@ -109,7 +109,6 @@ namespace UnityEngine.Networking
         public long responseCode => Interlocked.Read(ref _responseCode);
         public string error => _isDone ? _error : null;
         public bool isDone => _isDone;
-        public ulong downloadedBytes => (ulong)Interlocked.Read(ref _received);
         public float downloadProgress
         {
             get

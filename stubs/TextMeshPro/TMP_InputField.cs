@@ -1,5 +1,6 @@
-// Stand-in for TMPro.TMP_InputField and TMP_Dropdown (TextMesh Pro package): the input text with its events and
-// content/input type (a password shows as asterisks in its text component), and a dropdown's options and value.
+// Stand-in for TMPro.TMP_InputField and TMP_Dropdown (TextMesh Pro package): the input text with its selection events
+// (nothing selects text here, so they never fire) and content/input type (a password shows as asterisks in its text
+// component), and a dropdown's options and value.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -14,7 +15,6 @@ namespace TMPro
         public enum ContentType { Standard, Autocorrected, IntegerNumber, DecimalNumber, Alphanumeric, Name, EmailAddress, Password, Pin, Custom }
         public enum InputType { Standard, AutoCorrect, Password }
 
-        [Serializable] public class OnChangeEvent : UnityEvent<string> { }
         [Serializable] public class TextSelectionEvent : UnityEvent<string, int, int> { }
 
         public TMP_Text textComponent;   // the label showing the text
@@ -22,11 +22,9 @@ namespace TMPro
         [SerializeField] private ContentType m_ContentType = ContentType.Standard;
         [SerializeField] private InputType m_InputType = InputType.Standard;
         [SerializeField] private char m_AsteriskChar = '*';
-        [SerializeField] private OnChangeEvent m_OnValueChanged = new OnChangeEvent();
         [SerializeField] private TextSelectionEvent m_OnTextSelection = new TextSelectionEvent();
         [SerializeField] private TextSelectionEvent m_OnEndTextSelection = new TextSelectionEvent();
 
-        public OnChangeEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
         public TextSelectionEvent onTextSelection { get => m_OnTextSelection; set => m_OnTextSelection = value; }
         public TextSelectionEvent onEndTextSelection { get => m_OnEndTextSelection; set => m_OnEndTextSelection = value; }
         public char asteriskChar { get => m_AsteriskChar; set { m_AsteriskChar = value; ForceLabelUpdate(); } }
@@ -40,7 +38,6 @@ namespace TMPro
                 if (m_Text == value) return;
                 m_Text = value;
                 ForceLabelUpdate();
-                m_OnValueChanged.Invoke(m_Text);
             }
         }
 
@@ -87,7 +84,6 @@ namespace TMPro
         public class OptionData
         {
             [SerializeField] private string m_Text;
-            public OptionData() { }
             public OptionData(string text) { m_Text = text; }
             public string text { get => m_Text; set => m_Text = value; }
         }

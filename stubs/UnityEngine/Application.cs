@@ -10,11 +10,7 @@ using System.Text;
 
 namespace UnityEngine
 {
-    public enum RuntimePlatform
-    {
-        OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11,
-        LinuxPlayer = 13, LinuxEditor = 16, WebGLPlayer = 17, WindowsServer = 42
-    }
+    public enum RuntimePlatform { OSXPlayer = 1, WindowsPlayer = 2, IPhonePlayer = 8, Android = 11, WebGLPlayer = 17, WindowsServer = 42 }
 
     public static class Application
     {
@@ -55,11 +51,8 @@ namespace UnityEngine
     {
         static readonly Stopwatch s_clock = Stopwatch.StartNew();
         static double s_last = -1;
-        public static float time { get; private set; }
         public static float deltaTime { get; private set; }
         public static float unscaledDeltaTime { get; private set; }
-        public static int frameCount { get; private set; }
-        public static float timeScale { get; set; } = 1f;
         public static float realtimeSinceStartup => (float)s_clock.Elapsed.TotalSeconds;
 
         // Called by the player loop at the start of each frame.
@@ -69,13 +62,11 @@ namespace UnityEngine
             float dt = s_last < 0 ? 1f / 60f : (float)Math.Min(now - s_last, 1.0 / 3.0);
             s_last = now;
             unscaledDeltaTime = dt;
-            deltaTime = dt * timeScale;
-            time += deltaTime;
-            frameCount++;
+            deltaTime = dt;
         }
     }
 
-    public enum LogType { Error = 0, Assert = 1, Warning = 2, Log = 3, Exception = 4 }
+    public enum LogType { Error = 0, Warning = 2, Log = 3, Exception = 4 }
 
     public interface ILogHandler
     {
@@ -109,14 +100,9 @@ namespace UnityEngine
     {
         public static ILogger unityLogger { get; } = new ConsoleLogger();
         public static void Log(object message) => unityLogger.Log(LogType.Log, message);
-        public static void Log(object message, Object context) => Log(message);
-        public static void LogFormat(string format, params object[] args) => unityLogger.LogFormat(LogType.Log, null, format, args);
         public static void LogWarning(object message) => unityLogger.Log(LogType.Warning, message);
-        public static void LogWarning(object message, Object context) => LogWarning(message);
         public static void LogError(object message) => unityLogger.Log(LogType.Error, message);
-        public static void LogError(object message, Object context) => LogError(message);
         public static void LogException(Exception exception) => unityLogger.LogException(exception, null);
-        public static void LogException(Exception exception, Object context) => unityLogger.LogException(exception, context);
     }
 
     public static class SystemInfo

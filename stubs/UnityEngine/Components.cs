@@ -80,8 +80,7 @@ namespace UnityEngine
     public class Material : Object
     {
         readonly Dictionary<string, Color> _colors = new Dictionary<string, Color>();
-        public Material(Shader shader) { this.shader = shader; name = shader?.name ?? ""; }
-        public Shader shader { get; set; }
+        public Material(Shader shader) { name = shader?.name ?? ""; }
         public void SetColor(string name, Color value) => _colors[name] = value;
         public Color GetColor(string name) => _colors.TryGetValue(name, out var c) ? c : new Color(0, 0, 0, 0);
     }

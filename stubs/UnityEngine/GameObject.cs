@@ -17,7 +17,6 @@ namespace UnityEngine
         internal int _fillDepth;     // how deep in objects made for empty fields (see Cloner.FillEmptyFields)
         internal bool IsAsset => transform.root.gameObject._isAsset;
 
-        public GameObject() : this("New Game Object") { }
         public GameObject(string name) : this(name, Type.EmptyTypes) { }
         public GameObject(string name, params Type[] components)
         {
@@ -50,7 +49,7 @@ namespace UnityEngine
         {
             if (type == typeof(Transform) || type == typeof(RectTransform)) return transform;
             foreach (RequireComponent r in type.GetCustomAttributes(typeof(RequireComponent), true))
-                foreach (var rt in new[] { r.m_Type0, r.m_Type1, r.m_Type2 })
+                foreach (var rt in new[] { r.m_Type0, r.m_Type1 })
                     if (rt != null && GetComponent(rt) == null && !rt.IsAbstract) AddComponent(rt);
             var c = (Component)Activator.CreateInstance(type, true);
             c._gameObject = this;
@@ -62,9 +61,7 @@ namespace UnityEngine
         internal IEnumerable<Component> Alive => _components.Where(c => !c._destroyed);
         public Component GetComponent(Type type) => Alive.FirstOrDefault(type.IsInstanceOfType);
         public T GetComponent<T>() => (T)(object)GetComponent(typeof(T));
-        public bool TryGetComponent<T>(out T component) => (component = GetComponent<T>()) != null;
         public T[] GetComponents<T>() => Alive.OfType<T>().ToArray();
-        public Component[] GetComponents(Type type) => Alive.Where(type.IsInstanceOfType).ToArray();
 
         internal IEnumerable<GameObject> Tree(bool includeInactive)
         {
@@ -77,17 +74,6 @@ namespace UnityEngine
         public T GetComponentInChildren<T>(bool includeInactive) => GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
         public T[] GetComponentsInChildren<T>() => GetComponentsInChildren<T>(false);
         public T[] GetComponentsInChildren<T>(bool includeInactive) => Tree(includeInactive).SelectMany(g => g.Alive.OfType<T>()).ToArray();
-        public T GetComponentInParent<T>() => GetComponentInParent<T>(false);
-        public T GetComponentInParent<T>(bool includeInactive)
-        {
-            for (var t = transform; t != null; t = t.parent)
-                if (includeInactive || t.gameObject.activeInHierarchy)
-                {
-                    var c = t.gameObject.Alive.OfType<T>().FirstOrDefault();
-                    if (c != null) return c;
-                }
-            return default;
-        }
 
         // Finds an active object by name, or by a path like "Parent/Child".
         public static GameObject Find(string name)
@@ -132,16 +118,10 @@ namespace UnityEngine
         public Transform transform => _gameObject?.transform;
         public override string name { get => _gameObject?.name; set { if (_gameObject != null) _gameObject.name = value; } }
 
-        public Component GetComponent(Type type) => _gameObject.GetComponent(type);
         public T GetComponent<T>() => _gameObject.GetComponent<T>();
-        public bool TryGetComponent<T>(out T component) => _gameObject.TryGetComponent(out component);
         public T[] GetComponents<T>() => _gameObject.GetComponents<T>();
         public T GetComponentInChildren<T>() => _gameObject.GetComponentInChildren<T>();
-        public T GetComponentInChildren<T>(bool includeInactive) => _gameObject.GetComponentInChildren<T>(includeInactive);
         public T[] GetComponentsInChildren<T>() => _gameObject.GetComponentsInChildren<T>();
-        public T[] GetComponentsInChildren<T>(bool includeInactive) => _gameObject.GetComponentsInChildren<T>(includeInactive);
-        public T GetComponentInParent<T>() => _gameObject.GetComponentInParent<T>();
-        public T GetComponentInParent<T>(bool includeInactive) => _gameObject.GetComponentInParent<T>(includeInactive);
 
         internal override void DestroyNow() => Lifecycle.DestroyComponent(this);
     }
@@ -170,8 +150,6 @@ namespace UnityEngine
 
         public Transform parent { get => _parent; set => SetParent(value, true); }
         public Transform root => _parent == null ? this : _parent.root;
-        public int childCount => _children.Count;
-        public Transform GetChild(int index) => _children[index];
         public IEnumerator GetEnumerator() => _children.ToList().GetEnumerator();
 
         public void SetParent(Transform p) => SetParent(p, true);
@@ -228,19 +206,5 @@ namespace UnityEngine
 
     public sealed class RectTransform : Transform
     {
-        Vector2 _sizeDelta = new Vector2(100, 100);
-        public Vector2 sizeDelta
-        {
-            get => _sizeDelta;
-            set { if (_sizeDelta == value) return; _sizeDelta = value; Lifecycle.DimensionsChanged(gameObject); }
-        }
-        // The rect's size is the size delta (anchors collapsed, pivot centred).
-        public Rect rect => new Rect(-_sizeDelta.x / 2, -_sizeDelta.y / 2, _sizeDelta.x, _sizeDelta.y);
-
-        internal override void CopyFrom(Transform o)
-        {
-            base.CopyFrom(o);
-            if (o is RectTransform r) _sizeDelta = r._sizeDelta;
-        }
     }
 }

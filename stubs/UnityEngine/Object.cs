@@ -134,7 +134,6 @@ namespace UnityEngine
         }
 
         public static T Load<T>(string path) where T : Object => s_assets.TryGetValue(path, out var a) && a is T t && t ? t : null;
-        public static Object Load(string path) => s_assets.TryGetValue(path, out var a) && a ? a : null;
 
         public static T[] FindObjectsOfTypeAll<T>() where T : Object => Object.AllObjects().OfType<T>().Distinct().ToArray();
 

@@ -28,15 +28,10 @@ namespace UnityEngine
         static void Set(string key, object value) { lock (s_lock) Values[key] = value; }
         static object Get(string key) { lock (s_lock) return Values.TryGetValue(key, out var v) ? v : null; }
 
-        public static void SetInt(string key, int value) => Set(key, (long)value);
-        public static void SetFloat(string key, float value) => Set(key, (double)value);
         public static void SetString(string key, string value) => Set(key, value ?? "");
-        public static int GetInt(string key, int defaultValue = 0) => Get(key) is long v ? (int)v : defaultValue;
-        public static float GetFloat(string key, float defaultValue = 0f) => Get(key) is double v ? (float)v : defaultValue;
         public static string GetString(string key, string defaultValue = "") => Get(key) is string v ? v : defaultValue;
         public static bool HasKey(string key) => Get(key) != null;
         public static void DeleteKey(string key) { lock (s_lock) Values.Remove(key); }
-        public static void DeleteAll() { lock (s_lock) Values.Clear(); }
 
         public static void Save()
         {

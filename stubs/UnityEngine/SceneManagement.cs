@@ -16,7 +16,6 @@ namespace UnityEngine
 
         public bool isDone { get; private set; }
         public float progress { get; private set; }
-        public int priority { get; set; }
         public bool allowSceneActivation { get; set; } = true;
 
         // Added after the operation is done, the handler runs at once.
@@ -65,14 +64,10 @@ namespace UnityEngine.SceneManagement
         public string name => Data?.Name;
         public int buildIndex => Data?.BuildIndex ?? -1;
         public bool isLoaded => Data != null && Data.Loaded;
-        public bool IsValid() => Data != null;
-        public GameObject[] GetRootGameObjects() => Data?.Roots.Where(g => g).ToArray() ?? new GameObject[0];
 
         public bool Equals(Scene other) => handle == other.handle;
         public override bool Equals(object o) => o is Scene s && Equals(s);
         public override int GetHashCode() => handle;
-        public static bool operator ==(Scene a, Scene b) => a.Equals(b);
-        public static bool operator !=(Scene a, Scene b) => !a.Equals(b);
     }
 
     public enum LoadSceneMode { Single, Additive }
@@ -147,12 +142,7 @@ namespace UnityEngine.SceneManagement
         static string NameOf(int buildIndex) => SceneBuilders.s_builders.FirstOrDefault(p => p.Value.Key == buildIndex && buildIndex >= 0).Key;
 
         public static void LoadScene(string sceneName) => LoadSceneAsync(sceneName, LoadSceneMode.Single);
-        public static void LoadScene(string sceneName, LoadSceneMode mode) => LoadSceneAsync(sceneName, mode);
-        public static void LoadScene(int sceneBuildIndex) => LoadSceneAsync(sceneBuildIndex, LoadSceneMode.Single);
-        public static void LoadScene(int sceneBuildIndex, LoadSceneMode mode) => LoadSceneAsync(sceneBuildIndex, mode);
-        public static AsyncOperation LoadSceneAsync(int sceneBuildIndex) => LoadSceneAsync(sceneBuildIndex, LoadSceneMode.Single);
-        public static AsyncOperation LoadSceneAsync(int sceneBuildIndex, LoadSceneMode mode) => LoadSceneAsync(NameOf(sceneBuildIndex) ?? "#" + sceneBuildIndex, mode);
-        public static AsyncOperation LoadSceneAsync(string sceneName) => LoadSceneAsync(sceneName, LoadSceneMode.Single);
+        public static void LoadScene(int sceneBuildIndex) => LoadSceneAsync(NameOf(sceneBuildIndex) ?? "#" + sceneBuildIndex, LoadSceneMode.Single);
         public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode)
         {
             if (sceneName == null || !SceneBuilders.s_builders.ContainsKey(sceneName))
@@ -165,8 +155,6 @@ namespace UnityEngine.SceneManagement
             return op;
         }
 
-        public static AsyncOperation UnloadSceneAsync(string sceneName) => UnloadSceneAsync(GetSceneByName(sceneName));
-        public static AsyncOperation UnloadSceneAsync(Scene scene) => UnloadSceneAsync(scene, UnloadSceneOptions.None);
         public static AsyncOperation UnloadSceneAsync(Scene scene, UnloadSceneOptions options)
         {
             if (!scene.isLoaded || scene.Data == DontDestroyScene || LoadedCount <= 1) return null;   // Unity refuses to unload the last scene

@@ -60,7 +60,6 @@ namespace UnityEngine
     public class Display
     {
         public static Display[] displays { get; } = { new Display() };
-        public int systemWidth => Screen.MonitorWidth;
         public int systemHeight => Screen.MonitorHeight;
     }
 }

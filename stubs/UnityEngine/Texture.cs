@@ -5,9 +5,9 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum TextureFormat { Alpha8 = 1, RGB24 = 3, RGBA32 = 4, ARGB32 = 5, BGRA32 = 14 }
-    public enum FilterMode { Point, Bilinear, Trilinear }
-    public enum TextureWrapMode { Repeat, Clamp, Mirror, MirrorOnce }
+    public enum TextureFormat { RGBA32 = 4 }
+    public enum FilterMode { Bilinear = 1 }
+    public enum TextureWrapMode { Repeat, Clamp }
     public enum SpriteMeshType { FullRect, Tight }
 
     public class Texture : Object
@@ -22,15 +22,12 @@ namespace UnityEngine
     {
         internal Color32[] _pixels;   // allocated on first pixel access
 
-        public TextureFormat format { get; private set; }
-
         public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) { }
         public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain) : this(width, height, textureFormat, mipChain, false) { }
         public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain, bool linear)
         {
             this.width = width;
             this.height = height;
-            format = textureFormat;
         }
 
         internal Color32[] Pixels => _pixels ?? (_pixels = new Color32[width * height]);
@@ -62,28 +59,21 @@ namespace UnityEngine
     public sealed class Sprite : Object
     {
         public Texture2D texture { get; private set; }
-        public Rect rect { get; private set; }
-        public Vector2 pivot { get; private set; }
-        public float pixelsPerUnit { get; private set; }
 
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => Create(texture, rect, pivot, 100f, 0, SpriteMeshType.Tight);
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit) => Create(texture, rect, pivot, pixelsPerUnit, 0, SpriteMeshType.Tight);
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit, uint extrude, SpriteMeshType meshType)
         {
             if (texture == null) throw new ArgumentException("Texture is null");
-            return new Sprite { texture = texture, rect = rect, pivot = new Vector2(pivot.x * rect.width, pivot.y * rect.height), pixelsPerUnit = pixelsPerUnit };
+            return new Sprite { texture = texture };
         }
     }
 }
 
 namespace UnityEngine.U2D
 {
-    // A sprite atlas asset; the host packs sprites into it.
+    // A sprite atlas asset; nothing packs sprites into it here, so it stays empty.
     public class SpriteAtlas : Object
     {
         readonly List<Sprite> _sprites = new List<Sprite>();
-
-        public SpriteAtlas(params Sprite[] packedSprites) { _sprites.AddRange(packedSprites); }
 
         public bool CanBindTo(Sprite sprite) => sprite != null && _sprites.Contains(sprite);
         // Like Unity, hands out a copy of the packed sprite.

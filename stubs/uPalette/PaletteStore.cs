@@ -19,9 +19,8 @@ namespace uPalette.Runtime.Core
 
     public sealed class Theme
     {
-        public Theme(string id, string name) { Id = id; Name = name; }
+        public Theme(string id) { Id = id; }
         public string Id { get; }
-        public string Name { get; }
     }
 
     public sealed class Palette<T>
@@ -35,7 +34,7 @@ namespace uPalette.Runtime.Core
 
         public Theme AddTheme(string id, string name)
         {
-            var theme = new Theme(id, name);
+            var theme = new Theme(id);
             _themes.Add(id, theme);
             if (_activeTheme.Value == null) SetActiveTheme(id);
             return theme;
@@ -90,6 +89,5 @@ namespace uPalette.Runtime.Core
     public sealed class GradientEntryId : EntryId
     {
         public GradientEntryId() { }
-        public GradientEntryId(string value) => Value = value;
     }
 }
