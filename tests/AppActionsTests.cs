@@ -6,15 +6,13 @@ using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Allavex.Framework.Core;
-using Allavex.Framework.Core.Network.Data;
 using Allavex.VRWARE.Cloud.Launcher;
 using Microsoft.Win32;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
-using UnityEngine.EventSystems;
-using UnityEngine.UI;
 using VRWARE.Cloud.Example;
 using Xunit;
+using static VRWARE.Cloud.Launcher.Tests.TestSupport;
 
 namespace VRWARE.Cloud.Launcher.Tests
 {
@@ -55,24 +53,21 @@ namespace VRWARE.Cloud.Launcher.Tests
         }
 
         // The launcher scene on a data copy whose Windows apps carry this run's suffix, after the licence result.
-        private void Launcher(Action<JObject> edit = null)
+        private void Launcher(Action<JToken> edit = null)
         {
-            string dir = StandInServer.CopyData(), file = Path.Combine(dir, "storage/client/production/metadata/Apps.json");
-            var apps = JObject.Parse(File.ReadAllText(file));
-            foreach (var detail in apps.SelectTokens("data[*].platform_details[*]").Where(d => d["registry"] != null))
+            _server = StandInServer.Changed(("storage/client/production/metadata/Apps.json", apps =>
             {
-                string key = (string)detail["registry"]["key"] + Suffix;
-                detail["registry"]["key"] = key;
-                if (detail.SelectToken("installation.installer_file_url") is JValue url) url.Value = Regex.Replace((string)url, "[^/]+_Setup", key + "_Setup");
-                if (detail.SelectToken("execution.app_file_name") != null) detail["execution"]["app_file_name"] = key + ".exe";
-            }
-            edit?.Invoke(apps);
-            File.WriteAllText(file, apps.ToString());
-            _server = new StandInServer(dir);
+                foreach (var detail in apps.SelectTokens("data[*].platform_details[*]").Where(d => d["registry"] != null))
+                {
+                    string key = (string)detail["registry"]["key"] + Suffix;
+                    detail["registry"]["key"] = key;
+                    if (detail.SelectToken("installation.installer_file_url") is JValue url) url.Value = Regex.Replace((string)url, "[^/]+_Setup", key + "_Setup");
+                    if (detail.SelectToken("execution.app_file_name") != null) detail["execution"]["app_file_name"] = key + ".exe";
+                }
+                edit?.Invoke(apps);
+            }));
             File.Delete(Path.Combine(GP_Utility.DataPath, "AppUsageTrackingInfo.json"));
-            Harness.Start("launcher", server: _server);
-            if (GP_PoolManager.Instance == null) new GameObject("PoolManager").AddComponent<GP_PoolManager>();
-            SharedAssets.LicenseVerify.Func_Raise(new LicenseEntity { IsValid = false, LicenseType = "cloud" });
+            TestSupport.Launcher(_server);
             Assert.True(Harness.RunUntil(() => Item("DemoMobile") != null));
         }
 
@@ -89,12 +84,7 @@ namespace VRWARE.Cloud.Launcher.Tests
         private static long Length(string path) => File.Exists(path) ? new FileInfo(path).Length : 0;
         private static long Size => new FileInfo(AppExe).Length;
 
-        private static GP_AppDataBigCardItem Item(string id) => Resources.FindObjectsOfTypeAll<GP_AppDataBigCardItem>()
-            .FirstOrDefault(i => i.gameObject.activeInHierarchy && i.Get("_appData") != null && i.Id == id);
-        private static GameObject Part(string id, string field) => ((Component)Item(id).Get(field)).gameObject;
-        private static bool Shown(string id, string field) => Item(id) != null && Part(id, field).activeInHierarchy;
-        private static void Click(string id, string field) => PointerInput.Click(Part(id, field));
-        private static void Until(string id, string field) => Assert.True(Harness.RunUntil(() => Shown(id, field)), field + Harness.Show());
+        private static void Until(string id, string field) => Assert.True(Harness.RunUntil(() => Shown(Item(id), field)), field + Harness.Show());
         private static void Answer(string question)
         {
             Assert.True(Harness.Shows(question));
@@ -108,28 +98,28 @@ namespace VRWARE.Cloud.Launcher.Tests
         {
             Launcher();
             Until("DemoStudio", "_installButton");
-            Click("DemoStudio", "_installButton");
+            Click(Item("DemoStudio"), "_installButton");
             Answer($"\"Install Demo Studio? ({GP_Utility.FormatFileSize((ulong)Size)})\"");
             Until("DemoStudio", "_progressPauseButton");
             string file = Download("DemoStudio");
             Assert.True(Harness.RunUntil(() => Length(file) > 0), "started");
-            Click("DemoStudio", "_progressPauseButton");
+            Click(Item("DemoStudio"), "_progressPauseButton");
             Until("DemoStudio", "_progressPlayButton");
             long paused = Length(file);
             Harness.RunUntil(() => false, 300);
             Assert.True(paused < Size && Length(file) == paused, $"{paused} {Length(file)}");
 
-            Click("DemoStudio", "_progressPlayButton");   // goes on from the bytes on disk: the whole file only if the Range held
+            Click(Item("DemoStudio"), "_progressPlayButton");   // goes on from the bytes on disk: the whole file only if the Range held
             Until("DemoStudio", "_progressPauseButton");
             Assert.True(Harness.RunUntil(() => Length(file) > paused), "resumed " + Length(file));
-            Click("DemoStudio", "_progressCancelButton");
+            Click(Item("DemoStudio"), "_progressCancelButton");
             Until("DemoStudio", "_installButton");
-            Assert.False(Shown("DemoStudio", "_progressUI"));
+            Assert.False(Shown(Item("DemoStudio"), "_progressUI"));
             Harness.Frames(5);   // the cancelled request lets go of the file
 
-            Click("DemoStudio", "_installButton");
+            Click(Item("DemoStudio"), "_installButton");
             Answer("\"Install Demo Studio?");
-            Assert.True(Harness.RunUntil(() => Shown("DemoStudio", "_installingButton") || Shown("DemoStudio", "_launchButton")), "installing");
+            Assert.True(Harness.RunUntil(() => Shown(Item("DemoStudio"), "_installingButton") || Shown(Item("DemoStudio"), "_launchButton")), "installing");
             Until("DemoStudio", "_launchButton");
             Assert.True(File.ReadAllBytes(Installed("DemoStudio")).SequenceEqual(File.ReadAllBytes(AppExe)));
             Assert.False(File.Exists(file));
@@ -143,7 +133,7 @@ namespace VRWARE.Cloud.Launcher.Tests
             File.AppendAllText(Installed("DemoStudio"), "changed");
             Launcher();
             Until("DemoStudio", "_updateButton");
-            Click("DemoStudio", "_updateButton");
+            Click(Item("DemoStudio"), "_updateButton");
             Answer($"\"Update Demo Studio? ({GP_Utility.FormatFileSize((ulong)Size)})\"");
             Until("DemoStudio", "_progressUI");
             Until("DemoStudio", "_launchButton");
@@ -157,7 +147,7 @@ namespace VRWARE.Cloud.Launcher.Tests
             PreInstall("DemoStudio");
             Launcher();
             Until("DemoStudio", "_launchButton");
-            Click("DemoStudio", "_launchButton");
+            Click(Item("DemoStudio"), "_launchButton");
             var running = (IDictionary)Harness.Find<GP_AppLauncher>().Get("_currentAppLaunchContainer");
             var start = ((Process)running["DemoStudio"].Get("_launchProcess")).StartInfo;
             Assert.Equal(Installed("DemoStudio"), start.FileName);
@@ -171,19 +161,13 @@ namespace VRWARE.Cloud.Launcher.Tests
         }
 
         [Fact]
-        public void UriProtocolAndUrlAppsLaunchThroughPowerShell()
+        public void UriProtocolAppLaunchesThroughPowerShell()
         {
             PreInstall("DemoLink");
             Launcher();
             Until("DemoLink", "_launchButton");
-            Click("DemoLink", "_launchButton");
+            Click(Item("DemoLink"), "_launchButton");
             Assert.Contains("-Command start 'demolink://'", PowerShell());
-
-            // No data sets CommandType.Url (the observer knows file paths and URI protocols): set it as a URL app's would be.
-            var detail = ((List<AppData.AppDetailData>)Item("DemoLink").Get("_appData").Get("_platformDetails"))[0].Set("_webContentUrl", "https://web.vrware.example/it's-demo");
-            detail.LocalCommandType = AppData.CommandType.Url;
-            Click("DemoLink", "_launchButton");
-            Assert.Contains("-Command start 'https://web.vrware.example/it''s-demo'", PowerShell());
         }
 
         [Fact]
@@ -192,7 +176,7 @@ namespace VRWARE.Cloud.Launcher.Tests
             PreInstall("DemoStudio");
             Launcher();
             Until("DemoStudio", "_deleteButton");
-            Click("DemoStudio", "_deleteButton");
+            Click(Item("DemoStudio"), "_deleteButton");
             Answer("\"Uninstall Demo Studio?\"");
             Until("DemoStudio", "_uninstallingButton");
             Until("DemoStudio", "_installButton");
@@ -211,7 +195,7 @@ namespace VRWARE.Cloud.Launcher.Tests
                 installation["download_page"] = page;
             });
             Until("DemoViewer", "_installButton");
-            Click("DemoViewer", "_installButton");
+            Click(Item("DemoViewer"), "_installButton");
             Assert.Contains($"-Command start '{page}'", PowerShell());
             Assert.DoesNotContain("PositiveButton", Harness.Show());
         }

@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Linq;
 using Allavex.Framework.Core;
-using Allavex.Framework.Core.Network.Data;
 using Allavex.VRWARE.Cloud.Launcher;
 using Microsoft.Win32;
 using Newtonsoft.Json.Linq;
@@ -13,6 +12,7 @@ using UnityEngine.Localization.Settings;
 using UnityEngine.UI;
 using VRWARE.Cloud.Example;
 using Xunit;
+using static VRWARE.Cloud.Launcher.Tests.TestSupport;
 using ZXing;
 using ZXing.Common;
 using ZXing.QrCode;
@@ -25,33 +25,20 @@ namespace VRWARE.Cloud.Launcher.Tests
         private static readonly string Suffix = "_t" + Guid.NewGuid().ToString("N").Substring(0, 8);
 
         // A server whose Apps.json names registry keys of this test run only (other runs may install the real ones).
-        private static StandInServer Server(Action<JObject> edit = null)
+        private static StandInServer Server(Action<JToken> edit = null) => StandInServer.Changed(("storage/client/production/metadata/Apps.json", apps =>
         {
-            string dir = StandInServer.CopyData(), file = Path.Combine(dir, "storage/client/production/metadata/Apps.json");
-            var apps = JObject.Parse(File.ReadAllText(file));
             foreach (JValue key in apps.SelectTokens("data[*].platform_details[*].registry.key")) key.Value = (string)key + Suffix;
             edit?.Invoke(apps);
-            File.WriteAllText(file, apps.ToString());
-            return new StandInServer(dir);
-        }
+        }));
 
-        // The launcher scene, then the licence result as the licence controller raises it (the stand-in's refusal, type cloud).
+        // The launcher scene after the licence result, with the usage file given.
         private static void Launcher(StandInServer server = null, string usage = null)
         {
             File.Delete(Path.Combine(GP_Utility.DataPath, "AppUsageTrackingInfo.json"));
             if (usage != null) File.WriteAllText(Path.Combine(GP_Utility.DataPath, "AppUsageTrackingInfo.json"), usage);
-            Harness.Start("launcher", server: server ?? Harness.Server);
-            if (GP_PoolManager.Instance == null) new GameObject("PoolManager").AddComponent<GP_PoolManager>();   // as the Initialize scene holds it
-            SharedAssets.LicenseVerify.Func_Raise(new LicenseEntity { IsValid = false, LicenseType = "cloud" });
+            TestSupport.Launcher(server ?? Harness.Server);
             Assert.True(Harness.RunUntil(() => Item<GP_AppDataCardItem>("DemoMobile") != null));
         }
-
-        private static T Item<T>(string id) where T : GP_AppDataBaseItem =>
-            Resources.FindObjectsOfTypeAll<T>().FirstOrDefault(i => i.gameObject.activeInHierarchy && i.Get("_appData") != null && i.Id == id);
-
-        private static GameObject Part(GP_AppDataBaseItem item, string field) => ((Component)item.Get(field)).gameObject;
-        private static bool Shown<T>(string id, string field) where T : GP_AppDataBaseItem => Item<T>(id) is T item && Part(item, field).activeInHierarchy;
-        private static void Click(GP_AppDataBaseItem item, string field) => PointerInput.Click(Part(item, field));
 
         private static string Output(Action action) => Harness.Output(() => { action(); Harness.Frames(5); });
 
@@ -70,15 +57,15 @@ namespace VRWARE.Cloud.Launcher.Tests
             {
                 using var server = Server();
                 Launcher(server);
-                Assert.True(Harness.RunUntil(() => Shown<GP_AppDataBigCardItem>("DemoStudio", "_launchButton")));
-                Assert.True(Shown<GP_AppDataBigCardItem>("DemoViewer", "_launchButton"));
-                Assert.True(Shown<GP_AppDataBigCardItem>("DemoLink", "_installButton"));
-                Assert.True(Shown<GP_AppDataShortcutItem>("DemoStudio", "_launchButton"));
-                Assert.Null(Item<GP_AppDataBigCardItem>("VRWARECloudLauncher"));
+                Assert.True(Harness.RunUntil(() => Shown(Item("DemoStudio"), "_launchButton")));
+                Assert.True(Shown(Item("DemoViewer"), "_launchButton"));
+                Assert.True(Shown(Item("DemoLink"), "_installButton"));
+                Assert.True(Shown(Item<GP_AppDataShortcutItem>("DemoStudio"), "_launchButton"));
+                Assert.Null(Item("VRWARECloudLauncher"));
 
                 File.AppendAllText(Path.Combine(dir, "DemoStudio.exe"), "changed");
                 Harness.Command("key F5");
-                Assert.True(Harness.RunUntil(() => Shown<GP_AppDataBigCardItem>("DemoStudio", "_updateButton")));
+                Assert.True(Harness.RunUntil(() => Shown(Item("DemoStudio"), "_updateButton")));
 
                 LocalizationSettings.SelectedLocale = LocalizationSettings.AvailableLocales.GetLocale("ko-KR");
                 Assert.True(Harness.Shows("\"데모 스튜디오\""));
@@ -95,13 +82,13 @@ namespace VRWARE.Cloud.Launcher.Tests
         public void CategoryToggleShowsOnlyItsAppsAndSectionToggleHidesItsSection()
         {
             Launcher();
-            bool Reach(string id) => PointerInput.CanReach(Item<GP_AppDataBigCardItem>(id).gameObject);
+            bool Reach(string id) => PointerInput.CanReach(Item(id).gameObject);
             Harness.Command("toggle EducationCategory");
             Assert.True(Reach("DemoStudio") && Reach("DemoWeb") && Reach("DemoMobile"));
             Assert.False(Reach("DemoLink"));
             Harness.Command("key F5");   // a redraw keeps the chosen category
             Harness.Frames(60);
-            Assert.True(Harness.RunUntil(() => Item<GP_AppDataBigCardItem>("DemoLink") != null && !Reach("DemoLink") && Reach("DemoStudio")));
+            Assert.True(Harness.RunUntil(() => Item("DemoLink") != null && !Reach("DemoLink") && Reach("DemoStudio")));
             Harness.Command("toggle ToolCategory");
             Assert.True(Reach("DemoLink"));
             Assert.False(Reach("DemoStudio"));
@@ -117,8 +104,8 @@ namespace VRWARE.Cloud.Launcher.Tests
         public void WebAppOpensAndIsRecordedAndMobileAppOpensItsQRCodeOrStorePage()
         {
             Launcher();
-            Assert.True(Harness.RunUntil(() => Shown<GP_AppDataBigCardItem>("DemoWeb", "_openWebButton")));
-            Assert.Contains("[OpenURL] https://web.vrware.example/demo-web", Output(() => Click(Item<GP_AppDataBigCardItem>("DemoWeb"), "_openWebButton")));
+            Assert.True(Harness.RunUntil(() => Shown(Item("DemoWeb"), "_openWebButton")));
+            Assert.Contains("[OpenURL] https://web.vrware.example/demo-web", Output(() => Click(Item("DemoWeb"), "_openWebButton")));
             Assert.Contains("\"DemoWeb\"", Usage());
 
             const string play = "https://play.google.example/store/apps/details?id=example.demomobile";
@@ -131,8 +118,8 @@ namespace VRWARE.Cloud.Launcher.Tests
             Harness.Command("click QRPopup/CloseButton");
             Assert.DoesNotContain("QRPopup", Harness.Show());
 
-            Assert.Contains("[OpenURL] " + play, Output(() => Click(Item<GP_AppDataBigCardItem>("DemoMobile"), "_downloadMobileAppButton")));
-            var dropdown = (TMP_Dropdown)Item<GP_AppDataBigCardItem>("DemoMobile").Get("_detailPlatformDropdown");
+            Assert.Contains("[OpenURL] " + play, Output(() => Click(Item("DemoMobile"), "_downloadMobileAppButton")));
+            var dropdown = (TMP_Dropdown)Item("DemoMobile").Get("_detailPlatformDropdown");
             Assert.Contains("[OpenURL] https://apps.apple.example/app/demo-mobile/id000000001", Output(() => dropdown.value = dropdown.options.FindIndex(o => o.text == "iOS")));
         }
 
@@ -140,7 +127,7 @@ namespace VRWARE.Cloud.Launcher.Tests
         public void SpecsAndDescriptionPopupsShowTheirTabsAndThumbnailsOrTheNotSupportedPopup()
         {
             Launcher();
-            Click(Item<GP_AppDataBigCardItem>("DemoStudio"), "_detailButton");
+            Click(Item("DemoStudio"), "_detailButton");
             Assert.True(Harness.Shows("SpecsPopup/Title \"Demo Studio system requirements\""));
             Assert.Contains("\"Windows 11 64-bit\"", Harness.Show());
             var androidTab = Resources.FindObjectsOfTypeAll<TMP_Text>().First(t => t.gameObject.activeInHierarchy && t.text == "Android" && t.transform.parent.parent.name == "SpecsTabs");
@@ -150,7 +137,7 @@ namespace VRWARE.Cloud.Launcher.Tests
             Harness.Command("click SpecsPopup/CloseButton");
             Assert.DoesNotContain("SpecsPopup", Harness.Show());
 
-            Click(Item<GP_AppDataBigCardItem>("DemoMobile"), "_detailButton");
+            Click(Item("DemoMobile"), "_detailButton");
             Assert.True(Harness.Shows("\"Demo Mobile has no system requirements to show.\""));
             Harness.Command("click PositiveButton");
             Assert.True(Harness.RunUntil(() => !Harness.Show().Contains("no system requirements")));
@@ -186,10 +173,10 @@ namespace VRWARE.Cloud.Launcher.Tests
         {
             Launcher();
             for (int i = 0; i < 3; i++) foreach (var id in new[] { "DemoMobile", "DemoStudio" }) Harness.Find<GP_AppView>().Func_UpdateAppItemState(id);
-            var dropdown = (TMP_Dropdown)Item<GP_AppDataBigCardItem>("DemoMobile").Get("_detailPlatformDropdown");
+            var dropdown = (TMP_Dropdown)Item("DemoMobile").Get("_detailPlatformDropdown");
             string output = Output(() => dropdown.value = dropdown.options.FindIndex(o => o.text == "Android"));   // the first entry
             Assert.Single(output.Split('\n').Where(line => line.Contains("play.google.example")));
-            output = Output(() => Click(Item<GP_AppDataBigCardItem>("DemoStudio"), "_detailLinkButton"));
+            output = Output(() => Click(Item("DemoStudio"), "_detailLinkButton"));
             Assert.Single(output.Split('\n').Where(line => line.Contains("vrware.example/apps/demo-studio")));
         }
 
@@ -199,11 +186,11 @@ namespace VRWARE.Cloud.Launcher.Tests
             using var server = Server(apps => apps["data"][3]["icon_url"] = "https://storage.example/v1/AUTH_PLACEHOLDER/Demo/vrware-cloud/client/production/images/missing.png");
             // The card shows its icon image again once the icon request has ended (no thumbnail): the request's callback has run by then.
             bool iconRequestEnded = false;
-            string output = Output(() => { Launcher(server); iconRequestEnded = Harness.RunUntil(() => Shown<GP_AppDataBigCardItem>("DemoWeb", "_appIconImage")); });
+            string output = Output(() => { Launcher(server); iconRequestEnded = Harness.RunUntil(() => Shown(Item("DemoWeb"), "_appIconImage")); });
             Assert.True(iconRequestEnded);
             Assert.DoesNotMatch(@"\[Exception\].*(\n  at .*)*\n  at [^\n]*GP_AppData", output);
-            Assert.True(Harness.RunUntil(() => Shown<GP_AppDataBigCardItem>("DemoWeb", "_openWebButton")));
-            Assert.Equal("Demo Web", ((TMP_Text)Item<GP_AppDataBigCardItem>("DemoWeb").Get("_appNameText")).text);
+            Assert.True(Harness.RunUntil(() => Shown(Item("DemoWeb"), "_openWebButton")));
+            Assert.Equal("Demo Web", ((TMP_Text)Item("DemoWeb").Get("_appNameText")).text);
         }
     }
 }

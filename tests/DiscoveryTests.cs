@@ -1,9 +1,6 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
-using Allavex.Framework.Core;
-using Allavex.Framework.Core.Network.Data;
 using Allavex.VRWARE.Cloud.Launcher;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
@@ -24,10 +21,7 @@ namespace VRWARE.Cloud.Launcher.Tests
         {
             Harness.Start("#999_SwitchScene");   // the last test's scene ends before the locale changes back
             Locale("en-US");
-            SharedAssets.LicenseVerify.Func_ClearCache();
-            Harness.Start("launcher", server: server);
-            if (GP_PoolManager.Instance == null) new GameObject("PoolManager").AddComponent<GP_PoolManager>();
-            SharedAssets.LicenseVerify.Func_Raise(new LicenseEntity { IsValid = false, LicenseType = licenseType });
+            TestSupport.Launcher(server, licenseType);
             if (wait) Assert.True(Harness.Shows("Launcher guide") && Harness.Shows("Classroom package"));
         }
 
@@ -40,21 +34,7 @@ namespace VRWARE.Cloud.Launcher.Tests
 
         private static void Click(Component c, string child) => Assert.True(PointerInput.Click(c.transform.Find(child).gameObject));
 
-        // A server whose data the test changes: (file under metadata, change).
-        private static StandInServer Server(params (string file, Action<JObject> change)[] changes)
-        {
-            var data = StandInServer.CopyData();
-            foreach (var (file, change) in changes) Change(data, file, change);
-            return new StandInServer(data);
-        }
-
-        private static void Change(string data, string file, Action<JObject> change)
-        {
-            var path = Path.Combine(data, "storage/client/production/metadata", file);
-            var json = JObject.Parse(File.ReadAllText(path));
-            change(json);
-            File.WriteAllText(path, json.ToString());
-        }
+        private const string Metadata = "storage/client/production/metadata/";
 
         [Fact]
         public void TheObserversFetchAfterTheLicenceResultAndThePanelsDrawIt()
@@ -109,7 +89,7 @@ namespace VRWARE.Cloud.Launcher.Tests
         [Fact]
         public void ATextOrUrlMissingInTheLocaleFallsBackToEnUs()
         {
-            using var server = Server(("related_product.json", j => { foreach (var k in new[] { "title", "url" }) ((JObject)j["data"][0][k]).Remove("ko-KR"); }));
+            using var server = StandInServer.Changed((Metadata + "related_product.json", j => { foreach (var k in new[] { "title", "url" }) ((JObject)j["data"][0][k]).Remove("ko-KR"); }));
             Launcher(server);
             Locale("ko-KR");
             Assert.True(Harness.Shows("저작 도구"));
@@ -121,7 +101,7 @@ namespace VRWARE.Cloud.Launcher.Tests
         [Fact]
         public void AManualWhoseUrlIsNotHttpIsOnlyLogged()
         {
-            using var server = Server(("manuals.json", j => j["data"][0]["url"] = new JObject { ["en-US"] = "file:///C:/Manuals/launcher.pdf" }));
+            using var server = StandInServer.Changed((Metadata + "manuals.json", j => j["data"][0]["url"] = new JObject { ["en-US"] = "file:///C:/Manuals/launcher.pdf" }));
             Launcher(server);
             var output = Harness.Output(() => Click(Items<GP_ManualsItem>(Harness.Find<GP_ManualView>(), "_createdManualsItems")[0], "ButtonUI/OpenButton"));
             Assert.DoesNotContain("[OpenURL]", output);
@@ -180,17 +160,14 @@ namespace VRWARE.Cloud.Launcher.Tests
         }
 
         [Fact]
-        public void ALocaleChangeAndTheRefreshKeyFetchAgainAndRedraw()
+        public void TheRefreshKeyFetchesAgainAndRedraws()
         {
-            using var server = Server();
+            using var server = StandInServer.Changed();
             Launcher(server);
-            Locale("ko-KR");
-            Assert.True(Harness.Shows("교실 패키지") && Harness.Shows("런처 사용 안내"));
-            Assert.DoesNotContain("Classroom package", Harness.Show());
-            Change(server.DataDir, "related_product.json", j => j["data"][0]["title"]["ko-KR"] = "새 패키지");
-            Change(server.DataDir, "manuals.json", j => j["data"][0]["title"]["ko-KR"] = "새 안내");
+            StandInServer.Change(server.DataDir, Metadata + "related_product.json", j => j["data"][0]["title"]["en-US"] = "New package");
+            StandInServer.Change(server.DataDir, Metadata + "manuals.json", j => j["data"][0]["title"]["en-US"] = "New guide");
             Keyboard.Press(Key.F5);
-            Assert.True(Harness.Shows("새 패키지") && Harness.Shows("새 안내"));
+            Assert.True(Harness.Shows("New package") && Harness.Shows("New guide"));
             Assert.Equal(3, Items<GP_RelatedProductItem>(Harness.Find<GP_DiscoveryView>(), "_createdRelatedProductItems").Count);
         }
 

@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using Newtonsoft.Json.Linq;
 using UnityEngine;
 using UnityEngine.Networking;
 using UnityEngine.SceneManagement;
@@ -58,6 +59,22 @@ namespace VRWARE.Cloud.Launcher.Tests
             return target;
         }
 
+        // A server on a copy of the data whose JSON files (paths under the data folder) the changes edit.
+        public static StandInServer Changed(params (string file, Action<JToken> change)[] changes)
+        {
+            string data = CopyData();
+            foreach (var (file, change) in changes) Change(data, file, change);
+            return new StandInServer(data);
+        }
+
+        public static void Change(string data, string file, Action<JToken> change)
+        {
+            string path = Path.Combine(data, file);
+            var json = JToken.Parse(File.ReadAllText(path));
+            change(json);
+            File.WriteAllText(path, json.ToString());
+        }
+
         public void Dispose()
         {
             try { _process.StandardInput.Close(); if (!_process.WaitForExit(3000)) _process.Kill(); } catch (InvalidOperationException) { }
@@ -94,13 +111,25 @@ namespace VRWARE.Cloud.Launcher.Tests
             Application.productName = "VRWARE Cloud";
             Application.companyName = "Allavex";
             PlayerLoopHost.Initialize();
-            SceneBuilders.Clear();
             LauncherScenes.Register();
             SceneManager.LoadScene(scene);
             PlayerLoopHost.RunFrame();
         }
 
-        public static bool RunUntil(Func<bool> done, int timeoutMs = 15000) => PlayerLoopHost.RunUntil(done, timeoutMs);
+        // Runs frames at about 60 per second until done() holds or the time is up; returns done().
+        public static bool RunUntil(Func<bool> done, int timeoutMs = 15000)
+        {
+            var clock = Stopwatch.StartNew();
+            while (!done())
+            {
+                if (clock.ElapsedMilliseconds >= timeoutMs) return done();
+                long frameStart = clock.ElapsedMilliseconds;
+                PlayerLoopHost.RunFrame();
+                int rest = 16 - (int)(clock.ElapsedMilliseconds - frameStart);
+                if (rest > 0) System.Threading.Thread.Sleep(rest);
+            }
+            return true;
+        }
 
         public static void Frames(int count) { for (int i = 0; i < count; i++) PlayerLoopHost.RunFrame(); }
 

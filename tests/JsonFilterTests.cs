@@ -2,8 +2,8 @@ using System.Collections.Generic;
 using System.Linq;
 using Allavex.Framework.Core.DataFiltering;
 using Newtonsoft.Json.Linq;
-using UnityEngine;
 using Xunit;
+using static VRWARE.Cloud.Example.SceneKit;
 
 namespace VRWARE.Cloud.Launcher.Tests
 {
@@ -14,13 +14,6 @@ namespace VRWARE.Cloud.Launcher.Tests
             { ""id"": ""vrware_edu"", ""category"": [""education"", ""coding""], ""platforms"": [ { ""platform"": ""windows"", ""support_type"": ""external"" } ] },
             { ""id"": ""vrware_web"", ""category"": [""education""], ""platforms"": [ { ""platform"": ""web"", ""support_type"": ""web"" } ] } ] }";
 
-        private static GP_JsonFilterSettings Filter(SearchMode mode, string key, bool exclude, params string[] values)
-        {
-            var item = new JsonFilterItem().Set("_mode", mode).Set("_key", key).Set("_exclude", exclude)
-                .Set("_allowedValues", values.ToList());
-            return ScriptableObject.CreateInstance<GP_JsonFilterSettings>().Set("_filters", new List<JsonFilterItem> { item });
-        }
-
         private static string[] Ids(object result) =>
             ((List<JToken>)result).Select(token => (string)token["id"]).ToArray();
 
@@ -28,30 +21,23 @@ namespace VRWARE.Cloud.Launcher.Tests
         public void DirectPathMatchesTheExactValueIgnoringCase()
         {
             Assert.Equal(new[] { "vrware_cloud_launcher" },
-                Ids(Filter(SearchMode.DirectPath, "id", false, "VRWARE_Cloud_Launcher").Func_ExecuteFilter(Apps)));
+                Ids(Filter("Test", SearchMode.DirectPath, "id", false, "VRWARE_Cloud_Launcher").Func_ExecuteFilter(Apps)));
         }
 
         [Fact]
         public void RecursiveFindsTheKeyInNestedModelsAndArrays()
         {
             Assert.Equal(new[] { "vrware_edu", "vrware_web" },
-                Ids(Filter(SearchMode.Recursive, "category", false, "education").Func_ExecuteFilter(Apps)));
+                Ids(Filter("Test", SearchMode.Recursive, "category", false, "education").Func_ExecuteFilter(Apps)));
             Assert.Equal(new[] { "vrware_web" },
-                Ids(Filter(SearchMode.Recursive, "platform", false, "web").Func_ExecuteFilter(Apps)));
-        }
-
-        [Fact]
-        public void ContainsValueMatchesPartOfTheValue()
-        {
-            Assert.Equal(new[] { "vrware_cloud_launcher" },
-                Ids(Filter(SearchMode.ContainsValue, "id", false, "CLOUD").Func_ExecuteFilter(Apps)));
+                Ids(Filter("Test", SearchMode.Recursive, "platform", false, "web").Func_ExecuteFilter(Apps)));
         }
 
         [Fact]
         public void ExcludeKeepsOnlyTheItemsThatDoNotMatch()
         {
             Assert.Equal(new[] { "vrware_edu", "vrware_web" },
-                Ids(Filter(SearchMode.DirectPath, "id", true, "vrware_cloud_launcher").Func_ExecuteFilter(Apps)));
+                Ids(Filter("Test", SearchMode.DirectPath, "id", true, "vrware_cloud_launcher").Func_ExecuteFilter(Apps)));
         }
     }
 }

@@ -138,6 +138,8 @@ namespace VRWARE.Cloud.Launcher.Tests
             Harness.Command("click " + button);
             Assert.True(InLauncher());
             Assert.Equal(type, SharedAssets.LicenseVerify.LastLicenseEntity.LicenseType);
+            Assert.True(Harness.Shows($"/{type}MyPage/MyPageCreditView/Root/NicknameCredit"));   // the page of the entered type only
+            Assert.DoesNotContain(type == "cloud" ? "/vrware365MyPage/" : "/cloudMyPage/", Harness.Show());
         }
 
         [Fact]

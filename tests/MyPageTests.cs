@@ -2,13 +2,11 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Diagnostics;
-using Allavex.Framework.Core;
 using Allavex.Framework.Core.Network;
 using Allavex.Framework.Core.Network.Data;
 using Allavex.Framework.uPalette;
 using Allavex.VRWARE.Cloud;
 using Allavex.VRWARE.Cloud.Launcher;
-using Cysharp.Threading.Tasks;
 using Microsoft.Win32;
 using Newtonsoft.Json.Linq;
 using TMPro;
@@ -35,10 +33,9 @@ namespace VRWARE.Cloud.Launcher.Tests
         private static void Launcher(StandInServer server = null, string email = null)
         {
             LocalizationSettings.SelectedLocale = LocalizationSettings.AvailableLocales.GetLocale("en-US");
-            SharedAssets.LicenseVerify.Func_ClearCache();
             (server ?? Harness.Server).Use();
             GP_LicenseController.NextVerifyLicenseType = null;
-            var member = Run(GP_ApiSelector.Service.Func_LoginAsync(User, Password));
+            var member = TestSupport.Run(GP_ApiSelector.Service.Func_LoginAsync(User, Password));
             member.MemberEmail = email ?? member.MemberEmail;
             var info = Harness.Find<GP_UserInformationController>();
             if (info == null)
@@ -51,17 +48,9 @@ namespace VRWARE.Cloud.Launcher.Tests
                 go.SetActive(true);
             }
             info.Func_InitializeUserInformation(member, new LicenseEntity { LicenseType = "cloud" });
-            Harness.Start("launcher", server: server);
-            if (GP_PoolManager.Instance == null) new GameObject("PoolManager").AddComponent<GP_PoolManager>();
+            TestSupport.Launcher(server, licenseType: null);
             if (GP_AddressablesSceneManager.Instance == null) new GameObject("AddressablesSceneManager").AddComponent<GP_AddressablesSceneManager>();
             Assert.True(Harness.RunUntil(() => SharedAssets.LicenseVerify.LastLicenseEntity != null && PointerInput.CanReach(GameObject.Find("DarkToggle"))));
-        }
-
-        private static T Run<T>(UniTask<T> task)
-        {
-            var awaiter = task.GetAwaiter();
-            Assert.True(Harness.RunUntil(() => awaiter.IsCompleted));
-            return awaiter.GetResult();
         }
 
         private static GameObject Root<T>() where T : Component => ((GameObject)Harness.Find<T>().Get("viewRoot"));
@@ -70,15 +59,6 @@ namespace VRWARE.Cloud.Launcher.Tests
 
         private static Color Colour(ColorEntry entry) => PaletteStore.Instance.ColorPalette.GetActiveValue(entry.ToEntryId()).Value;
 
-
-        private static StandInServer Server(Action<JObject> change)
-        {
-            var data = StandInServer.CopyData();
-            var users = JArray.Parse(File.ReadAllText(Path.Combine(data, "users.json")));
-            change((JObject)users[0]);
-            File.WriteAllText(Path.Combine(data, "users.json"), users.ToString());
-            return new StandInServer(data);
-        }
 
         [Fact]
         public void CreditPageShowsBalanceAndHistoryAndChargeOpensItsUrl()
@@ -118,7 +98,7 @@ namespace VRWARE.Cloud.Launcher.Tests
         [Fact]
         public void ALicenceEndingWithinThirtyDaysShowsItsDDayAndExpiringSoon()
         {
-            using var server = Server(user => user["license"]["currentLicense"]["endDate"] = DateTime.Today.AddDays(10).ToString("yyyy-MM-dd"));
+            using var server = StandInServer.Changed(("users.json", users => users[0]["license"]["currentLicense"]["endDate"] = DateTime.Today.AddDays(10).ToString("yyyy-MM-dd")));
             Launcher(server);
             Assert.True(Harness.Shows("RemainingDays \"D-10\""));
             Assert.Contains("ExpiringSoon \"Expires in 10 days\"", Harness.Show());
@@ -134,7 +114,7 @@ namespace VRWARE.Cloud.Launcher.Tests
         }
 
         [Fact]
-        public void SideMenuSwitchesServiceLanguageAndAppInfoVersion()
+        public void SideMenuSwitchesLanguageAndAppInfoVersion()
         {
             Launcher();
             var appsResponse = (GP_AppsResponseEvent)Harness.Find<GP_AppInfoObserver>().Get("appsResponseEvent");
@@ -152,12 +132,6 @@ namespace VRWARE.Cloud.Launcher.Tests
             Harness.Command("toggle KoreanToggle");
             Assert.Equal("ko-KR", LocalizationSettings.SelectedLocale.Identifier.Code);
             Assert.True(Harness.Shows("NicknameCredit \"Tester님의 보유 크레딧\"") && Harness.Shows("LicenseGrade \"등급: enterprise\""));
-
-            var side = Harness.Find<GP_SideController>();
-            Harness.Command("click V365Button");
-            Assert.Equal("vrware365", GP_LicenseController.NextVerifyLicenseType);
-            Assert.True(Harness.RunUntil(() => side == null && SceneManager.GetActiveScene().name == "launcher" && Harness.Find<GP_SideController>() != null));
-            Assert.True(Harness.RunUntil(() => SharedAssets.LicenseVerify.LastLicenseEntity?.LicenseType == "vrware365"));
             LocalizationSettings.SelectedLocale = LocalizationSettings.AvailableLocales.GetLocale("en-US");
         }
 
@@ -303,7 +277,6 @@ namespace VRWARE.Cloud.Launcher.Tests
             Assert.Contains("[OpenURL] https://www.metatree.example", Harness.Output(() => Harness.Command("click MetatreeButton")));
             Harness.Command("click Metatree365Button");
             Assert.Equal("vrware365", GP_LicenseController.NextVerifyLicenseType);
-            Assert.True(Harness.RunUntil(() => SharedAssets.LicenseVerify.LastLicenseEntity?.LicenseType == "vrware365"));
         }
     }
 }

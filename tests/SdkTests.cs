@@ -17,7 +17,6 @@ namespace VRWARE.Cloud.Launcher.Tests
         public void ContentAppStartLoadsItsMainScene()
         {
             PlayerLoopHost.Initialize();
-            SceneBuilders.Clear();
             ContentAppScenes.Register("vrware_edu");
             SceneManager.LoadScene("ContentInitialize");
             Assert.True(Harness.RunUntil(() => SceneManager.GetActiveScene().name == "ContentMain"));

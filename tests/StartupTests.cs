@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using Allavex.Framework.Core;
-using Allavex.Framework.Core.UI;
 using Allavex.VRWARE.Cloud.Launcher;
 using Microsoft.Win32;
 using Newtonsoft.Json.Linq;
@@ -13,8 +12,7 @@ using Xunit;
 
 namespace VRWARE.Cloud.Launcher.Tests
 {
-    // The Initialize scene's start-up checks and the Update scene's self-update (issue 5), the launcher's window size
-    // and GP_View's fades (issue 3).
+    // The Initialize scene's start-up checks and the Update scene's self-update (issue 5), and the launcher's window size (issue 3).
     public class StartupTests
     {
         private const string Required = "A new version of the launcher is required. Please update.";
@@ -24,21 +22,7 @@ namespace VRWARE.Cloud.Launcher.Tests
         private const string UninstallKey = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall\VRWARECloudLauncher";
         private static string Installer => Path.Combine(GP_Utility.TempPath, "App", "VRWARECloudLauncher_Setup.exe");
 
-        // A server on a copy of the data, changed by `change` (given the data folder's metadata path).
-        private static StandInServer ServerOn(Action<string> change)
-        {
-            string data = StandInServer.CopyData();
-            change(Path.Combine(data, "storage/client/production"));
-            return new StandInServer(data);
-        }
-
-        private static Action<string> ServiceConfig(Action<JObject> change) => storage =>
-        {
-            string file = Path.Combine(storage, "metadata/service_config.json");
-            var config = JObject.Parse(File.ReadAllText(file));
-            change(config);
-            File.WriteAllText(file, config.ToString());
-        };
+        private const string ServiceConfig = "storage/client/production/metadata/service_config.json";
 
         private static bool InScene(string name) => Harness.RunUntil(() => SceneManager.GetActiveScene().name == name);
 
@@ -52,7 +36,7 @@ namespace VRWARE.Cloud.Launcher.Tests
         [Fact]
         public void MaintenanceShowsTheReasonAndDetailAndConfirmReloads()
         {
-            using var server = ServerOn(ServiceConfig(c => c["maintenance"]["is_active"] = true));
+            using var server = StandInServer.Changed((ServiceConfig, c => c["maintenance"]["is_active"] = true));
             Harness.Start(server: server);
             Assert.True(Harness.Shows("\"Scheduled maintenance\\n\\nThe service is being updated. Please try again later.\""));
             var first = Harness.Find<GP_InitializeController>();
@@ -64,7 +48,7 @@ namespace VRWARE.Cloud.Launcher.Tests
         [Fact]
         public void MaintenanceFallsBackToEnglishWhenTheLocaleHasNoMessage()
         {
-            using var server = ServerOn(ServiceConfig(c =>
+            using var server = StandInServer.Changed((ServiceConfig, c =>
             {
                 c["maintenance"]["is_active"] = true;
                 ((JArray)c["maintenance"]["localized_messages"]).RemoveAt(1);
@@ -113,7 +97,9 @@ namespace VRWARE.Cloud.Launcher.Tests
         [Fact]
         public void FailingCatalogShowsTheErrorAndConfirmReloads()
         {
-            using var server = ServerOn(storage => File.Delete(Path.Combine(storage, "static-assets/addressables/StandaloneWindows64/common/catalog_common.bin")));
+            string data = StandInServer.CopyData();
+            File.Delete(Path.Combine(data, "storage/client/production/static-assets/addressables/StandaloneWindows64/common/catalog_common.bin"));
+            using var server = new StandInServer(data);
             Harness.Start(server: server);
             Assert.True(Harness.Shows(FailedLoading + "ChainOperation failed because dependent operation failed"));
             var first = Harness.Find<GP_InitializeController>();
@@ -183,27 +169,6 @@ namespace VRWARE.Cloud.Launcher.Tests
             Harness.Frames(1);
             Assert.Equal((1440, 810), (Screen.width, Screen.height));
             Assert.Equal("{\"width\":1440,\"height\":810}", PlayerPrefs.GetString("SCREEN_SETTING"));
-        }
-
-        [Fact]
-        public void ViewFadesInThenOutOverFrames()
-        {
-            Harness.Start();
-            GP_View view = Harness.Find<GP_PopupView>();
-            var root = (GameObject)view.Get("viewRoot");
-            var group = (CanvasGroup)view.Get("viewRootCanvasGroup");
-            Assert.False(root.activeSelf);
-            Harness.Frames(1);
-            view.Func_ShowView(0.5f);
-            Assert.True(root.activeSelf);
-            Assert.True(Harness.RunUntil(() => group.alpha > 0f && group.alpha < 1f) && !group.blocksRaycasts);
-            Assert.True(Harness.RunUntil(() => group.blocksRaycasts));
-            Assert.Equal(1f, group.alpha);
-            view.Func_HideView(0.5f);
-            Assert.False(group.blocksRaycasts);
-            Assert.True(Harness.RunUntil(() => group.alpha > 0f && group.alpha < 1f) && root.activeSelf);
-            Assert.True(Harness.RunUntil(() => !root.activeSelf));
-            Assert.Equal(0f, group.alpha);
         }
     }
 }

@@ -3,7 +3,6 @@
 // like Unity's messages), the main-thread SynchronizationContext and PlayerLoopHost, which the host drives.
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
@@ -220,7 +219,7 @@ namespace UnityEngine
         public override SynchronizationContext CreateCopy() => this;
     }
 
-    // Drives the player: the host (or a test) calls RunFrame / RunUntil on its main thread.
+    // Drives the player: the host (or a test) calls RunFrame on its main thread.
     public static class PlayerLoopHost
     {
         static readonly object s_lock = new object();
@@ -272,21 +271,6 @@ namespace UnityEngine
             Lifecycle.RunUpdate("LateUpdate");
             Safe(LateUpdate);
             Lifecycle.RunDestroyQueue();
-        }
-
-        // Runs frames at about 60 per second until done() holds or the time is up; returns done().
-        public static bool RunUntil(Func<bool> done, int timeoutMs = 15000)
-        {
-            var sw = Stopwatch.StartNew();
-            while (!done())
-            {
-                if (sw.ElapsedMilliseconds >= timeoutMs) return done();
-                var frameStart = sw.ElapsedMilliseconds;
-                RunFrame();
-                var rest = 16 - (int)(sw.ElapsedMilliseconds - frameStart);
-                if (rest > 0) Thread.Sleep(rest);
-            }
-            return true;
         }
     }
 }
