@@ -36,7 +36,7 @@ namespace VRWARE.Cloud.Launcher.Tests
         {
             File.Delete(Path.Combine(GP_Utility.DataPath, "AppUsageTrackingInfo.json"));
             if (usage != null) File.WriteAllText(Path.Combine(GP_Utility.DataPath, "AppUsageTrackingInfo.json"), usage);
-            TestSupport.Launcher(server ?? Harness.Server);
+            TestSupport.Launcher(server);
             Assert.True(Harness.RunUntil(() => Item<GP_AppDataCardItem>("DemoMobile") != null));
         }
 

@@ -51,7 +51,7 @@ namespace UnityEngine
     {
         static readonly Stopwatch s_clock = Stopwatch.StartNew();
         static double s_last = -1;
-        public static float deltaTime { get; private set; }
+        public static float deltaTime => unscaledDeltaTime;   // no time scale here
         public static float unscaledDeltaTime { get; private set; }
         public static float realtimeSinceStartup => (float)s_clock.Elapsed.TotalSeconds;
 
@@ -62,7 +62,6 @@ namespace UnityEngine
             float dt = s_last < 0 ? 1f / 60f : (float)Math.Min(now - s_last, 1.0 / 3.0);
             s_last = now;
             unscaledDeltaTime = dt;
-            deltaTime = dt;
         }
     }
 
