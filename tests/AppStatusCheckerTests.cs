@@ -10,7 +10,7 @@ namespace VRWARE.Cloud.Launcher.Tests
     {
         // An uninstall entry under HKLM, read back through PowerShell (the stand-in on PATH), as the checker asks for it.
         [Fact]
-        public void AnInstalledAppIsFoundByNameWithItsExeVersionAndByPublisherWithItsKey()
+        public void AnInstalledAppIsFoundByNameWithItsExeVersionAndByPublisherWithItsKeyAndADownloadedOneAtItsPath()
         {
             string suffix = Guid.NewGuid().ToString("N").Substring(0, 8), name = "Demo Studio " + suffix, publisher = "Allavex " + suffix;
             string keyName = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall\DemoStudio" + suffix, dir = Path.Combine(Harness.Root, "stubs/App/bin/Debug/net48");
@@ -30,6 +30,8 @@ namespace VRWARE.Cloud.Launcher.Tests
                 Assert.Equal("demostudio" + suffix, entry.AppId.ToLowerInvariant());   // Mono's registry keeps key names in lower case
 
                 Assert.False(GP_AppStatusChecker.Func_FindInstallApp("Unknown " + suffix, "App.exe").IsInstalled);
+                var downloaded = GP_AppStatusChecker.Func_FindDownloadApp("Unknown " + suffix, "App.exe", dir);   // not registered: found at its path
+                Assert.Equal((true, dir, "1.2.0"), (downloaded.IsInstalled, downloaded.InstallPath, downloaded.AppVersion));
             }
             finally
             {

@@ -1,11 +1,11 @@
 // Stand-in for Windows PowerShell, for the commands the launcher sends through GP_PowerShellHandler
-// (`-NoProfile -Command "<command>"`: double quotes inside the command are lost on the way, as on Windows):
+// (`-NoProfile -Command "<command>"`, double quotes inside the command escaped as \"):
 //   start '<target>'                                  prints the command to stderr; nothing is opened here.
 //   (Get-Item '<path>').VersionInfo.ProductVersion    writes the file's product version.
 //   ... Get-ItemProperty '<key>\*' | Where-Object { $_.<Property> -like '<pattern>' } ...
 //        reads the subkeys of <key> from Mono's registry (HKLM: LocalMachine, HKCU: CurrentUser), keeps those whose
 //        property matches, the first one only after `Select-Object -First 1`, and writes for each what the command's
-//        `Write-Host <a>;<b>` (a line for each statement) or `Write-Output ([string[]](<a>, ...) -join '<separator>')` asks.
+//        `Write-Host "<a>;<b>"` or `Write-Output ([string[]](<a>, ...) -join '<separator>')` asks.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -63,8 +63,7 @@ static class Program
         {
             if (writeHost.Success)
             {
-                foreach (string statement in writeHost.Groups[1].Value.Split(';'))
-                    Console.WriteLine(Expand(statement.Trim(), key));
+                Console.WriteLine(Expand(writeHost.Groups[1].Value.Trim('"'), key));
             }
             else if (writeOutput.Success)
             {

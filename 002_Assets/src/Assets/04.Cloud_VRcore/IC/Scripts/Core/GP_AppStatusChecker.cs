@@ -51,7 +51,13 @@ namespace Allavex.VRWARE.Cloud.Core
         
         public static LocalAppStatus Func_FindDownloadApp(string appName, string fileName, string appPath)
         {
-            return Func_FindWindowsApp(appName, fileName);
+            LocalAppStatus status = Func_FindWindowsApp(appName, fileName);
+            string exePath = Path.Combine(appPath, fileName);
+            if (!status.IsInstalled && File.Exists(exePath))
+            {
+                status = new LocalAppStatus { IsInstalled = true, AppName = appName, InstallPath = appPath, AppVersion = GetFileVersion(exePath) };
+            }
+            return status;
         }
 
         private static LocalAppStatus Func_FindWindowsApp(string appName, string fileName)
@@ -122,7 +128,7 @@ namespace Allavex.VRWARE.Cloud.Core
             
             Debug.Log(output);
             
-            string[] values = output.Split('\n');
+            string[] values = output.Split(';');
             LocalAppStatus status = new LocalAppStatus
             {
                 IsInstalled = true,

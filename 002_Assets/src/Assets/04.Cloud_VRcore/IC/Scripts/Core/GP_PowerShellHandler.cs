@@ -17,7 +17,7 @@ namespace Allavex.VRWARE.Cloud.Core
             ProcessStartInfo psi = new()
             {
                 FileName = "powershell.exe",
-                Arguments = $"-NoProfile -Command \"{command}\"",
+                Arguments = $"-NoProfile -Command \"{command.Replace("\"", "\\\"")}\"",
                 UseShellExecute = false,
                 RedirectStandardOutput = true,
                 CreateNoWindow = true,
