@@ -160,6 +160,26 @@ namespace VRWARE.Cloud.Launcher.Tests
             Assert.NotEqual(default, (DateTime)Usage("DemoStudio")["last_launch_date"]);
         }
 
+        // The installer, the app and the uninstaller end on their own threads; their results reach the callers on the main thread.
+        [Fact]
+        public void InstallLaunchAndUninstallReportTheirEndOnTheMainThread()
+        {
+            Launcher();
+            var app = (AppData)Item("DemoStudio").Get("_appData");
+            var ends = new List<(string, int)>();
+            string setup = Path.Combine(Tmp, "DemoStudio" + Suffix + "_Setup.exe");
+            File.Copy(AppExe, setup, true);
+            Harness.Find<GP_AppInstaller>().Func_InstallApp(setup, app, result => ends.Add((result.ToString(), System.Threading.Thread.CurrentThread.ManagedThreadId)));
+            Assert.True(Harness.RunUntil(() => ends.Count == 1));
+            Harness.Find<GP_AppLauncher>().Func_LaunchApp(Installed("DemoStudio"), app, result => ends.Add((result.ToString(), System.Threading.Thread.CurrentThread.ManagedThreadId)));
+            Assert.True(Harness.RunUntil(() => ends.Count == 3));
+            string uninstaller = Path.Combine(Programs, "DemoStudio" + Suffix, "DemoStudio" + Suffix + "_Uninstall.exe");
+            Harness.Find<GP_AppInstaller>().Func_UninstallApp(uninstaller, app, result => ends.Add((result.ToString(), System.Threading.Thread.CurrentThread.ManagedThreadId)));
+            Assert.True(Harness.RunUntil(() => ends.Count == 4));
+            int main = PlayerLoopHost.MainThreadId;
+            Assert.Equal(new[] { ("Success", main), ("Start", main), ("Exited", main), ("Success", main) }, ends);
+        }
+
         [Fact]
         public void UriProtocolAppLaunchesThroughPowerShell()
         {

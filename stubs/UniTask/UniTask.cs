@@ -54,6 +54,10 @@ namespace Cysharp.Threading.Tasks
         public static UniTask Yield() => PlayerLoopRunner.Until(() => true, default);
         public static UniTask Yield(PlayerLoopTiming timing, CancellationToken cancellationToken) => PlayerLoopRunner.Until(() => true, cancellationToken);
 
+        // Goes on on the main thread: at once when already there, else in the next Update.
+        public static UniTask SwitchToMainThread(CancellationToken cancellationToken = default)
+            => Thread.CurrentThread.ManagedThreadId == PlayerLoopHost.MainThreadId ? CompletedTask : Yield(PlayerLoopTiming.Update, cancellationToken);
+
         public static UniTask WaitUntil(Func<bool> predicate, PlayerLoopTiming timing = PlayerLoopTiming.Update, CancellationToken cancellationToken = default)
             => PlayerLoopRunner.Until(predicate, cancellationToken);
 

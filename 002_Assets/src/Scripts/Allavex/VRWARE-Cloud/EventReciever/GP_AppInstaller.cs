@@ -1,4 +1,5 @@
 using Allavex.VRWARE.Cloud.Launcher;
+using Cysharp.Threading.Tasks;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -120,8 +121,9 @@ namespace Allavex.VRWARE.Cloud.Launcher
                     _installProcess = Process.Start(info);
 
                     _installProcess.EnableRaisingEvents = true;
-                    _installProcess.Exited += (sender, value) =>
+                    _installProcess.Exited += async (sender, value) =>
                     {
+                        await UniTask.SwitchToMainThread(); // Exited 는 스레드 풀에서 호출되므로 메인 스레드에서 결과를 전달
                         if (_installProcess.ExitCode == 0)
                         {
                             _onAppInstallResult?.Invoke(AppInstallResult.Success);
@@ -130,6 +132,7 @@ namespace Allavex.VRWARE.Cloud.Launcher
                         {
                             _onAppInstallResult?.Invoke(AppInstallResult.Failed);
                         }
+                        _installProcess.Dispose();
                     };
                 }
                 else
@@ -169,8 +172,9 @@ namespace Allavex.VRWARE.Cloud.Launcher
                     _uninstallProcess = Process.Start(info);
 
                     _uninstallProcess.EnableRaisingEvents = true;
-                    _uninstallProcess.Exited += (sender, value) =>
+                    _uninstallProcess.Exited += async (sender, value) =>
                     {
+                        await UniTask.SwitchToMainThread(); // Exited 는 스레드 풀에서 호출되므로 메인 스레드에서 결과를 전달
                         if (_uninstallProcess.ExitCode == 0)
                         {
                             _onAppUninstallResult?.Invoke(AppUninstallResult.Success);
@@ -179,6 +183,7 @@ namespace Allavex.VRWARE.Cloud.Launcher
                         {
                             _onAppUninstallResult?.Invoke(AppUninstallResult.Failed);
                         }
+                        _uninstallProcess.Dispose();
                     };
                 }
                 else
