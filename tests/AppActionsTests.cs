@@ -244,14 +244,16 @@ namespace VRWARE.Cloud.Launcher.Tests
         }
 
         [Fact]
-        public void DownloadOfWrongSizeOrHashIsRefusedAndAnOversizedFileIsDiscarded()
+        public void DownloadOfWrongSizeOrHashIsRefusedAndADamagedOrOversizedFileIsDiscarded()
         {
             Launcher();
             var refused = new[] { AppDownloadResult.Downloading, AppDownloadResult.NotMatchFile, AppDownloadResult.Failed };
-            Assert.Equal(refused, Download(new byte[Size]));       // whole size, wrong hash: nothing left to fetch (416)
             Assert.Equal(refused, Download(new byte[Size / 2]));   // resumed onto wrong bytes
             Assert.Equal(Size, Length(Download("DemoStudio")));
-            Assert.Equal(new[] { AppDownloadResult.Downloading, AppDownloadResult.Success }, Download(new byte[Size + 1]));
+            var fetched = new[] { AppDownloadResult.Downloading, AppDownloadResult.Success };
+            Assert.Equal(fetched, Download(File.ReadAllBytes(Download("DemoStudio"))));   // whole size, wrong hash: fetched again from the start
+            Assert.True(File.ReadAllBytes(Download("DemoStudio")).SequenceEqual(File.ReadAllBytes(AppExe)));
+            Assert.Equal(fetched, Download(new byte[Size + 1]));
             Assert.True(File.ReadAllBytes(Download("DemoStudio")).SequenceEqual(File.ReadAllBytes(AppExe)));
             Assert.False(File.Exists(Installed("DemoStudio")));
         }

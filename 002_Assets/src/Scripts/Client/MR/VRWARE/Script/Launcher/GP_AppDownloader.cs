@@ -215,7 +215,7 @@ namespace Allavex.VRWARE.Cloud.Launcher
 
                 if (_isDownloading)
                 {
-                    _isDone = true;
+                    _isDone = false;
                     OnAppDownloadResult?.Invoke(AppDownloadResult.Downloading);
                     return;
                 }
@@ -267,6 +267,10 @@ namespace Allavex.VRWARE.Cloud.Launcher
                             _onDownloadedFilePath?.Invoke(_downloadFilePath);
                             return;
                         }
+
+                        // 해시값이 다르면 손상된 파일이므로 지우고 처음부터 다시 받음
+                        File.Delete(_downloadFilePath);
+                        checkResumeFilePosition = 0;
                     }
 
                     try
