@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using Allavex.Framework.Core;
 using Allavex.VRWARE.Cloud.Launcher;
 using Microsoft.Win32;
@@ -157,6 +158,15 @@ namespace VRWARE.Cloud.Launcher.Tests
             Assert.False(PlayerLoopHost.QuitRequested);
             Harness.Command("click ConfirmButton");
             Assert.True(Harness.Shows(AskDownload));
+        }
+
+        [Fact]
+        public void UpdateMetadataWithoutTheLauncherShowsTheNotFoundPopup()
+        {
+            using var server = StandInServer.Changed(("storage/client/production/metadata/Apps.json",
+                apps => apps["data"].First(app => (string)app["app_id"] == "VRWARECloudLauncher").Remove()));
+            Harness.Start("Update", "0.9.0", server);
+            Assert.True(Harness.Shows("The update file could not be found."));
         }
 
         [Theory]

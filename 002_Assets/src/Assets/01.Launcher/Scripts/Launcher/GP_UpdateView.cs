@@ -82,6 +82,11 @@ namespace Allavex.VRWARE.Cloud.Launcher
             {
                 _popupText.text = _popupNotFoundLocale.GetLocalizedString();
             }
+
+            if (_currentPopupLocaleKeyId == _popupInstallLocale.TableEntryReference.KeyId)
+            {
+                _popupText.text = _popupInstallLocale.GetLocalizedString();
+            }
         }
         
         public void Func_ShowDownloadingUI()

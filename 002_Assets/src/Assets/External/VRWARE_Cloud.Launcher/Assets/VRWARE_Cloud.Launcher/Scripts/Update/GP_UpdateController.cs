@@ -85,8 +85,10 @@ namespace Allavex.VRWARE.Cloud.Launcher
                     });
                 }
             }
-            catch
+            catch (Exception e)
             {
+                Debug.LogException(e);
+                Func_FailDownload(AppDownloadResult.NotFound);
             }
         }
 
