@@ -2,6 +2,8 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Diagnostics;
+using Allavex.Framework.AppVersion;
+using Allavex.Framework.Core.AppVersion;
 using Allavex.Framework.Core.Network;
 using Allavex.Framework.Core.Network.Data;
 using Allavex.Framework.uPalette;
@@ -195,6 +197,23 @@ namespace VRWARE.Cloud.Launcher.Tests
             Assert.Equal(("1.0.0", "Windows_42_2025-01-28", "Production"), ((string)json["version"], (string)json["build"], (string)json["type"]));
             Assert.Equal("6dd50c1ed14c393364fefee2fb80e04f", (string)json["remoteHash"]);
             Assert.Equal((string)json["localHash"], (string)json["remoteHash"]);
+
+            // With the catalog hashes asked for and the remote one unreachable, the label takes its error form.
+            var closed = new StandInServer();
+            closed.Dispose();
+            closed.Use();
+            Harness.Find<GP_DetailAppVersionView>().Set("_useAddressablesHash", true).Func_InitializeView();
+            Assert.True(Harness.Shows("VersionText \"1.0.0 ( Windows_Prod_ERR )\""));
+        }
+
+        [Fact]
+        public void TheBuildFlavourNoticeKeptAcrossScenesStaysWhenTheLauncherLoadsAgain()
+        {
+            Launcher();
+            var kept = Harness.Find<GP_NotifyAppVersionView>();
+            Launcher();
+            Assert.True(kept != null);
+            Assert.Single(Resources.FindObjectsOfTypeAll<GP_NotifyAppVersionView>().Where(view => view != null));
         }
 
         [Fact]

@@ -75,11 +75,11 @@ namespace Allavex.Framework.AppVersion
         private async UniTask<string> Func_GetVersionTextWithAddressablesHash()
         {
             string productVersion = Application.version; // 제품 버전 문자열 호출
-            string[] responses = await Func_GetAddressablesCatalogHash(); 
                 
             // 제품 버전 + (운영 체제_앱 버전_해시(로컬)_해시(원격)) 표시
             try 
             { 
+                string[] responses = await Func_GetAddressablesCatalogHash(); 
                 return  $"{productVersion} ( {Func_GetOSText()}_{Func_GetAppVersionText()}_{Mathf.Abs(responses[0].GetHashCode())}_{Mathf.Abs(responses[1].GetHashCode())} )";
             } catch 
             {

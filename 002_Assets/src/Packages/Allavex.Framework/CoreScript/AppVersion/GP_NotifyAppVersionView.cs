@@ -15,7 +15,7 @@ namespace Allavex.Framework.Core.AppVersion
             // 동일한 오브젝트 제거
             if (_instance != null)
             {
-                Destroy(_instance.gameObject);
+                Destroy(gameObject);
             }
             else
             {
