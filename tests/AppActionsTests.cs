@@ -181,6 +181,19 @@ namespace VRWARE.Cloud.Launcher.Tests
         }
 
         [Fact]
+        public void APopupThatAPopupsButtonOpensStaysShown()
+        {
+            Launcher();
+            var controller = Harness.Find<GP_AppController>();
+            GP_PopupController.Func_Popup((GP_BasePopupData)controller.Get("_uninstallPopup"),
+                () => GP_PopupController.Func_Popup((GP_BasePopupData)controller.Get("_appDataInvalidPopup")), descriptionArgs: new object[] { "Demo Studio" });
+            Answer("\"Uninstall Demo Studio?\"");
+            Harness.Frames(30);
+            Assert.Contains("Description \"The app's information is not valid.", Harness.Show());
+            Assert.True(UnityEngine.EventSystems.PointerInput.CanReach(GameObject.Find("PositiveButton")));
+        }
+
+        [Fact]
         public void UriProtocolAppLaunchesThroughPowerShell()
         {
             PreInstall("DemoLink");

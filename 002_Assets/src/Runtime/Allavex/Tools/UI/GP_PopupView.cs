@@ -35,13 +35,15 @@ namespace Allavex.Framework.Core
 
             _positiveButton.onClick.AddListener(() =>
             {
-                _positiveButtonEvent?.Invoke();
+                var positiveButtonEvent = _positiveButtonEvent;
                 Func_ClosePopup();
+                positiveButtonEvent?.Invoke();
             });
             _negativeButton.onClick.AddListener(() =>
             {
-                _negativeButtonEvent?.Invoke();
+                var negativeButtonEvent = _negativeButtonEvent;
                 Func_ClosePopup();
+                negativeButtonEvent?.Invoke();
             });
         }
 
@@ -63,6 +65,9 @@ namespace Allavex.Framework.Core
             _descriptionText.text = description;
             _positiveButtonText.text = positiveButton;
             _negativeButtonText.text = negativeButton;
+
+            // 답을 기다리던 이전 팝업은 부정 버튼을 누른 것으로 끝냄
+            _negativeButtonEvent?.Invoke();
 
             // 팝업 버튼 이벤트 액션 할당
             _positiveButtonEvent = positiveButtonEvent;
