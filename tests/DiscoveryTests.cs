@@ -172,6 +172,20 @@ namespace VRWARE.Cloud.Launcher.Tests
         }
 
         [Fact]
+        public void AManualIconThatFailedShowsWhenItsItemIsUsedAgain()
+        {
+            const string images = "https://storage.example/v1/AUTH_PLACEHOLDER/Demo/vrware-cloud/client/production/images/";
+            using var server = StandInServer.Changed((Metadata + "manuals.json", j => { foreach (var m in j["data"]) m["icon_url"] = images + "missing.png"; }));
+            Launcher(server);
+            var manuals = Items<GP_ManualsItem>(Harness.Find<GP_ManualView>(), "_createdManualsItems");
+            bool IconsShown(bool shown) => manuals.Count == 3 && manuals.All(m => ((Image)m.Get("_manualIconImage")).gameObject.activeSelf == shown);
+            Assert.True(Harness.RunUntil(() => IconsShown(false)));
+            StandInServer.Change(server.DataDir, Metadata + "manuals.json", j => { foreach (var m in j["data"]) m["icon_url"] = images + "icon.png"; });
+            Keyboard.Press(Key.F5);
+            Assert.True(Harness.RunUntil(() => IconsShown(true)));
+        }
+
+        [Fact]
         public void TheSpecialItemLinksAndTiltsWithThePointerThenEasesBack()
         {
             Launcher();

@@ -110,6 +110,7 @@ namespace Allavex.VRWARE.Cloud.Launcher
                     {
                         Sprite sprite = _texturePacker.Func_GetOrAddTexture(_manualsData.Id, cachedTexture.texture);
                         _manualIconImage.sprite = sprite;
+                        _manualIconImage.gameObject.SetActive(true);
                         cachedTexture.DestroyTexture();
                     }
                     else
