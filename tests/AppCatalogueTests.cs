@@ -4,9 +4,12 @@ using System.Linq;
 using Allavex.Framework.Core;
 using Allavex.VRWARE.Cloud.Launcher;
 using Microsoft.Win32;
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using TMPro;
 using UnityEngine;
+using UnityEngine.AddressableAssets;
+using UnityEngine.SceneManagement;
 using UnityEngine.EventSystems;
 using UnityEngine.Localization.Settings;
 using UnityEngine.UI;
@@ -178,6 +181,24 @@ namespace VRWARE.Cloud.Launcher.Tests
             Assert.Single(output.Split('\n').Where(line => line.Contains("play.google.example")));
             output = Output(() => Click(Item("DemoStudio"), "_detailLinkButton"));
             Assert.Single(output.Split('\n').Where(line => line.Contains("vrware.example/apps/demo-studio")));
+        }
+
+        // Two app lists in one frame: a pooled card is initialized again while its first thumbnail load is still under way.
+        [Fact]
+        public void ACardDrawnAgainWhileItsThumbnailLoadsKeepsOneThumbnail()
+        {
+            Addressables.RegisterAsset("thumbnails/demo_studio", SceneBuilders.BuildPrefab("DemoStudioThumbnail", root => root.AddComponent<Animator>()));
+            using var server = Server(apps => apps["data"][0]["thumb_path"] = "thumbnails/demo_studio");
+            Launcher(server);
+            var response = JsonConvert.DeserializeObject<APIResponse<AppData[]>>(File.ReadAllText(Path.Combine(server.DataDir, "storage/client/production/metadata/Apps.json")));
+            var appsResponse = (Allavex.VRWARE.Cloud.GP_AppsResponseEvent)Harness.Find<GP_AppController>().Get("_appsResponseEvent");
+            appsResponse.Func_Raise(response);
+            appsResponse.Func_Raise(response);
+            Harness.RunUntil(() => false, 1500);
+            var cards = Resources.FindObjectsOfTypeAll<Animator>().Where(a => a != null && a.transform.parent != null).Select(a => a.transform.parent.parent.GetComponent<GP_AppDataBaseItem>()).ToList();
+            Assert.Equal(2, cards.Count);   // the big card and the card of Demo Studio, one thumbnail each
+            Assert.All(cards, card => Assert.True(card.gameObject.activeSelf && card.Id == "DemoStudio"));
+            Assert.Equal(2, cards.Distinct().Count());
         }
 
         [Fact]

@@ -91,6 +91,7 @@ namespace UnityEngine.AddressableAssets
         }
 
         public static void Release(AsyncOperationHandle handle) => handle.Operation.Valid().Released = true;
+        public static void Release<TObject>(AsyncOperationHandle<TObject> handle) => handle.Operation.Valid().Released = true;
 
         // Loads a scene the host registered with build index -1. Without activateOnLoad the handle completes before the
         // scene is activated; SceneInstance.ActivateAsync lets it activate.

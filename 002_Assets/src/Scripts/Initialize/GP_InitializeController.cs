@@ -182,10 +182,12 @@ namespace Allavex.VRWARE.Cloud.Launcher
             {
                 await UniTask.WaitUntil(() => Caching.ready, PlayerLoopTiming.Update);
                 await Addressables.CleanBundleCache(null);
-                await Addressables.LoadContentCatalogAsync(ExternalCatalog);
+                await Addressables.LoadContentCatalogAsync(ExternalCatalog, true);
                 await Addressables.InitializeAsync();
 
-                var size = await Addressables.GetDownloadSizeAsync("login");
+                var sizeHandle = Addressables.GetDownloadSizeAsync("login");
+                var size = await sizeHandle;
+                Addressables.Release(sizeHandle);
 
                 if (size > 0)
                 {

@@ -83,7 +83,7 @@ namespace Allavex.VRWARE.Cloud.Launcher
             _license.LicenseType = "cloud";
             _userInformationController.Func_InitializeUserInformation(_member, _license);
 
-            await Addressables.DownloadDependenciesAsync("launcher", false);
+            await Addressables.DownloadDependenciesAsync("launcher", true);
             await GP_MonoSingleton<GP_AddressablesSceneManager>.Instance.Func_LoadSceneAsync
             (
                 key: "launcher",
@@ -100,7 +100,7 @@ namespace Allavex.VRWARE.Cloud.Launcher
             _license.LicenseType = "vrware365";
             _userInformationController.Func_InitializeUserInformation(_member, _license);
 
-            await Addressables.DownloadDependenciesAsync("launcher", false);
+            await Addressables.DownloadDependenciesAsync("launcher", true);
             await GP_MonoSingleton<GP_AddressablesSceneManager>.Instance.Func_LoadSceneAsync
             (
                 key: "launcher",

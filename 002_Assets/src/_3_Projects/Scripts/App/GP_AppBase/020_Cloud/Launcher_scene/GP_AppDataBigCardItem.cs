@@ -255,11 +255,14 @@ namespace Allavex.VRWARE.Cloud.Launcher
 
         private async void Func_LoadThumbnail()
         {
+            AppData appData = _appData;
             try
             {
                 if (string.IsNullOrEmpty(_appData.ThumbPath) == false)
                 {
-                    var size = await Addressables.GetDownloadSizeAsync(_appData.ThumbPath);
+                    var sizeHandle = Addressables.GetDownloadSizeAsync(_appData.ThumbPath);
+                    var size = await sizeHandle;
+                    Addressables.Release(sizeHandle);
                     if (size > 0L)
                     {
                         AsyncOperationHandle handler = Addressables.DownloadDependenciesAsync(_appData.ThumbPath);
@@ -268,6 +271,17 @@ namespace Allavex.VRWARE.Cloud.Launcher
                     }
 
                     GameObject animObj = await Addressables.InstantiateAsync(_appData.ThumbPath, _thumbnailAnimParent, false, true);
+                    // 기다리는 동안 반환되었거나 다른 앱으로 초기화된 카드라면 만든 썸네일을 해제
+                    if (_appData != appData || !gameObject.activeSelf)
+                    {
+                        Addressables.ReleaseInstance(animObj);
+                        return;
+                    }
+                    // 먼저 끝난 같은 앱의 썸네일은 해제
+                    if (_thumbnailAnim != null)
+                    {
+                        Addressables.ReleaseInstance(_thumbnailAnim.gameObject);
+                    }
                     _thumbnailAnim = animObj.GetComponent<Animator>();
                     _appIconImage.gameObject.SetActive(false);
                 }

@@ -216,11 +216,14 @@ namespace Allavex.VRWARE.Cloud.Launcher
 
         async void Func_LoadThumbnail()
         {
+            AppData appData = _appData;
             if (!string.IsNullOrEmpty(_appData.ThumbPath))
             {
                 try
                 {
-                    long size = await Addressables.GetDownloadSizeAsync(_appData.ThumbPath);
+                    var sizeHandle = Addressables.GetDownloadSizeAsync(_appData.ThumbPath);
+                    long size = await sizeHandle;
+                    Addressables.Release(sizeHandle);
                     if (size > 0)
                     {
                         var handle = Addressables.DownloadDependenciesAsync(_appData.ThumbPath, false);
@@ -228,6 +231,15 @@ namespace Allavex.VRWARE.Cloud.Launcher
                         Addressables.Release(handle);
                     }
                     var animGo = await Addressables.InstantiateAsync(_appData.ThumbPath, _thumbnailAnimParent, false);
+                    // 기다리는 동안 반환되었거나 다른 앱으로 초기화된 카드라면 만든 썸네일을 해제
+                    if (_appData != appData || !gameObject.activeSelf)
+                    {
+                        Addressables.ReleaseInstance(animGo);
+                        return;
+                    }
+                    // 먼저 끝난 같은 앱의 썸네일은 해제
+                    if (_thumbnailAnim != null)
+                        Addressables.ReleaseInstance(_thumbnailAnim.gameObject);
                     _thumbnailAnim = animGo.GetComponent<Animator>();
                     _appIconImage.gameObject.SetActive(false);
                 }
