@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Cysharp.Threading.Tasks;
 using DG.Tweening;
 using Allavex.Framework.Core;
@@ -139,7 +140,17 @@ namespace Allavex.VRWARE.Cloud.Launcher
             using var www = UnityWebRequestTexture.GetTexture(url);
             
             await www.SendWebRequest();
-            _thumbnailRawImage.texture = DownloadHandlerTexture.GetContent(www);
+            var texture = DownloadHandlerTexture.GetContent(www);
+            // 기다리는 동안 다른 썸네일이 선택되었다면 받은 텍스처는 버림
+            if (_currentAppDescriptionData.Thumbnails.ElementAtOrDefault(_currentThumbnailIndex) != url)
+            {
+                Destroy(texture);
+                return;
+            }
+            // 겹친 요청이 먼저 넣은 텍스처는 파괴
+            if (_thumbnailRawImage.texture != null)
+                Destroy(_thumbnailRawImage.texture);
+            _thumbnailRawImage.texture = texture;
         }
 
         private void Func_OnBeginDrag(BaseEventData baseEventData)
