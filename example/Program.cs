@@ -24,6 +24,11 @@ namespace VRWARE.Cloud.Example
             int contentApp = Array.IndexOf(args, "--content-app");
             if (contentApp >= 0)
             {
+                if (contentApp + 1 >= args.Length)
+                {
+                    Console.Error.WriteLine("usage: --content-app <appId> [-vrware-cloud-get-appinfo]");
+                    return 2;
+                }
                 ContentAppScenes.Register(args[contentApp + 1]);
             }
             else

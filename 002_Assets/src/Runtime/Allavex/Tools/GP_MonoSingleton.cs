@@ -50,6 +50,14 @@ namespace Allavex.Framework.Core
             {
                 // 인스턴스가 없으면 Instance 프로퍼티로 참조한 뒤 초기화
                 instance = Instance;
+
+                // 먼저 찾은 다른 오브젝트가 인스턴스가 되었다면 이 오브젝트는 파괴
+                if (instance != this)
+                {
+                    Destroy(gameObject);
+                    return;
+                }
+
                 Func_Init();
             }
         }

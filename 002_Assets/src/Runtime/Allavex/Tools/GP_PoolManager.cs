@@ -20,7 +20,14 @@ namespace Allavex.Framework.Core
                 _pools[key] = Func_CreatePool(prefab, parent);
             }
 
-            return (T)_pools[key].Get();
+            var obj = (T)_pools[key].Get();
+            // 풀에서 다시 꺼낸 오브젝트도 요청한 부모 아래에 둠
+            if (parent != null)
+            {
+                obj.transform.SetParent(parent, false);
+            }
+
+            return obj;
         }
 
         private IObjectPool<Component> Func_CreatePool<T>(T prefab, Transform parent) where T : Component

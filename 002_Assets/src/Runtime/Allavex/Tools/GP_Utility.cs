@@ -46,6 +46,7 @@ namespace Allavex.Framework.Core
                         case RuntimePlatform.OSXPlayer:
                         case RuntimePlatform.IPhonePlayer:
                         case RuntimePlatform.Android:
+                        default:
                         {
                             _cachedDataPath = Path.Combine(Application.persistentDataPath, "datas");
                             break;

@@ -19,7 +19,7 @@ namespace Allavex.VRWARE.Cloud.Launcher
         /// <summary>
         /// 매뉴얼 정보 주소
         /// </summary>
-        public string ManualsUrl => Path.Combine(RemotePath, GP_BuildInfo.RemoteAppVersion, "metadata") + "/manuals.json";
+        public string ManualsUrl => $"{RemotePath}/{GP_BuildInfo.RemoteAppVersion}/metadata/manuals.json";
 
         /// <summary>
         /// VRWARE Download Home V2 오브젝트 스토리지 경로
@@ -85,7 +85,7 @@ namespace Allavex.VRWARE.Cloud.Launcher
 
         public void OnUpdate()
         {
-            if (!_refreshDelay && _matchedLicenseType && _initialized && Keyboard.current[_observeRefreshKey].wasPressedThisFrame)
+            if (!_refreshDelay && _matchedLicenseType && _initialized && Keyboard.current != null && Keyboard.current[_observeRefreshKey].wasPressedThisFrame)
             {
                 Func_Observe();
                 _refreshDelay = true;

@@ -64,7 +64,7 @@ namespace Allavex.VRWARE.Cloud.Launcher
 
         public void OnUpdate()
         {
-            if (!_refreshDelay && _matchedLicenseType && _initialized && Keyboard.current[_observeRefreshKey].wasPressedThisFrame)
+            if (!_refreshDelay && _matchedLicenseType && _initialized && Keyboard.current != null && Keyboard.current[_observeRefreshKey].wasPressedThisFrame)
             {
                 Func_Observe();
                 _refreshDelay = true;

@@ -184,7 +184,7 @@ namespace Allavex.Framework.Core.DataFiltering
                     {
                         // 기본 ToString() 비교
                         string valStr = valToken.ToString();
-                        if (allowedSet.Contains(valStr))
+                        if (allowedSet.Contains(valStr) || (filter.Mode == SearchMode.ContainsValue && filter.AllowedValues.Exists(keyword => valStr.IndexOf(keyword, StringComparison.OrdinalIgnoreCase) >= 0)))
                             return true; 
                     }
                 }

@@ -27,7 +27,7 @@ namespace Allavex.VRWARE.Cloud.Launcher
         private bool _matchedLicenseType;
 
         private const string RemotePath = "https://kr1-api-object-storage.nhncloudservice.com/v1/AUTH_<ACCOUNT_ID>/Demo/vrware-cloud/client";
-        public string AdsUrl => Path.Combine(RemotePath, GP_BuildInfo.RemoteAppVersion, "metadata") + "/ads.json";
+        public string AdsUrl => $"{RemotePath}/{GP_BuildInfo.RemoteAppVersion}/metadata/ads.json";
 
         private void Awake()
         {
@@ -63,7 +63,7 @@ namespace Allavex.VRWARE.Cloud.Launcher
 
         public void OnUpdate()
         {
-            if (!_refreshDelay && _matchedLicenseType && _initialized && Keyboard.current[_observeRefreshKey].wasPressedThisFrame)
+            if (!_refreshDelay && _matchedLicenseType && _initialized && Keyboard.current != null && Keyboard.current[_observeRefreshKey].wasPressedThisFrame)
             {
                 Func_Observe();
                 _refreshDelay = true;

@@ -181,6 +181,11 @@ namespace Allavex.Framework.Core.Optimization
         /// </summary>
         private void Func_RebuildSpriteCache()
         {
+            // 이전 텍스처를 가리키는 스프라이트 제거
+            for (int i = 0; i < _spriteCache.Count; i++)
+            {
+                Destroy(_spriteCache[i]);
+            }
             _spriteCache.Clear();
             for (int i = 0; i < _slotPositions.Count; i++)
             {
@@ -263,7 +268,7 @@ namespace Allavex.Framework.Core.Optimization
             int oldSize = _runtimeAtlasSize;
             _runtimeAtlasSize = nextSize; // 런타임 변수만 교체
 
-            _atlasTexture = new Texture2D(AtlasInt, AtlasInt, _format, false, true);
+            _atlasTexture = new Texture2D(AtlasInt, AtlasInt, _format, false, false);
             _atlasTexture.filterMode = FilterMode.Bilinear;
             _atlasTexture.wrapMode = TextureWrapMode.Clamp;
 

@@ -26,8 +26,8 @@ namespace Allavex.VRWARE.Cloud.Launcher
         [SerializeField] GP_AppsResponseEvent appsResponseEvent;
 
         private const string RemotePath = "https://storage.example/v1/AUTH_PLACEHOLDER/Demo/vrware-cloud/client";
-        public string AppsUrl => Path.Combine(RemotePath, GP_BuildInfo.RemoteAppVersion, "metadata") + "/Apps.json";
-        public string AppsLangUrl => Path.Combine(RemotePath, GP_BuildInfo.RemoteAppVersion, "metadata", "langs") + $"/{LocalizationSettings.SelectedLocale.Identifier.CultureInfo.Name}.json";
+        public string AppsUrl => $"{RemotePath}/{GP_BuildInfo.RemoteAppVersion}/metadata/Apps.json";
+        public string AppsLangUrl => $"{RemotePath}/{GP_BuildInfo.RemoteAppVersion}/metadata/langs/{LocalizationSettings.SelectedLocale.Identifier.CultureInfo.Name}.json";
 
         public const string AppInfoUrl_Ver1_ko = "https://storage.example/v1/AUTH_PLACEHOLDER/Demo/vrware-cloud/dev-res/AppInfo_ko-kr.json";
         public const string AppInfoUrl_Ver1_en = "https://storage.example/v1/AUTH_PLACEHOLDER/Demo/vrware-cloud/dev-res/AppInfo_en-us.json";
@@ -71,7 +71,7 @@ namespace Allavex.VRWARE.Cloud.Launcher
         {
             if (!refreshDelay && initialized)
             {
-                if(Keyboard.current[observeRefreshKey].wasPressedThisFrame)
+                if(Keyboard.current != null && Keyboard.current[observeRefreshKey].wasPressedThisFrame)
                 {
                     Func_Observe();
 
@@ -241,7 +241,7 @@ namespace Allavex.VRWARE.Cloud.Launcher
                     continue;
                 }
 
-                string folderPath = folderValue.ToString();
+                string folderPath = folderValue.ToString().Replace("\"", "");
 
                 if (folderPath.Contains(','))
                 {

@@ -19,7 +19,7 @@ namespace Allavex.VRWARE.Cloud.Launcher
         {
             get
             {
-                var localPath = Path.Combine(RemotePath, GP_BuildInfo.RemoteAppVersion, "metadata");
+                var localPath = $"{RemotePath}/{GP_BuildInfo.RemoteAppVersion}/metadata";
                 return localPath + "/app_specs.json";
             }
         }

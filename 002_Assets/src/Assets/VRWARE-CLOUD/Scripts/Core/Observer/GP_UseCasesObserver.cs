@@ -17,7 +17,7 @@ namespace Allavex.VRWARE.Cloud.Launcher
         private const string RemotePath = @"https://kr1-api-object-storage.nhncloudservice.com/v1/AUTH_<ACCOUNT_ID>/Demo/vrware-cloud/client";
 
         #region Properties
-        public string UseCasesUrl => $"{Path.Combine(RemotePath, GP_BuildInfo.RemoteAppVersion, "metadata")}/use_cases.json";
+        public string UseCasesUrl => $"{RemotePath}/{GP_BuildInfo.RemoteAppVersion}/metadata/use_cases.json";
         #endregion
 
         [SerializeField] private GP_UseCasesResponseEvent _useCasesResponseEvent;
@@ -84,7 +84,7 @@ namespace Allavex.VRWARE.Cloud.Launcher
             }
 
             // 갱신 키를 누르면 갱신.
-            if (Keyboard.current[_observeRefreshKey].wasPressedThisFrame)
+            if (Keyboard.current != null && Keyboard.current[_observeRefreshKey].wasPressedThisFrame)
             {
                 Func_Observe();
                 

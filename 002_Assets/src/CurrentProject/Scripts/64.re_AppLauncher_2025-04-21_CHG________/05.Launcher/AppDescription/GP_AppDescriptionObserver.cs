@@ -16,7 +16,7 @@ namespace Allavex.VRWARE.Cloud.Launcher
     {
         private const string RemotePath = "https://kr1-api-object-storage.nhncloudservice.com/v1/AUTH_YOUR_ACCOUNT_ID/Demo/vrware-cloud/client";
         
-        public string AppDescriptionUrl => Path.Combine(RemotePath, GP_BuildInfo.RemoteAppVersion, "metadata") + $"/app_description.json";
+        public string AppDescriptionUrl => $"{RemotePath}/{GP_BuildInfo.RemoteAppVersion}/metadata/app_description.json";
         
         public async UniTask<List<AppDescriptionData>> Func_GetAppDescriptionDatas()
         {

@@ -26,6 +26,12 @@ namespace Allavex.VRWARE.Cloud.Launcher
         {
             await LocalizationSettings.InitializationOperation;
 
+            // 초기화를 기다리는 동안 파괴되었다면 구독하지 않음
+            if (this == null)
+            {
+                return;
+            }
+
             Func_UpdateTitleBar();
 
             LocalizationSettings.SelectedLocaleChanged += Func_OnChangedLocale;

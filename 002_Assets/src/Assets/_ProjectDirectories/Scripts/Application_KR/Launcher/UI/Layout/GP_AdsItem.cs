@@ -351,7 +351,7 @@ namespace Allavex.VRWARE.Cloud.Launcher
         
         public void OnUpdate()
         {
-            if (_lastPageChangedRealTime + _autoPageDelay < Time.realtimeSinceStartup)
+            if (_autoPageChange && _lastPageChangedRealTime + _autoPageDelay < Time.realtimeSinceStartup)
             {
                 _lastPageChangedRealTime = Time.realtimeSinceStartup;
                 Func_LoadNextAd();
