@@ -60,7 +60,8 @@ namespace VRWARE.Cloud.Example
             Resources.Register("Build/GlobalBuildSettings", BuildSettings);
             var canvas = parts.Canvas;
             if (canvas.GetComponent<Canvas>() == null) canvas.AddComponent<Canvas>();
-            var scaler = canvas.GetComponent<CanvasScaler>() ? canvas.GetComponent<CanvasScaler>() : canvas.AddComponent<CanvasScaler>();
+            var scaler = canvas.GetComponent<CanvasScaler>();
+            if (scaler == null) scaler = canvas.AddComponent<CanvasScaler>();
             var scale = canvas.AddComponent<GP_ScaleFactor>().Set("canvasScaler", scaler).Set("frameCheckDelayTime", 0.5f);
             canvas.AddComponent<GP_ScreenDensityMonitor>().Set("_frameCheckDelayTime", 0.5f).Set("_dpiChangedBroadcaster", DpiChanged);
             var title = Go("WindowTitle", canvas);

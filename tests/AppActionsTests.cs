@@ -167,14 +167,15 @@ namespace VRWARE.Cloud.Launcher.Tests
             Launcher();
             var app = (AppData)Item("DemoStudio").Get("_appData");
             var ends = new List<(string, int)>();
+            void End<T>(T result) => ends.Add((result.ToString(), System.Threading.Thread.CurrentThread.ManagedThreadId));
             string setup = Path.Combine(Tmp, "DemoStudio" + Suffix + "_Setup.exe");
             File.Copy(AppExe, setup, true);
-            Harness.Find<GP_AppInstaller>().Func_InstallApp(setup, app, result => ends.Add((result.ToString(), System.Threading.Thread.CurrentThread.ManagedThreadId)));
+            Harness.Find<GP_AppInstaller>().Func_InstallApp(setup, app, End);
             Assert.True(Harness.RunUntil(() => ends.Count == 1));
-            Harness.Find<GP_AppLauncher>().Func_LaunchApp(Installed("DemoStudio"), app, result => ends.Add((result.ToString(), System.Threading.Thread.CurrentThread.ManagedThreadId)));
+            Harness.Find<GP_AppLauncher>().Func_LaunchApp(Installed("DemoStudio"), app, End);
             Assert.True(Harness.RunUntil(() => ends.Count == 3));
             string uninstaller = Path.Combine(Programs, "DemoStudio" + Suffix, "DemoStudio" + Suffix + "_Uninstall.exe");
-            Harness.Find<GP_AppInstaller>().Func_UninstallApp(uninstaller, app, result => ends.Add((result.ToString(), System.Threading.Thread.CurrentThread.ManagedThreadId)));
+            Harness.Find<GP_AppInstaller>().Func_UninstallApp(uninstaller, app, End);
             Assert.True(Harness.RunUntil(() => ends.Count == 4));
             int main = PlayerLoopHost.MainThreadId;
             Assert.Equal(new[] { ("Success", main), ("Start", main), ("Exited", main), ("Success", main) }, ends);
@@ -261,11 +262,11 @@ namespace VRWARE.Cloud.Launcher.Tests
         {
             Launcher();
             var refused = new[] { AppDownloadResult.Downloading, AppDownloadResult.NotMatchFile, AppDownloadResult.Failed };
+            var fetched = new[] { AppDownloadResult.Downloading, AppDownloadResult.Success };
+            Assert.Equal(fetched, Download(new byte[Size]));       // whole size, wrong hash: fetched again from the start
+            Assert.True(File.ReadAllBytes(Download("DemoStudio")).SequenceEqual(File.ReadAllBytes(AppExe)));
             Assert.Equal(refused, Download(new byte[Size / 2]));   // resumed onto wrong bytes
             Assert.Equal(Size, Length(Download("DemoStudio")));
-            var fetched = new[] { AppDownloadResult.Downloading, AppDownloadResult.Success };
-            Assert.Equal(fetched, Download(File.ReadAllBytes(Download("DemoStudio"))));   // whole size, wrong hash: fetched again from the start
-            Assert.True(File.ReadAllBytes(Download("DemoStudio")).SequenceEqual(File.ReadAllBytes(AppExe)));
             Assert.Equal(fetched, Download(new byte[Size + 1]));
             Assert.True(File.ReadAllBytes(Download("DemoStudio")).SequenceEqual(File.ReadAllBytes(AppExe)));
             Assert.False(File.Exists(Installed("DemoStudio")));

@@ -1,7 +1,7 @@
 // Stand-in for UniTask (Cysharp.Threading.Tasks): UniTask, UniTask<T>, UniTaskVoid and the completion sources, built on
 // System.Threading.Tasks. As with UniTask, an awaiting method goes on where the awaited work completes (no context
-// capture); the timing helpers (Delay, DelayFrame, Yield, WaitUntil, SwitchToMainThread) are stepped in PlayerLoopHost.Update, on the main
-// thread, so code after them runs on the main thread.
+// capture); the timing helpers (Delay, DelayFrame, Yield, WaitUntil, SwitchToMainThread) are stepped in
+// PlayerLoopHost.Update, on the main thread, so code after them runs on the main thread.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
