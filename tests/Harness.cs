@@ -90,7 +90,7 @@ namespace VRWARE.Cloud.Launcher.Tests
         static Harness()
         {
             Environment.SetEnvironmentVariable("VRWARE_DATA_DIR", Path.Combine(Path.GetTempPath(), "vrware-test-" + Process.GetCurrentProcess().Id));
-            Environment.SetEnvironmentVariable("VRWARE_STRING_TABLES", Path.Combine(Root, "002_Assets/StringTables"));
+            Environment.SetEnvironmentVariable("VRWARE_STRING_TABLES", Path.Combine(Root, "StringTables"));
             AppDomain.CurrentDomain.ProcessExit += (_, _) => _server?.Dispose();
         }
 
