@@ -24,7 +24,7 @@ namespace VRWARE.Cloud.Example
         static partial void BuildDiscovery(LauncherParts parts)
         {
             Observer<GP_AdsObserver>("AdsObserver", "_adsResponseEvent", AdsResponse);
-            Observer<GP_RelatedProductionObserver>("RelatedProductionObserver", "_relatedProductResponseEvent", RelatedProductResponse);
+            Observer<GP_RelatedProductObserver>("RelatedProductObserver", "_relatedProductResponseEvent", RelatedProductResponse);
             Observer<GP_UseCasesObserver>("UseCasesObserver", "_useCasesResponseEvent", UseCasesResponse);
             Observer<GP_ManualsObserver>("ManualsObserver", "_manualsResponseEvent", ManualsResponse);
 

@@ -12,7 +12,7 @@ using UnityEngine.Networking;
 
 namespace Allavex.VRWARE.Cloud.Launcher
 {
-    public class GP_RelatedProductionObserver : MonoBehaviour, GP_IUniUpdate
+    public class GP_RelatedProductObserver : MonoBehaviour, GP_IUniUpdate
     {
         private const string RemotePath = @"https://kr1-api-object-storage.nhncloudservice.com/v1/AUTH_<ACCOUNT_ID>/Demo/vrware-cloud/client";
 
