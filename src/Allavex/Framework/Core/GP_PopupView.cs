@@ -55,7 +55,7 @@ namespace Allavex.Framework.Core
         }
 
         // 팝업창 표시
-        public void Func_Popup(string title, string description, string positiveButton, string negativeButton, Action positiveButtonEvent, Action negativeButtonEvent, bool activeNegativePopup = true)
+        public void Func_Popup(string title, string description, string positiveButton, string negativeButton, Action positiveButtonEvent, Action negativeButtonEvent, bool useNegativeButton = true)
         {
             // 팝업 레이캐스트 초기화
             popupGroup.blocksRaycasts = false;
@@ -75,7 +75,7 @@ namespace Allavex.Framework.Core
 
 
             // 부정 버튼 사용 여부에 따른 버튼 표시 설정
-            _negativeButton.gameObject.SetActive(activeNegativePopup);
+            _negativeButton.gameObject.SetActive(useNegativeButton);
 
             Func_ShowPopup();
         }

@@ -29,9 +29,9 @@ namespace Allavex.Framework.uPalette
         {
             if (isInitialized == false)
             {
-                IReadOnlyObservableProperty<Gradient> READ = PaletteStore.Instance.GradientPalette.GetActiveValue(gradientSynchronizeEvent.EntryId.Value);
+                IReadOnlyObservableProperty<Gradient> activeGradient = PaletteStore.Instance.GradientPalette.GetActiveValue(gradientSynchronizeEvent.EntryId.Value);
         
-                Func_OnChangedGradient(READ.Value);
+                Func_OnChangedGradient(activeGradient.Value);
                 
                 isInitialized = true;
             }

@@ -23,9 +23,9 @@ namespace Allavex.Framework.uPalette
         {
             if (isInitialized == false)
             {
-                IReadOnlyObservableProperty<Color> READ = PaletteStore.Instance.ColorPalette.GetActiveValue(colorSynchronizeEvent.EntryId.Value);
+                IReadOnlyObservableProperty<Color> activeColor = PaletteStore.Instance.ColorPalette.GetActiveValue(colorSynchronizeEvent.EntryId.Value);
         
-                Func_OnValueChanged(READ.Value);
+                Func_OnValueChanged(activeColor.Value);
                 
                 isInitialized = true;
             }

@@ -5,7 +5,7 @@ namespace Allavex.Framework.Core.Network
 {
     public interface GP_IApiService
     {
-        UniTask<MemberEntity> Func_LoginAsync(string id, string pw, bool authLogin = false);
+        UniTask<MemberEntity> Func_LoginAsync(string id, string pw, bool autoLogin = false);
 
         UniTask<bool> Func_LogoutAsync();
         

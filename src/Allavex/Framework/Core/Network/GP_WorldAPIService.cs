@@ -20,13 +20,13 @@ namespace Allavex.Framework.Core.Network
             { "admin", CreditType.Admin },
         };
 
-        public async UniTask<MemberEntity> Func_LoginAsync(string id, string pw, bool authLogin = false)
+        public async UniTask<MemberEntity> Func_LoginAsync(string id, string pw, bool autoLogin = false)
         {
             Dictionary<string, string> formData = new Dictionary<string, string>
             {
                 { "member_id", id },
                 { "member_password", pw },
-                { "auto_login", authLogin ? "Y" : "N" },
+                { "auto_login", autoLogin ? "Y" : "N" },
             };
             WorldApiResponse<WorldLoginDataDto> resp = await GP_NetworkClient.Func_PostFormAsync<WorldApiResponse<WorldLoginDataDto>>($"{BaseUrl}{SessionPath}", formData);
             if (resp != null && resp.IsSuccess)

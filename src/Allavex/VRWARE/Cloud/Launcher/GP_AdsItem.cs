@@ -78,7 +78,7 @@ namespace Allavex.VRWARE.Cloud.Launcher
                 
                 var endDrag = new EventTrigger.Entry();
                 endDrag.eventID = EventTriggerType.EndDrag;
-                endDrag.callback.AddListener(Func_OnEndDarg);
+                endDrag.callback.AddListener(Func_OnEndDrag);
                 _eventTrigger.triggers.Add(endDrag);
             }
         }
@@ -109,10 +109,10 @@ namespace Allavex.VRWARE.Cloud.Launcher
             _createdAdPageToggleList.Clear();
             _currentIndex = 0;
             
-            var adDatas = adsDatas.Where(data => data.Group == _adGroup).ToArray();
-            if (adDatas != null && adDatas.Length > 0)
+            var groupAdsDatas = adsDatas.Where(data => data.Group == _adGroup).ToArray();
+            if (groupAdsDatas != null && groupAdsDatas.Length > 0)
             {
-                _adsDatas = adDatas;
+                _adsDatas = groupAdsDatas;
             }
             
             _onAdsUrlEvent = () =>
@@ -250,7 +250,7 @@ namespace Allavex.VRWARE.Cloud.Launcher
             
         }
         
-        public void Func_OnEndDarg (BaseEventData baseEventData)
+        public void Func_OnEndDrag (BaseEventData baseEventData)
         {
             PointerEventData eventData = baseEventData as PointerEventData;
             // 마우스 이동 방향

@@ -223,19 +223,19 @@ namespace Allavex.VRWARE.Cloud.Launcher
 
 				private void Func_OnAppProgressActionRequested(string appId, AppProgress actionProgress)
 				{
-						var progressData = _currentAppDatas?.FirstOrDefault(app => app.Id == appId);
-						if (progressData == null) return;
+						var appData = _currentAppDatas?.FirstOrDefault(app => app.Id == appId);
+						if (appData == null) return;
 
 						switch (actionProgress)
 						{
 								case AppProgress.Play:
-										_appDownloader.Func_UnpauseDownload(progressData);
+										_appDownloader.Func_UnpauseDownload(appData);
 										break;
 								case AppProgress.Pause:
-										_appDownloader.Func_PauseDownload(progressData);
+										_appDownloader.Func_PauseDownload(appData);
 										break;
 								case AppProgress.Cancel:
-										_appDownloader.Func_CancelDownload(progressData);
+										_appDownloader.Func_CancelDownload(appData);
 										break;
 						}
 				}

@@ -265,9 +265,9 @@ namespace Allavex.VRWARE.Cloud.Launcher
                     Addressables.Release(sizeHandle);
                     if (size > 0L)
                     {
-                        AsyncOperationHandle handler = Addressables.DownloadDependenciesAsync(_appData.ThumbPath);
-                        await handler.Task;
-                        Addressables.Release(handler);
+                        AsyncOperationHandle handle = Addressables.DownloadDependenciesAsync(_appData.ThumbPath);
+                        await handle.Task;
+                        Addressables.Release(handle);
                     }
 
                     GameObject animObj = await Addressables.InstantiateAsync(_appData.ThumbPath, _thumbnailAnimParent, false, true);
@@ -334,12 +334,11 @@ namespace Allavex.VRWARE.Cloud.Launcher
                 // ========== 앱 설치 상세정보 드롭 다운 제거 ==========
 
                 // 드롭 다운 리팩터
-                int optionCount = _detailPlatformDropdown.options.Count;
-                string[] distinctPlatformOptions = _appData.PlatformDetails.Select((detail) => detail.PlatformValue).ToArray();
+                string[] platformValues = _appData.PlatformDetails.Select((detail) => detail.PlatformValue).ToArray();
                 for (int i = (_detailPlatformDropdown.options.Count - 1); i >= 0; --i)
                 {
                     // 출시된 플랫폼이 아닌 옵션은 생략
-                    if (distinctPlatformOptions.Where((platform) => platform == _detailPlatformDropdown.options[i].text).Count() == 0)
+                    if (platformValues.Where((platform) => platform == _detailPlatformDropdown.options[i].text).Count() == 0)
                     {
                         _detailPlatformDropdown.options.RemoveAt(i);
                     }
@@ -432,7 +431,7 @@ namespace Allavex.VRWARE.Cloud.Launcher
         private void Func_UpdateOtherPlatformAppState()
         {
             // 초기화
-            var isBuildWindows = _appData.CurrentPlatformDetailData != null;
+            var hasMainButton = _appData.CurrentPlatformDetailData != null;
             _onDetailPlatformDropdownEvent = null;
             RuntimePlatform[] anotherPlatforms = new RuntimePlatform[] {
                 RuntimePlatform.WebGLPlayer,
@@ -451,11 +450,11 @@ namespace Allavex.VRWARE.Cloud.Launcher
                     // WebGL
                     if (foundDetail.Platform == RuntimePlatform.WebGLPlayer)
                     {
-                        if (isBuildWindows == false)
+                        if (hasMainButton == false)
                         {
                             _openWebButton.onClick.RemoveAllListeners();
                             _openWebButton.onClick.AddListener(() => { OnOpenWebEvent?.Invoke(foundDetail.WebContentUrl, _appData); });
-                            isBuildWindows = true;
+                            hasMainButton = true;
                             _buttonOutlineUI.gameObject.SetActive(true);
                             _openWebButton.gameObject.SetActive(true);
                         }
@@ -478,13 +477,13 @@ namespace Allavex.VRWARE.Cloud.Launcher
                     else if (foundDetail.Platform == RuntimePlatform.Android || foundDetail.Platform == RuntimePlatform.IPhonePlayer)
                     {
                         // 설치 버튼
-                        if (isBuildWindows == false)
+                        if (hasMainButton == false)
                         {
                             _onDownloadMobileAppEvent = () =>
                             {
                                 Application.OpenURL(foundDetail.Installation.StorePath);
                             };
-                            isBuildWindows = true;
+                            hasMainButton = true;
                             _buttonOutlineUI.gameObject.SetActive(true);
                             _downloadMobileAppButton.gameObject.SetActive(true);
                         }

@@ -378,7 +378,7 @@ namespace Allavex.VRWARE.Cloud.Launcher
 
         void Func_UpdateOtherPlatformAppState()
         {
-            var isPlatform = _appData.CurrentPlatformDetailData != null;
+            var hasMainButton = _appData.CurrentPlatformDetailData != null;
             _onDetailPlatformDropdownEvent = null;
 
             // - Detail - Button State by Other Platform
@@ -396,7 +396,7 @@ namespace Allavex.VRWARE.Cloud.Launcher
                 {
                     if (foundDetail.Platform == RuntimePlatform.WebGLPlayer)
                     {
-                        if (!isPlatform)
+                        if (!hasMainButton)
                         {
                             _openWebButton.onClick.RemoveAllListeners();
                             _openWebButton.onClick.AddListener(() =>
@@ -404,7 +404,7 @@ namespace Allavex.VRWARE.Cloud.Launcher
                                 OnOpenWebEvent?.Invoke(foundDetail.WebContentUrl, _appData);
                             });
                             
-                            isPlatform = true;
+                            hasMainButton = true;
                             _buttonOutlineUI.gameObject.SetActive(true);
                             _openWebButton.gameObject.SetActive(true);
                         }
@@ -418,14 +418,14 @@ namespace Allavex.VRWARE.Cloud.Launcher
 
                     if (foundDetail.Platform == RuntimePlatform.Android || foundDetail.Platform == RuntimePlatform.IPhonePlayer)
                     {
-                        if (!isPlatform)
+                        if (!hasMainButton)
                         {
                             _onDownloadMobileAppEvent = () =>
                             {
                                 OnSelectAppQRCodeEvent?.Invoke(foundDetail.Installation.StorePath, _appData, foundDetail.Platform);
                             };
                             
-                            isPlatform = true;
+                            hasMainButton = true;
                             _buttonOutlineUI.gameObject.SetActive(true);
                             _downloadMobileAppButton.gameObject.SetActive(true);
                         }

@@ -159,7 +159,7 @@ namespace Allavex.VRWARE.Cloud.Launcher
 
         private void Func_UpdateOtherPlatformAppState()
         {
-            var isExistEqualPlatform = _appData.CurrentPlatformDetailData != null;
+            var hasMainButton = _appData.CurrentPlatformDetailData != null;
             
             RuntimePlatform[] cloudPlatforms = new RuntimePlatform[]
             {
@@ -180,7 +180,7 @@ namespace Allavex.VRWARE.Cloud.Launcher
                 {
                     if (foundDetail.Platform == RuntimePlatform.WebGLPlayer)
                     {
-                        if (isExistEqualPlatform == false)
+                        if (hasMainButton == false)
                         {
                             _openWebButton.onClick.RemoveAllListeners();
                             _openWebButton.onClick.AddListener(() =>
@@ -188,7 +188,7 @@ namespace Allavex.VRWARE.Cloud.Launcher
                                 OnOpenWebEvent?.Invoke(foundDetail.WebContentUrl, _appData);
                             });
                             
-                            isExistEqualPlatform = true;
+                            hasMainButton = true;
 
                             _openWebButton.gameObject.SetActive(true);
                         }

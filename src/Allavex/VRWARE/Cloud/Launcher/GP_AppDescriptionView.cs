@@ -50,7 +50,7 @@ namespace Allavex.VRWARE.Cloud.Launcher
         
             EventTrigger.Entry entryOnEndDrag = new EventTrigger.Entry();
             entryOnEndDrag.eventID = EventTriggerType.EndDrag;
-            entryOnEndDrag.callback.AddListener(Func_OnEndDarg);
+            entryOnEndDrag.callback.AddListener(Func_OnEndDrag);
             _eventTrigger.triggers.Add(entryOnEndDrag);
         }
         
@@ -158,17 +158,17 @@ namespace Allavex.VRWARE.Cloud.Launcher
             
         }
 
-        private void Func_OnEndDarg(BaseEventData baseEventData)
+        private void Func_OnEndDrag(BaseEventData baseEventData)
         {
             PointerEventData pointerEventData = baseEventData as PointerEventData;
             
-            var buch = pointerEventData.position - pointerEventData.pressPosition;
-            var tempBuch = buch.normalized;
-            var direction = Vector3.Cross(tempBuch, Vector3.up);
+            var drag = pointerEventData.position - pointerEventData.pressPosition;
+            var direction = drag.normalized;
+            var cross = Vector3.Cross(direction, Vector3.up);
 
-            if (direction.z > 0)
+            if (cross.z > 0)
             {
-                var product = Vector3.Dot(tempBuch, Vector3.up);
+                var product = Vector3.Dot(direction, Vector3.up);
                 if (product < 0.7071f && product > -0.7071f)
                 {
                     if (_currentAppDescriptionData != null && _currentAppDescriptionData.Thumbnails.Length > 0)
@@ -188,7 +188,7 @@ namespace Allavex.VRWARE.Cloud.Launcher
             }
             else
             {
-                var product = Vector3.Dot(tempBuch, Vector3.up);
+                var product = Vector3.Dot(direction, Vector3.up);
                 if (product < 0.7071f && product > -0.7071f)
                 {
                     if (_currentAppDescriptionData != null && _currentAppDescriptionData.Thumbnails.Length > 0)

@@ -48,10 +48,10 @@ namespace Allavex.VRWARE.Cloud.Launcher
 				private async void Func_OnAppSpecs(AppData appData)
 				{
 						var datas = await _appSpecsObserver.Func_GetAppSpecsDatas();
-						var appDescriptionData = datas?.Find(data => data.Id == appData.Id);
-						if (appDescriptionData != null)
+						var appSpecsData = datas?.Find(data => data.Id == appData.Id);
+						if (appSpecsData != null)
 						{
-								_appSpecsView.Func_OpenAppSpecs(appData.Name, appData.ConvertedColorHex, appDescriptionData);
+								_appSpecsView.Func_OpenAppSpecs(appData.Name, appData.ConvertedColorHex, appSpecsData);
 						}
 						else
 						{

@@ -34,12 +34,12 @@ namespace Allavex.VRWARE.Cloud.Launcher
         {
             if (_currentAppDownloadContainer.Count > 0)
             {
-                foreach (var install_id in _currentAppDownloadContainer.Keys)
+                foreach (var appId in _currentAppDownloadContainer.Keys)
                 {
-                    if (_currentAppDownloadContainer[install_id].CancellationTokenSource
+                    if (_currentAppDownloadContainer[appId].CancellationTokenSource
                         .IsCancellationRequested == false)
                     {
-                        _currentAppDownloadContainer[install_id].CancellationTokenSource.Cancel();
+                        _currentAppDownloadContainer[appId].CancellationTokenSource.Cancel();
                     }
                 }
             }
@@ -76,12 +76,12 @@ namespace Allavex.VRWARE.Cloud.Launcher
             onAppDownloadResult += Func_RemoveCompleteDownloadContainer;
 
             // 다운로드하는 동안 컨테이너에 저장되는 데이터
-            AppDownloadContainer appInstallData = new AppDownloadContainer(downloadFilePath,
+            AppDownloadContainer container = new AppDownloadContainer(downloadFilePath,
                 appData, onDownloadProgress, onAppDownloadResult, onDownloadedFilePath);
 
-            _currentAppDownloadContainer.Add(appData.Id, appInstallData);
+            _currentAppDownloadContainer.Add(appData.Id, container);
 
-            appInstallData.Func_Download();
+            container.Func_Download();
 
             appData.CurrentPlatformDetailData.LocalAppProgress = AppProgress.Play;
         }
@@ -195,13 +195,13 @@ namespace Allavex.VRWARE.Cloud.Launcher
             private float lastProgress;
 
             public AppDownloadContainer(string downloadFilePath,
-                AppData appInfo,
+                AppData appData,
                 EventHandler<float> onDownloadProgress,
                 Action<AppDownloadResult> onAppDownloadResult,
                 Action<string> onDownloadedFilePath)
             {
                 _downloadFilePath = downloadFilePath;
-                _appData = appInfo;
+                _appData = appData;
                 _onDownloadProgress = onDownloadProgress;
                 _onAppDownloadResult = onAppDownloadResult;
                 _onDownloadedFilePath = onDownloadedFilePath;
@@ -301,15 +301,15 @@ namespace Allavex.VRWARE.Cloud.Launcher
 
                         _isDone = true;
 
-                        FileInfo fileInfo2 = new FileInfo(_downloadFilePath);
+                        FileInfo downloadedFileInfo = new FileInfo(_downloadFilePath);
 
                         // MD5 Hash 파일 변환
-                        if (_appData.CurrentPlatformDetailData.Installation.InstallerFileSize == fileInfo2.Length)
+                        if (_appData.CurrentPlatformDetailData.Installation.InstallerFileSize == downloadedFileInfo.Length)
                         {
                             byte[] hash;
                             using (var md5 = MD5.Create())
                             {
-                                using (var stream = fileInfo2.OpenRead())
+                                using (var stream = downloadedFileInfo.OpenRead())
                                 {
                                     hash = md5.ComputeHash(stream);
                                 }

@@ -100,7 +100,7 @@ namespace Allavex.VRWARE.Cloud.Launcher
                 _launchProcess = Process.Start(processStartInfo);
                 _onAppLaunchResult?.Invoke(AppLaunchResult.Start);
                 _launchProcess.EnableRaisingEvents = true;
-                _launchProcess.Exited += async (sender, vlaue) =>
+                _launchProcess.Exited += async (sender, value) =>
                 {
                     await UniTask.SwitchToMainThread(); // Exited 는 스레드 풀에서 호출되므로 메인 스레드에서 결과를 전달
                     _onAppLaunchResult?.Invoke(AppLaunchResult.Exited);

@@ -19,8 +19,8 @@ namespace Allavex.VRWARE.Cloud.Launcher
         {
             get
             {
-                var localPath = $"{RemotePath}/{GP_BuildInfo.RemoteAppVersion}/metadata";
-                return localPath + "/app_specs.json";
+                var metadataUrl = $"{RemotePath}/{GP_BuildInfo.RemoteAppVersion}/metadata";
+                return metadataUrl + "/app_specs.json";
             }
         }
 

@@ -74,7 +74,7 @@ namespace Allavex.VRWARE.Cloud.Launcher
                 {
                     //  Key에 해당되는 값이 없으며 Windows Platform이라면
                     //  OS의 로컬 파일에서 Window의 레지스트리를 참조하며 실제 설치날짜 등을 추적함
-                    usageDate = Func_GetWindowsLocalAppFileCommand(appData.CurrentPlatformDetailData);
+                    usageDate = Func_GetWindowsInstallDate(appData.CurrentPlatformDetailData);
                 }
 
                 return usageDate.Value;
@@ -87,13 +87,13 @@ namespace Allavex.VRWARE.Cloud.Launcher
             {
                 //  Key에 해당되는 값이 없으며 Windows Platform이라면
                 //  OS의 로컬 파일에서 Window의 레지스트리를 참조하며 실제 설치날짜 등을 추적함
-                dateTime = Func_GetWindowsLocalAppFileCommand(appData.CurrentPlatformDetailData);
+                dateTime = Func_GetWindowsInstallDate(appData.CurrentPlatformDetailData);
             }
 
             return dateTime;
         }
 
-        private DateTime Func_GetWindowsLocalAppFileCommand(AppData.AppDetailData appDetailData)
+        private DateTime Func_GetWindowsInstallDate(AppData.AppDetailData appDetailData)
         {
             if (_initialized == false)
             {

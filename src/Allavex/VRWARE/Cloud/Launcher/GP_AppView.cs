@@ -80,7 +80,7 @@ namespace Allavex.VRWARE.Cloud.Launcher
 
                 if (filterResult is List<JToken> tokenList)
                 {
-                    var filterIds = tokenList.Select(json => json["app_id"]?.Value<string>()).Where(id => !string.IsNullOrEmpty(id)).ToArray();
+                    var filterIds = tokenList.Select(token => token["app_id"]?.Value<string>()).Where(id => !string.IsNullOrEmpty(id)).ToArray();
                     foreach (var appData in readyToDrawDatas.Where(appData => filterIds.Contains(appData.Id)))
                     {
                         var item = GP_MonoSingleton<GP_PoolManager>.Instance.Func_Get(info.prefab, info.parent);

@@ -207,7 +207,7 @@ namespace Allavex.VRWARE.Cloud.Launcher
             Application.OpenURL(_findPWUrl);
         }
 
-        public void Func_OpenFindSignUp()
+        public void Func_OpenSignUp()
         {
             Application.OpenURL(_signUpUrl);
         }

@@ -80,7 +80,7 @@ namespace Allavex.VRWARE.Cloud.Launcher
             _loginButton.onClick.AddListener(() => { _loginController.Func_Login(); });
             _findIDButton.onClick.AddListener(() => { _loginController.Func_OpenFindID(); });
             _findPasswordButton.onClick.AddListener(() => { _loginController.Func_OpenFindPW(); });
-            _signUpButton.onClick.AddListener(() => { _loginController.Func_OpenFindSignUp(); });
+            _signUpButton.onClick.AddListener(() => { _loginController.Func_OpenSignUp(); });
 
             _saveIDToggle.onValueChanged.AddListener(isOn =>
             {

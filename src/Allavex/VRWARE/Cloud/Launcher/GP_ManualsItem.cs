@@ -95,10 +95,10 @@ namespace Allavex.VRWARE.Cloud.Launcher
             _buttonBorderImage.gameObject.SetActive(false);
             _buttonFillImage.gameObject.SetActive(false);
 
-            await Func_UpdateAppIcon();
+            await Func_UpdateManualIcon();
         }
 
-        private async UniTask Func_UpdateAppIcon()
+        private async UniTask Func_UpdateManualIcon()
         {
             await GpmCacheStorage.RequestTexture(_manualsData.IconUrl, autoCachingOn: false, onTextureLoad: async (cachedTexture) =>
             {

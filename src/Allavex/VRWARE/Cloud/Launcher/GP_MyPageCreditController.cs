@@ -119,8 +119,8 @@ namespace Allavex.VRWARE.Cloud.Launcher
 
             try
             {
-                var creditRequest = await GP_ApiSelector.Service.Func_MyPageCreditAsync(_userInformation.Member.MemberEmail, 20, 0);
-                _view.Func_UpdateMyPageCredit(_userInformation.Member.MemberNickname, creditRequest.Item1, creditRequest.Item2);
+                var creditResult = await GP_ApiSelector.Service.Func_MyPageCreditAsync(_userInformation.Member.MemberEmail, 20, 0);
+                _view.Func_UpdateMyPageCredit(_userInformation.Member.MemberNickname, creditResult.Item1, creditResult.Item2);
             }
             catch (System.Exception ex)
             {

@@ -34,7 +34,7 @@ namespace Allavex.VRWARE.Cloud.Launcher
         [SerializeField] private LocalizedString _popupNotFoundLocale = null;
         [SerializeField] private LocalizedString _popupInstallLocale = null;
         private Action _popupConfirmButtonEvent = null;
-        private string _currentPopupText = null;
+        private string _currentPopupFileSize = null;
         private long _currentPopupLocaleKeyId;
         
         public override void Func_InitializeView()
@@ -65,7 +65,7 @@ namespace Allavex.VRWARE.Cloud.Launcher
         {
             if (_currentPopupLocaleKeyId == _popupAskFileDownloadLocale.TableEntryReference.KeyId)
             {
-                _popupText.text = string.Format(_popupAskFileDownloadLocale.GetLocalizedString(), _currentPopupText);
+                _popupText.text = string.Format(_popupAskFileDownloadLocale.GetLocalizedString(), _currentPopupFileSize);
             }
             
             if (_currentPopupLocaleKeyId == _popupNotEnoughFreeSpaceLocale.TableEntryReference.KeyId)
@@ -112,7 +112,7 @@ namespace Allavex.VRWARE.Cloud.Launcher
         public void Func_ShowPopupAskFileDownload(string fileSize, Action confirmEvent)
         {
             _popupUI.SetActive(true);
-            _currentPopupText = fileSize;
+            _currentPopupFileSize = fileSize;
             
             _popupText.text = string.Format(_popupAskFileDownloadLocale.GetLocalizedString(), fileSize);
             _popupConfirmButtonEvent += confirmEvent;
@@ -157,7 +157,7 @@ namespace Allavex.VRWARE.Cloud.Launcher
             _popupConfirmButtonEvent = null;
             _popupUI.SetActive(false);
             _popupText.text = null;
-            _currentPopupText = null;
+            _currentPopupFileSize = null;
             _currentPopupLocaleKeyId = -1;
         }
     }
