@@ -48,7 +48,7 @@ namespace Allavex.Framework.Core.Network
             request.timeout = TimeoutSeconds;
             request.downloadHandler = new DownloadHandlerBuffer();
 
-            // %%- 토큰 첨부
+            // 토큰 첨부
             if (!skipTokenCheck && !string.IsNullOrEmpty(GP_TokenHandler.AccessToken))
             {
                 request.SetRequestHeader("Authorization", $"Bearer {GP_TokenHandler.AccessToken}");
@@ -64,14 +64,14 @@ namespace Allavex.Framework.Core.Network
 
             if (!string.IsNullOrEmpty(jsonBody))
             {
-                // %%- JSON Body
+                // JSON Body
                 byte[] bodyBytes = Encoding.UTF8.GetBytes(jsonBody);
                 request.uploadHandler = new UploadHandlerRaw(bodyBytes);
                 request.SetRequestHeader("Content-Type", "application/json");
             }
             else if (formData != null && formData.Count > 0)
             {
-                // %%- Form Body (x-www-form-urlencoded)
+                // Form Body (x-www-form-urlencoded)
                 string formBody = BuildFormString(formData);
                 byte[] bodyBytes = Encoding.UTF8.GetBytes(formBody);
                 request.uploadHandler = new UploadHandlerRaw(bodyBytes);

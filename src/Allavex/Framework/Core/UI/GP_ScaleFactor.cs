@@ -77,7 +77,7 @@ namespace Allavex.Framework.Core.UI
             switch (GP_Utility.Platform(withoutEditor: false))
             {
                 case RuntimePlatform.WindowsPlayer:
-                    scaleFactor = Screen.dpi / 96f;
+                    scaleFactor = Screen.dpi / GP_ScreenDensityMonitor.WindowsDefaultDPI;
                     break;
                 case RuntimePlatform.Android:
                     scaleFactor = Screen.dpi / 160f;

@@ -95,16 +95,12 @@ namespace Allavex.VRWARE.Cloud.Core
         {
             if (Array.IndexOf(Environment.GetCommandLineArgs(), GetAppInfo) != -1)
             {
-                string companyName = Application.companyName;
-                string version = Application.version;
-                string unityVersion = Application.unityVersion;;
-            
                 JObject jObject = new JObject
                 {
                     { "appId", appId },
-                    { "companyName", companyName },
-                    { "version", version },
-                    { "unityVersion", unityVersion}
+                    { "companyName", Application.companyName },
+                    { "version", Application.version },
+                    { "unityVersion", Application.unityVersion}
                 };
             
                 Console.WriteLine($"{GetAppInfo} {jObject.ToString(Newtonsoft.Json.Formatting.None)}");

@@ -49,8 +49,8 @@ namespace Allavex.VRWARE.Cloud.Launcher
         [SerializeField] private Button _updatingButton = null;
         [SerializeField] private Button _launchingButton = null;
         [SerializeField] private Button _uninstallingButton = null;
-        [SerializeField] private Button _openWebButton = null;            // Implied as open web browser
-        [SerializeField] private Button _downloadMobileAppButton = null;  // Implied as open google play store or apple store
+        [SerializeField] private Button _openWebButton = null;            // opens the web browser
+        [SerializeField] private Button _downloadMobileAppButton = null;  // opens Google Play or the App Store
         [SerializeField] private GameObject _buttonOutlineUI = null;
 
         [Header("- Progress")]
@@ -219,8 +219,7 @@ namespace Allavex.VRWARE.Cloud.Launcher
 
         private void Func_OnAtlasExpanded()
         {
-            Sprite appIcon = _texturePacker.Func_GetSprite(_appData.Id);
-            _appIconImage.sprite = appIcon;
+            _appIconImage.sprite = _texturePacker.Func_GetSprite(_appData.Id);
         }
 
         private async UniTask Func_UpdateAppIcon()
@@ -245,8 +244,7 @@ namespace Allavex.VRWARE.Cloud.Launcher
                     }
                     else
                     {
-                        Sprite appIcon = _texturePacker.Func_GetOrAddTexture(_appData.Id, cachedTexture.texture);
-                        _appIconImage.sprite = appIcon;
+                        _appIconImage.sprite = _texturePacker.Func_GetOrAddTexture(_appData.Id, cachedTexture.texture);
                         cachedTexture.DestroyTexture(); // 텍스처 PNG 전환 완료되면 파괴해야함
                     }
                 }

@@ -181,8 +181,7 @@ namespace Allavex.VRWARE.Cloud.Launcher
 
         void Func_OnAtlasExpanded()
         {
-            Sprite icon = _texturePacker.Func_GetSprite(_appData.Id);
-            _appIconImage.sprite = icon;
+            _appIconImage.sprite = _texturePacker.Func_GetSprite(_appData.Id);
         }
 
         async UniTask Func_UpdateAppIcon()
@@ -200,8 +199,7 @@ namespace Allavex.VRWARE.Cloud.Launcher
                     await UniTask.CompletedTask;
                     if (cachedTexture != null)
                     {
-                        Sprite sprite = _texturePacker.Func_GetOrAddTexture(_appData.Id, cachedTexture.texture);
-                        _appIconImage.sprite = sprite;
+                        _appIconImage.sprite = _texturePacker.Func_GetOrAddTexture(_appData.Id, cachedTexture.texture);
                         cachedTexture.DestroyTexture();
                     }
                     else

@@ -86,8 +86,7 @@ namespace Allavex.VRWARE.Cloud.Launcher
 
         private void Func_OnAtlasExpanded()
         {
-            Sprite sprite = _texturePacker.Func_GetSprite(_appData.Id);
-            _appIconImage.sprite = sprite;
+            _appIconImage.sprite = _texturePacker.Func_GetSprite(_appData.Id);
         }
 
         private async UniTask Func_UpdateAppIcon()
@@ -107,8 +106,7 @@ namespace Allavex.VRWARE.Cloud.Launcher
 
                             if (cachedTexture != null)
                             {
-                                var sprite = _texturePacker.Func_GetOrAddTexture(_appData.Id, cachedTexture.texture);
-                                _appIconImage.sprite = sprite;
+                                _appIconImage.sprite = _texturePacker.Func_GetOrAddTexture(_appData.Id, cachedTexture.texture);
                                 _appIconImage.gameObject.SetActive(true);
                                 cachedTexture.DestroyTexture();
                             }

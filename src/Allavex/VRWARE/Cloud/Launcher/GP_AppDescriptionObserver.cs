@@ -26,11 +26,8 @@ namespace Allavex.VRWARE.Cloud.Launcher
             {
                 await www.SendWebRequest().ToUniTask();
                 
-                var appDescriptionDatas =
-                    JsonConvert.DeserializeObject<APIResponse<AppDescriptionData[]>>(
+                return JsonConvert.DeserializeObject<APIResponse<AppDescriptionData[]>>(
                         www.downloadHandler.text).Data.ToList();
-                
-                return appDescriptionDatas;
             }
             catch
             {

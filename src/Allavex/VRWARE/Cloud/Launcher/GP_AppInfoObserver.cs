@@ -337,7 +337,7 @@ namespace Allavex.VRWARE.Cloud.Launcher
                     ? appDetailData.Registry.Key
                     : Path.Combine(appDetailData.Registry.RelativePath, appDetailData.Registry.Key).Trim();
 
-                using RegistryKey registryKey = registryHive.OpenSubKey(Path.Combine(registryKeyPath));
+                using RegistryKey registryKey = registryHive.OpenSubKey(registryKeyPath);
 
                 if (registryKey == null)
                 {

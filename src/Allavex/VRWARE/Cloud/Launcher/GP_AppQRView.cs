@@ -4,7 +4,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
 using UnityEngine.Localization;
-using Colors = UnityEngine.Color;
 
 namespace Allavex.VRWARE.Cloud.Launcher
 {
@@ -46,11 +45,11 @@ namespace Allavex.VRWARE.Cloud.Launcher
             _qrDescriptionText.gameObject.SetActive(false);
             _qrUseableText.gameObject.SetActive(false);
 
-            _qrGuideOutline.color = Colors.black;
-            _qrUseableCheckMark.color = Colors.black;
+            _qrGuideOutline.color = Color.black;
+            _qrUseableCheckMark.color = Color.black;
         }
 
-        public void Func_OpenQRCode(string appName, Colors appColor, RuntimePlatform platform, string qrCode)
+        public void Func_OpenQRCode(string appName, Color appColor, RuntimePlatform platform, string qrCode)
         {
             _qrEncoder.onQREncodeFinished += Func_OnQREncoded;
             _qrUIGroup.gameObject.SetActive(true);
@@ -92,8 +91,8 @@ namespace Allavex.VRWARE.Cloud.Launcher
             _qrDescriptionText.text = default;
             _qrUseableText.text = default;
 
-            _qrGuideOutline.color = Colors.black;
-            _qrUseableCheckMark.color = Colors.black;
+            _qrGuideOutline.color = Color.black;
+            _qrUseableCheckMark.color = Color.black;
         }
 
         private void Func_OnQREncoded(Texture2D qrTexture)

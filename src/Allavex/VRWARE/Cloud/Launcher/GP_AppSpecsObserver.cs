@@ -31,9 +31,8 @@ namespace Allavex.VRWARE.Cloud.Launcher
                 using (var webRequest = UnityWebRequest.Get(AppSpecsUrl))
                 {
                     await webRequest.SendWebRequest();
-                    var responseAppSpecsDatas = JsonConvert
+                    return JsonConvert
                         .DeserializeObject<APIResponse<AppSpecsData[]>>(webRequest.downloadHandler.text).Data.ToList();
-                    return responseAppSpecsDatas;
                 }
             }
             catch

@@ -36,7 +36,7 @@ namespace Allavex.VRWARE.Cloud.Launcher
 
                 if (screenSetting.height != perfectHeight)
                 {
-                    screenSetting.height = (int)(display.systemHeight * 0.75f);
+                    screenSetting.height = perfectHeight;
                     screenSetting.width = (int)(screenSetting.height * 1.7777778f);
                     Screen.SetResolution(screenSetting.width, screenSetting.height, false);
 
