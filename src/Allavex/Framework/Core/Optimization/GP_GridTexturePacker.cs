@@ -123,13 +123,6 @@ namespace Allavex.Framework.Core.Optimization
             _slotPositions.Clear();
             _nextNewIndex = 0;
 
-            // 스프라이트 캐시 제거
-            for (int i = 0; i < _spriteCache.Count; i++)
-            {
-                Destroy(_spriteCache[i]);
-            }
-            _spriteCache.Clear();
-
             if (_atlasTexture != null)
             {
                 DestroyImmediate(_atlasTexture);

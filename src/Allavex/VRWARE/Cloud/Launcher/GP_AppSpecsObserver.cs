@@ -19,8 +19,7 @@ namespace Allavex.VRWARE.Cloud.Launcher
         {
             get
             {
-                var metadataUrl = $"{RemotePath}/{GP_BuildInfo.RemoteAppVersion}/metadata";
-                return metadataUrl + "/app_specs.json";
+                return $"{RemotePath}/{GP_BuildInfo.RemoteAppVersion}/metadata/app_specs.json";
             }
         }
 
